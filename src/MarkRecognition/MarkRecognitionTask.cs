@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+using Diary;
+using MarkProgress;
+using RemoveMarkBase;
+using pelneza;
+using pelneza.Communication;
+using pelneza.Models;
+
+namespace MarkRecognition
+{
+    internal class MarkRecognitionTask : RemoveMarkTaskBase
+    {
+        private string ResImgName;
+        private string ImgPath;
+        private List<ParmaInfos> ParmeterList;
+        public MarkRecognitionTask(string thName, string prcPath) : base(thName)
+        {
+            ImgPath = prcPath;
+        }
+
+        public void SetImageKey(string resNm)
+        {
+            ResImgName = resNm;
+        }
+
+        /// <summary>
+        /// 加水印参数配置
+        /// </summary>
+        /// <param name="resName"></param>
+        public void SetParameters(List<ParmaInfos> resName)
+        {
+            ParmeterList = resName;
+        }
+
+        /// <summary>
+        /// Unlike the other task, nothing here is caught, so an exception faults the returned task
+        /// and no failure event is raised.
+        /// </summary>
+        public override Task RunAsync()
+        {
+            return Task.Run(async () =>
+            {
+                // Uses a different temp file name from the upload task, so the two task types do
+                // not share an output file.
+                string tempPath = Path.Combine(PermanentData.TempPath, "TempImage1.jpg");
+                NetClient.GetTokenFunc();
+                ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 20));
+                var ossInfo = await NetClient.TPostImageUpLoad(3, ResImgName, "", ParmeterList[0], ParmeterList[1]);
+                if (ossInfo != null && !string.IsNullOrEmpty(ossInfo.Item1) && ossInfo.Item2 != null)
+                {
+                    // Keeps the server-returned key so a later RecognizeAsync call skips its own
+                    // upload.
+                    ResImgName = ossInfo.Item1;
+                    await ImageUtil.DrawMarkAsync(GetTargetPath(), ImgPath, tempPath);
+                    if( await new OssStore(ossInfo.Item3, tempPath, ossInfo.Item2).PutObjectAsync())
+                    {
+                        ProgressChanged?.Invoke(this, new ProgressEventArgs(3, 100, ResImgName));
+                    }
+                    else
+                    {
+                        ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100));
+                    }
+                    if (File.Exists(ImgPath))
+                    {
+                        File.Delete(ImgPath);
+                    }
+                }
+                else
+                    ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception("返回数据为空！！！")));
+            });
+        }
+
+
+        /// <summary>
+        /// Uploads the original image and asks for recognized marks; returns null on any failure or
+        /// when ResImgName is already set, since the whole request sits inside that check.
+        /// </summary>
+        public Task<List<SmartMarkResInfo>> RecognizeAsync()
+        {
+            return Task.Run(async () =>
+            {
+                string resMarkPath = "";
+                if (string.IsNullOrEmpty(ResImgName))
+                {
+                    NetClient.GetTokenFunc();
+                    var ossInfo = await NetClient.TPostImageUpLoad(0);
+                    if (ossInfo == null || string.IsNullOrEmpty(ossInfo.Item1) || ossInfo.Item2 == null)
+                    {
+                        ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception("返回数据为空！！！")));
+                        return null;
+                    }
+                    resMarkPath = ossInfo.Item1;
+                    Task<bool> oss = new OssStore(ossInfo.Item3, GetTargetPath(), ossInfo.Item2).PutObjectAsync();
+                    DiaryLog.WriteRecord(":uoloading..", RecordType.Diary);
+                    // A null task or a false result both end with null and no progress event.
+                    if (oss == null || !(await oss)) { return null; }
+                    DiaryLog.WriteRecord("uploading oss success-------------", RecordType.Diary);
+                    // Inside this branch ResImgName is always empty, so the uploaded key is what
+                    // gets sent.
+                    var id = await NetClient.TGetSmartMarkResInfo(string.IsNullOrEmpty(ResImgName) ? resMarkPath : ResImgName);
+                    if (id != null) return id.Item2;
+                }
+                return null;
+            });
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+
+namespace pelneza.Views
+{
+    public class PayResult
+    {
+        public int result;
+        public object parmers;
+        public Exception exception;
+        public PayResult(int result, object parmers = null, Exception ex=null)
+        {
+            // The result code is read by callers; keep these values stable.
+            this.result = result;//0成功 1失败 2取消 3刷新 4关闭对话框 -1异常
+            this.parmers = parmers;
+            exception = ex;
+
+        }
+    }
+}
