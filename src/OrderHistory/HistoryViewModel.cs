@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using jalrorio_remove_mark_ava.Communication;
-using jalrorio_remove_mark_ava.Models;
-using jalrorio_remove_mark_ava.ViewModels;
+using pelneza.Communication;
+using pelneza.Models;
+using pelneza.ViewModels;
 using PageEvents;
 using ReactiveUI;
 

@@ -11,10 +11,10 @@ using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using ReactiveUI;
-using jalrorio_remove_mark_ava;
-using jalrorio_remove_mark_ava.Models;
-using jalrorio_remove_mark_ava.ViewModels;
-using jalrorio_remove_mark_ava.Communication;
+using pelneza;
+using pelneza.Models;
+using pelneza.ViewModels;
+using pelneza.Communication;
 using Diary;
 using MarkProgress;
 using MarkRecognition;
@@ -678,7 +678,7 @@ namespace RemoveMark
                 };
             // The dialog returns null or an empty array when cancelled. In both cases the current
             // state is left as it was.
-            var result = await dr.ShowAsync(jalrorio_remove_mark_ava.App.mainWindow);
+            var result = await dr.ShowAsync(pelneza.App.mainWindow);
             if (result != null)
             {
                 if (result.Length == 0)
@@ -853,7 +853,7 @@ namespace RemoveMark
                     Extensions=PermanentData.SupportedFileExtensions
                 }
             };
-            var result = await dr.ShowAsync(jalrorio_remove_mark_ava.App.mainWindow);
+            var result = await dr.ShowAsync(pelneza.App.mainWindow);
             if (result != null)
             {
                 if (result.Length == 0)

@@ -1,4 +1,4 @@
-namespace jalrorio_remove_mark_ava.Communication
+namespace pelneza.Communication
 {
     /// <summary>
     /// Upload category sent to the server when requesting an upload key; each caller picks the

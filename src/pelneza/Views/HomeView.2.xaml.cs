@@ -38,7 +38,7 @@ namespace pelneza.Views
         /// Applies a TemplateBinding, so the value follows the named property of the templated
         /// parent; it only resolves when the target sits inside a control template.
         /// </summary>
-        private static void BindToTemplatedParent(IAvaloniaObject target, AvaloniaProperty property, AvaloniaProperty templateProperty)
+        private static void BindToTemplatedParent(AvaloniaObject target, AvaloniaProperty property, AvaloniaProperty templateProperty)
         {
             IBinding binding = new TemplateBinding(templateProperty);
             target.Bind(property, binding);

@@ -1,0 +1,1 @@
+namespace AvaloniaGif { public class GifImage : Avalonia.Controls.Control {} public enum BgWorkerCommand { Null } }
