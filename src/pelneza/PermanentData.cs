@@ -16,8 +16,8 @@ using System.Reflection;
 namespace pelneza
 {
     /// <summary>
-    /// The static initializers load assets through AssetLoader, so this class must not be
-    /// touched before the Avalonia app is initialized.
+    /// The static initializers load assets, so this class must not be touched before the
+    /// Avalonia app is initialized.
     /// </summary>
     public static class PermanentData
     {
@@ -71,6 +71,7 @@ namespace pelneza
         /// </summary>
         public static string AssemblyName = "jalrorio_remove_mark_ava";
 
+        public readonly static IAssetLoader assets = new StandardAssetLoader();
 
         /// <summary>
         /// Version can be null when the assembly has no version set, and then this initializer
@@ -95,45 +96,45 @@ namespace pelneza
         /// <summary>
         /// 시약 전용 마우스 이미지
         /// </summary>
-        public static Cursor colorPickerCursor = new Cursor(new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Cursors/eyedropper.cur"))), new PixelPoint(12, 12));
+        public static Cursor colorPickerCursor = new Cursor(new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Cursors/eyedropper.cur"))), new PixelPoint(12, 12));
 
       
         #region UploadNoneState-업로드전 UploadingState-업로드중 UploadedState-업로드성공 UploadFailState-업로드실패
         /// <summary>
         /// 업로드 전
         /// </summary>
-        public static Bitmap UploadState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/UploadState.png")));
+        public static Bitmap UploadState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/UploadState.png")));
         /// <summary>
         /// 마스크제거 사용가능
         /// </summary>
-        public static Bitmap StartRemoveMaskState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/StartRemoveMaskState.png")));
+        public static Bitmap StartRemoveMaskState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/StartRemoveMaskState.png")));
         /// <summary>
         /// 마스크가 제거되기 직전에는 사용할 수 없으며 마스크 제거가 활성화됩니다.
         /// </summary>
-        public static Bitmap StartRemoveMaskUnableState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/StartRemoveMaskUnableState.png")));
+        public static Bitmap StartRemoveMaskUnableState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/StartRemoveMaskUnableState.png")));
         /// <summary>
         /// 로딩중+마스크 취소가능
         /// </summary>
-        public static Bitmap LoadingRemoveMaskState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/LoadingRemoveMaskState.png")));
+        public static Bitmap LoadingRemoveMaskState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/LoadingRemoveMaskState.png")));
         /// <summary>
         /// 이미지 다운로드 가능
         /// </summary>
-        public static Bitmap DownState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/DownState.png")));
+        public static Bitmap DownState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/DownState.png")));
         /// <summary>
         /// 누를 수 없는 다운로드 이미지
         /// </summary>
-        public static Bitmap DownUnableState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/DownUnableState.png")));
+        public static Bitmap DownUnableState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/DownUnableState.png")));
         /// <summary>
         /// 첨부 파일 전체를 삭제하고 클릭하면 여러 이미지를 업로드할 수 있습니다
         /// </summary>
-        public static Bitmap UploadAgainState = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/UploadAgainState.png")));
+        public static Bitmap UploadAgainState = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Buttons/UploadAgainState.png")));
         #endregion
 
         #region 画笔颜色
         /// <summary>
         /// 컬러 팔레트
         /// </summary>
-        public static Bitmap ColorCollection = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/or.png")));
+        public static Bitmap ColorCollection = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/or.png")));
 
         #endregion
 
@@ -142,7 +143,7 @@ namespace pelneza
         /// Unlike the Avalonia bitmaps above, this is a System.Drawing bitmap, so it can be passed
         /// to the ImageUtil helpers.
         /// </summary>
-        public static System.Drawing.Bitmap SmartMarkBT = new System.Drawing.Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Marks/SmartMark.png")));
+        public static System.Drawing.Bitmap SmartMarkBT = new System.Drawing.Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Marks/SmartMark.png")));
         #endregion
 
         public static string GifImg01 = "avares://" + AssemblyName + "/Images/Gift/Log.gif";
@@ -165,14 +166,14 @@ namespace pelneza
         /// </summary>
         public static CreatResult CreatSuccessed = new CreatResult()
         {
-            Img = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Picotures/SuccessedEmoji.png"))),
+            Img = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Picotures/SuccessedEmoji.png"))),
             Content = "分析成功",
             Background = Avalonia.Media.SolidColorBrush.Parse("#053B09"),
             BorderColor = Avalonia.Media.SolidColorBrush.Parse("#53DC4E")
         };
         public static CreatResult Creatfailed = new CreatResult()
         {
-            Img = new Bitmap(AssetLoader.Open(new Uri("avares://" + AssemblyName + "/Images/Picotures/FailedEmoji.png"))),
+            Img = new Bitmap(assets.Open(new Uri("avares://" + AssemblyName + "/Images/Picotures/FailedEmoji.png"))),
             Content = "",
             Background = Avalonia.Media.SolidColorBrush.Parse("#3D1E28"),
             BorderColor = Avalonia.Media.SolidColorBrush.Parse("#FF3333"),
