@@ -6,6 +6,7 @@ using System.Threading;
 using BitmapGeneration;
 using pelneza;
 using pelneza.Communication;
+using pelneza.Models;
 using Diary;
 using StringResources;
 using WatermarkEvents;

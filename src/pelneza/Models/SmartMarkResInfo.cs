@@ -24,6 +24,56 @@ namespace pelneza.Models
     }
 
     /// <summary>
+    /// 识别结果: one region the server recognised on the picture, in the picture's pixels.
+    /// </summary>
+    public class SmartMarkResInfo
+    {
+        public int ID { get; set; }
+
+        /// <summary>
+        /// Picture shown on the region until a smart mark is chosen.
+        /// </summary>
+        public string Default_url { get; set; }
+
+        public int Is_quadrilateral { get; set; }
+
+        /// <summary>
+        /// Pose name appended to a mark's address to get its picture for this region.
+        /// </summary>
+        public string Pose { get; set; }
+
+        public System.Drawing.Point LeftPoint { get; set; }
+
+        /// <summary>
+        /// Turn of the region in degrees.
+        /// </summary>
+        public double Roll { get; set; }
+
+        public int MarkWidth { get; set; }
+        public int MarkHeight { get; set; }
+
+        /// <summary>
+        /// "2d" for a face, whose Data is HeadSmartMarkResInfoData; other regions have
+        /// InfoSmartMarkResInfoData.
+        /// </summary>
+        public string MarkType { get; set; }
+
+        public bool keep_proportion { get; set; }
+
+        public SmartMarkResInfoDataBase Data { get; set; }
+
+        public static SmartMarkResInfo DeepClone(SmartMarkResInfo org)
+        {
+            var res = (SmartMarkResInfo)org.MemberwiseClone();
+            if (org.Data is HeadSmartMarkResInfoData head)
+            {
+                res.Data = HeadSmartMarkResInfoData.DeepClone(head);
+            }
+            return res;
+        }
+    }
+
+    /// <summary>
     /// 人体智能打码消除不需要元素信息
     /// </summary>
     public class InfoSmartMarkResInfoData : SmartMarkResInfoDataBase
