@@ -3,6 +3,5 @@ namespace pelneza.WindowS { class _T1 {} }
 namespace pelneza.Net_Modle { class _T2 {} }
 namespace pelneza.CommonClass { class _T3 {} }
 namespace pelneza { public class TransferFileInfo {} }
-namespace pelneza.Communication { public class NetCommunication { public static NetCommunication netCommunication; public static NetCommunication GetNetCommunication() => null; } }
 namespace pelneza.UserController { public class MaskRecangleControl : Avalonia.Controls.UserControl { public class SignMaskRecMoveREsultArgs : System.EventArgs {} } public class ModelMarkControl : Avalonia.Controls.UserControl {} }
 namespace pelneza.Views { public class MainWindow : Avalonia.Controls.Window {} }

@@ -172,7 +172,7 @@ namespace ImageWatermarking
                             // A fresh bitmap of the same size and pixel format is drawn into, so
                             // the saved file does not keep the downloaded stream open.
                             var bitmap = new Bitmap(orgmap.Width, orgmap.Height, orgmap.PixelFormat);
-                            var graphics = bitmap.GetHQGraphicsFromImage();
+                            var graphics = ImageUtil.GetHQGraphicsFromImage(bitmap);
                             graphics.DrawImage(orgmap, 0, 0);
                             graphics.DrawImage(_image, Position.X,
                                 Position.Y);
@@ -199,7 +199,7 @@ namespace ImageWatermarking
                 using (Image imgLogo = Image.FromFile(LogoImagePath))
                 {
                     var bitmap = new Bitmap(imgTop.Width, imgTop.Height, imgTop.PixelFormat);
-                    var graphics = bitmap.GetHQGraphicsFromImage();
+                    var graphics = ImageUtil.GetHQGraphicsFromImage(bitmap);
                     graphics.DrawImage(imgTop, 0, 0);
                     graphics.DrawImage(imgLogo, Position.X,
                         Position.Y);
