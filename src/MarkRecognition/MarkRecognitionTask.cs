@@ -48,7 +48,7 @@ namespace MarkRecognition
                 string tempPath = Path.Combine(PermanentData.TempPath, "TempImage1.jpg");
                 NetClient.GetTokenFunc();
                 ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 20));
-                var ossInfo = await NetClient.TPostImageUpLoad(StartFunType.smartMark, ResImgName, "", ParmeterList[0], ParmeterList[1]);
+                var ossInfo = await NetClient.TPostImageUpLoad(3, ResImgName, "", ParmeterList[0], ParmeterList[1]);
                 if (ossInfo != null && !string.IsNullOrEmpty(ossInfo.Item1) && ossInfo.Item2 != null)
                 {
                     // Keeps the server-returned key so a later RecognizeAsync call skips its own

@@ -54,7 +54,7 @@ namespace MarkUpload
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 20));
                     // ParmeterList must hold at least two entries; a null or shorter list throws
                     // here and ends in the catch branch as a failure report.
-                    var ossInfo = await NetClient.TPostImageUpLoad(StartFunType.modelMark, ResImgName, "", ParmeterList[0], ParmeterList[1]);
+                    var ossInfo = await NetClient.TPostImageUpLoad(2, ResImgName, "", ParmeterList[0], ParmeterList[1]);
                     // Item1 is the key passed back on success and Item2 feeds the upload, so both
                     // must be present before drawing.
                     if (ossInfo != null && !string.IsNullOrEmpty(ossInfo.Item1) && ossInfo.Item2 != null)

@@ -248,9 +248,10 @@ namespace pelneza.Communication
         /// <summary>
         /// Asks for an upload key. Item1 is the address the uploaded file is read from (the key the
         /// other calls take), Item2 the name to store it under, Item3 the storage credential.
-        /// source is the order number the picture comes from, name a file name to keep.
+        /// type is what the picture is for (see StartFunType), source the order number the picture
+        /// comes from, name a file name to keep.
         /// </summary>
-        public async Task<Tuple<string, string, ossClientInfo>> TPostImageUpLoad(StartFunType type, string source = "", string name = "", ParmaInfos smartMarks = null, ParmaInfos modelMarks = null)
+        public async Task<Tuple<string, string, ossClientInfo>> TPostImageUpLoad(int type, string source = "", string name = "", ParmaInfos smartMarks = null, ParmaInfos modelMarks = null)
         {
             var oss = await (ossTask ?? GetTokenFunc());
             var res = await SendAsync(HttpMethod.Post, "api/upload", new { type, source, name, smartMarks, modelMarks });

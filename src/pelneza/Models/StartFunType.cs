@@ -1,25 +1,20 @@
 namespace pelneza.Models
 {
     /// <summary>
-    /// 上传用途: what an uploaded picture is for, sent with the request for an upload key.
+    /// 上传用途: what an uploaded picture is for, sent as an int with the request for an upload
+    /// key. Callers pass these or the plain numbers: 2 a finished picture with a template, 3 a
+    /// finished picture with smart marks.
     /// </summary>
-    public enum StartFunType
+    public static class StartFunType
     {
         /// <summary>
         /// A picture (or mask) that removal or recognition reads.
         /// </summary>
-        home = 0,
+        public const int home = 0;
+
         /// <summary>
         /// A picture with a logo drawn on it (old local edit).
         /// </summary>
-        starryNight = 1,
-        /// <summary>
-        /// A finished picture with a template on it.
-        /// </summary>
-        modelMark = 2,
-        /// <summary>
-        /// A finished picture with smart marks on it.
-        /// </summary>
-        smartMark = 3
+        public const int starryNight = 1;
     }
 }
