@@ -75,8 +75,8 @@ namespace MarkRecognition
 
 
         /// <summary>
-        /// Uploads the original image and asks for recognized marks; returns null on any failure or
-        /// when ResImgName is already set, since the whole request sits inside that check.
+        /// Uploads the original image (or, when ResImgName is set, uses that earlier result) and asks
+        /// for recognized marks; returns null on any failure.
         /// </summary>
         public Task<List<SmartMarkResInfo>> RecognizeAsync()
         {
@@ -98,11 +98,10 @@ namespace MarkRecognition
                     // A null task or a false result both end with null and no progress event.
                     if (oss == null || !(await oss)) { return null; }
                     DiaryLog.WriteRecord("uploading oss success-------------", RecordType.Diary);
-                    // Inside this branch ResImgName is always empty, so the uploaded key is what
-                    // gets sent.
-                    var id = await NetClient.TGetSmartMarkResInfo(string.IsNullOrEmpty(ResImgName) ? resMarkPath : ResImgName);
-                    if (id != null) return id.Item2;
                 }
+                // With a key from an earlier result, that result is recognised without an upload.
+                var id = await NetClient.TGetSmartMarkResInfo(string.IsNullOrEmpty(ResImgName) ? resMarkPath : ResImgName);
+                if (id != null) return id.Item2;
                 return null;
             });
         }

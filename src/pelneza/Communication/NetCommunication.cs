@@ -2,6 +2,7 @@ using Avalonia;
 using Diary;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
 using pelneza.Models;
 using System;
 using System.Collections.Generic;
@@ -26,6 +27,18 @@ namespace pelneza.Communication
         public static NetCommunication GetNetCommunication()
         {
             return netCommunication;
+        }
+
+        // Reads every public property: the view-model types are ReactiveObjects, whose [DataContract]
+        // would otherwise leave all but marked members unread.
+        private static readonly JsonSerializer json = JsonSerializer.Create(new JsonSerializerSettings { ContractResolver = new AllPropertiesResolver() });
+
+        private class AllPropertiesResolver : DefaultContractResolver
+        {
+            protected override IList<JsonProperty> CreateProperties(Type type, MemberSerialization memberSerialization)
+            {
+                return base.CreateProperties(type, MemberSerialization.OptOut);
+            }
         }
 
         private readonly HttpClient http = new HttpClient();
@@ -89,7 +102,7 @@ namespace pelneza.Communication
         #region 登录
         public async Task<QRCodeData> GetLogInQR()
         {
-            return (await SendAsync(HttpMethod.Get, "api/login/qr"))?.ToObject<QRCodeData>();
+            return (await SendAsync(HttpMethod.Get, "api/login/qr"))?.ToObject<QRCodeData>(json);
         }
 
         /// <summary>
@@ -111,14 +124,14 @@ namespace pelneza.Communication
 
         public async Task<UserInfo> GETUserInfo()
         {
-            return (await SendAsync(HttpMethod.Get, "api/user"))?.ToObject<UserInfo>();
+            return (await SendAsync(HttpMethod.Get, "api/user"))?.ToObject<UserInfo>(json);
         }
         #endregion
 
         #region 支付
         public async Task<ObservableCollection<PayComboInfo>> GetPayComboInfo()
         {
-            return (await SendAsync(HttpMethod.Get, "api/plans"))?.ToObject<ObservableCollection<PayComboInfo>>();
+            return (await SendAsync(HttpMethod.Get, "api/plans"))?.ToObject<ObservableCollection<PayComboInfo>>(json);
         }
 
         /// <summary>
@@ -172,7 +185,7 @@ namespace pelneza.Communication
 
         public async Task<List<HistoryOrderInfo>> GetOrderList()
         {
-            return (await SendAsync(HttpMethod.Get, "api/history"))?.ToObject<List<HistoryOrderInfo>>();
+            return (await SendAsync(HttpMethod.Get, "api/history"))?.ToObject<List<HistoryOrderInfo>>(json);
         }
 
         #region 模板和智能标记
@@ -190,13 +203,13 @@ namespace pelneza.Communication
             var part = j["Part"];
             MarkPart markPart = (string)part?["Kind"] switch
             {
-                "parent" => part.ToObject<ParentMarkPart>(),
-                "selfimage" => part.ToObject<SelfImageMarkPart>(),
-                "image" => part.ToObject<ImageMarkPart>(),
-                "text" => part.ToObject<TextMarkPart>(),
+                "parent" => part.ToObject<ParentMarkPart>(json),
+                "selfimage" => part.ToObject<SelfImageMarkPart>(json),
+                "image" => part.ToObject<ImageMarkPart>(json),
+                "text" => part.ToObject<TextMarkPart>(json),
                 _ => null
             };
-            return new ModelMark((string)j["ID"], (string)j["Name"], j["MarkType"].ToObject<MarkType>(), new Size((double)j["W"], (double)j["H"]),
+            return new ModelMark((string)j["ID"], (string)j["Name"], j["MarkType"].ToObject<MarkType>(json), new Size((double)j["W"], (double)j["H"]),
                 new Point((double)j["X"], (double)j["Y"]), (bool)j["Editable"], markPart, j["Children"]?.Select(ToModelMark).ToList());
         }
 
@@ -216,14 +229,14 @@ namespace pelneza.Communication
 
         private static SmartMark ToSmartMark(JToken j)
         {
-            var mark = j.ToObject<SmartMark>();
+            var mark = j.ToObject<SmartMark>(json);
             mark.MarkSize = new Size((double)j["Width"], (double)j["Height"]);
             var data = j["Data"];
             mark.Data = mark.MarkType?.ToLower() switch
             {
-                "2d" or "easystyle定制" => data?.ToObject<MarkDataSource>(),
-                "pos" => data?.ToObject<MutilSmartMarkResInfoData>(),
-                "pos3d" => data?.ToObject<CheekMarkData>(),
+                "2d" or "easystyle定制" => data?.ToObject<MarkDataSource>(json),
+                "pos" => data?.ToObject<MutilSmartMarkResInfoData>(json),
+                "pos3d" => data?.ToObject<CheekMarkData>(json),
                 _ => null
             };
             return mark;
@@ -242,7 +255,7 @@ namespace pelneza.Communication
 
         private async Task<ossClientInfo> FetchOssInfoAsync()
         {
-            return (await SendAsync(HttpMethod.Get, "api/oss/token"))?.ToObject<ossClientInfo>();
+            return (await SendAsync(HttpMethod.Get, "api/oss/token"))?.ToObject<ossClientInfo>(json);
         }
 
         /// <summary>
@@ -282,7 +295,8 @@ namespace pelneza.Communication
         }
 
         /// <summary>
-        /// Regions recognised on the uploaded picture at key. Item1 is the picture's address.
+        /// Regions recognised on the picture at key (an uploaded file's address or the order number of
+        /// an earlier result). Item1 is the key asked about.
         /// </summary>
         public async Task<Tuple<string, List<SmartMarkResInfo>>> TGetSmartMarkResInfo(string key)
         {
@@ -293,8 +307,8 @@ namespace pelneza.Communication
             }
             var regions = res["regions"].Select(j =>
             {
-                var info = j.ToObject<SmartMarkResInfo>();
-                info.Data = info.MarkType == "2d" ? j["Data"].ToObject<HeadSmartMarkResInfoData>() : new InfoSmartMarkResInfoData();
+                var info = j.ToObject<SmartMarkResInfo>(json);
+                info.Data = info.MarkType == "2d" ? j["Data"].ToObject<HeadSmartMarkResInfoData>(json) : new InfoSmartMarkResInfoData();
                 return info;
             }).ToList();
             return Tuple.Create((string)res["url"], regions);
