@@ -103,19 +103,19 @@ namespace pelneza.ViewModels
             // handled.
             MaskVisi = false;
 
-            // -1 shows a waiting message, 1 reloads the user details, and 3 raises status 1 to
-            // listeners. Other codes do nothing.
-            switch (data.result)
+            // -1 shows the error's message, 0 reloads the user details, and 3 raises status 1 to
+            // listeners. Other codes, and a window closed by the system, do nothing.
+            switch (data?.result)
             {
                 //失败
                 case -1:
                     DiaryLog.WriteRecord("提示", RecordType.Diary);
                     // Runs on the UI thread because it opens a modal dialog and changes bound
                     // properties.
-                    await Dispatcher.UIThread.InvokeAsync(ShowMessage);
+                    await Dispatcher.UIThread.InvokeAsync(() => ShowMessage(data.exception.Message));
                     break;
                 //成功
-                case 1:
+                case 0:
                     if (LogIn)
                     {
                         //获取用户信息
@@ -138,15 +138,15 @@ namespace pelneza.ViewModels
             }
         }
 
-        private async Task ShowMessage()
+        private async Task ShowMessage(string message)
         {
             //显示遮罩
             AppMaskVisi = true;
-            MessageBox msg = new MessageBox("请不要关闭软件，查询结果中！", "提示", 1);
+            MessageBox msg = new MessageBox("提示", message, 1);
             await msg.ShowDialog(App.mainWindow);
             AppMaskVisi = false;
         }
-        private async Task RefreshUserInfo()
+        public async Task RefreshUserInfo()
         {
             //获取用户信息
             UserInfo user = await NetCommunication.netCommunication.GETUserInfo();

@@ -126,7 +126,7 @@ namespace pelneza.Views
         /// Shared completion handler for downloads and uploads; it counts the result, then either
         /// finishes, offers a retry, or starts the next file.
         /// </summary>
-        private void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
+        private async void Client_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
             try
             {
@@ -165,11 +165,10 @@ namespace pelneza.Views
                     // Failures equal processed minus succeeded, e.g. 5 processed and 3 succeeded
                     // gives 2.
                     var vRst = new MessageBox("状态", "失败" + (m_FileIndex - m_SucceededCount).ToString() + "个,尝试下载失败文件", MessageBox.MessageBoxButtons.YesNo);
-                    // Reading Result blocks this handler until the dialog returns.
-                    var v = vRst.ShowDialog<bool>(App.mainWindow);
+                    var v = await vRst.ShowDialog<int>(App.mainWindow);
                     //如果出错了是否重新下载
 
-                    if (v.Result)
+                    if (v == 1)
                     {
                         // The retry runs in a fresh window with its own counters, over only the
                         // failed files.

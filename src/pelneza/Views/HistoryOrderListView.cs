@@ -29,6 +29,14 @@ namespace pelneza.Views
         private int InitialRightScrollPage = 0;
         private int currentRightScrollPage = 0;
 
+        public HistoryOrderListView()
+        {
+            InitializeComponent();
+            HistoryViewModel = new HistoryViewModel();
+            HistoryViewModel.PageCountChanged += OnPageCountChanged;
+            DataContext = HistoryViewModel;
+        }
+
         private void OnRefreshClick(object sender, RoutedEventArgs e)
         {
             HistoryViewModel?.LoadOrders();
@@ -46,25 +54,22 @@ namespace pelneza.Views
             HistoryViewModel?.LoadOrders();
         }
 
-        private void OnExitClick(object sender, RoutedEvent e)
+        private void OnExitClick(object sender, RoutedEventArgs e)
         {
             //退出
             HistoryCallbackEventHandler?.Invoke(this, new HistoryCallbackArgs(0));
         }
 
-        private void OnScrollRightClick(object sender, RoutedEvent e)
+        private void OnScrollRightClick(object sender, RoutedEventArgs e)
         {
             //向右
             RightScrollPage++;
         }
 
-        private void OnScrollLeftClick(object sender, RoutedEvent e)
+        private void OnScrollLeftClick(object sender, RoutedEventArgs e)
         {
             //向左
             RightScrollPage--;
-            var list = this.Get<DataGrid>("OrderList");
-            // The column index is taken relative to the initial page.
-            list.ScrollIntoView(currentRightScrollPage, list.Columns[RightScrollPage - InitialRightScrollPage]);
         }
 
         private void OnOrderListClick(object sender, RoutedEvent e)
@@ -79,21 +84,21 @@ namespace pelneza.Views
 
         private void OnPageCountChanged(object e, PageCountChangedEventArgs m)
         {
-            // Only page index 0 moves the grid, and only to a position past the initial page; Data
-            // must hold a boxed int or the cast throws.
+            // A new page count (boxed in Data) turns back to the initial page; Data must hold a
+            // boxed int or the cast throws.
             if (m.PageIndex == 0 && (int)m.Data > InitialRightScrollPage)
             {
-                RightScrollPage = (int)m.Data;
+                RightScrollPage = InitialRightScrollPage;
             }
         }
 
         /// <summary>
-        /// Setting the page enables or disables the paging buttons and scrolls the grid, so assign
+        /// Setting the page enables or disables the paging buttons and shows that page, so assign
         /// through this property rather than the field.
         /// </summary>
         public int RightScrollPage { get => currentRightScrollPage; set {
                 currentRightScrollPage = value;
-                if (HistoryViewModel.HistoryOrders.Count < InitialRightScrollPage)
+                if (HistoryViewModel.PageCount < InitialRightScrollPage)
                     return;
                 var btnLeft = this.Get<Button>("btnLeft");
                 var btnRight = this.Get<Button>("btnRight");
@@ -106,9 +111,8 @@ namespace pelneza.Views
                 {
                     btnLeft.IsEnabled = false;
                 }
-                // The right button stays enabled while the page is below the order count, e.g. 3
-                // orders means pages 0 to 2.
-                if (currentRightScrollPage < HistoryViewModel.HistoryOrders.Count)
+                // The right button stays enabled while a page follows, e.g. 3 pages means pages 0 to 2.
+                if (currentRightScrollPage < HistoryViewModel.PageCount - 1)
                 {
                     btnRight.IsEnabled = true;
                 }
@@ -116,10 +120,7 @@ namespace pelneza.Views
                 {
                     btnRight.IsEnabled = false;
                 }
-                var list = this.Get<DataGrid>("OrderList");
-                // The page is used as both row index and column index, so it must be a valid
-                // column index or the indexer throws.
-                list.ScrollIntoView(currentRightScrollPage, list.Columns[RightScrollPage]);
+                HistoryViewModel.CurrentPage = currentRightScrollPage;
             }
         
         }

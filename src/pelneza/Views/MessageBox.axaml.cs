@@ -18,6 +18,22 @@ namespace pelneza.Views
         {
             this.InitializeComponent();
         }
+
+        public MessageBox(string title, string message, int buttons) : this()
+        {
+            this.Get<TextBlock>("TitleText").Text = title;
+            this.Get<TextBlock>("MessageText").Text = message;
+            // OK shows the confirm button alone, YesNo shows the cancel button beside it.
+            if (buttons == MessageBoxButtons.YesNo)
+                this.Get<Button>("NoButton").IsVisible = true;
+            else
+                this.Get<Button>("YesButton").Content = "OK";
+        }
+
+        public static class MessageBoxButtons
+        {
+            public const int OK = 1, YesNo = 2;
+        }
         /// <summary>
         /// Closes with result 1, which a caller awaiting this dialog reads as confirmed.
         /// </summary>

@@ -16,4 +16,12 @@ namespace pelneza.Views
 
         }
     }
+
+    /// <summary>
+    /// The PayResult codes of PayWinViewModel's BillPayCallBack that close the PayWindow.
+    /// </summary>
+    public static class PayResults
+    {
+        public const int Failed = -1, Success = 1, ScanPayOK = 3;
+    }
 }

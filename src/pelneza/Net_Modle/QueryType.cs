@@ -1,0 +1,9 @@
+namespace pelneza.Net_Modle
+{
+    //传送方向
+    public enum QueryType
+    {
+        DownLoad,
+        UpLoad
+    }
+}
