@@ -146,6 +146,8 @@ namespace OrderHistory
             {
                 Loading = true;
                 FailInit = false;
+                NullOrder = false;
+                HaveOrders = false;
                 //拿到历史报单
                 informaitons = await NetCommunication.netCommunication.GetOrderList();
                 // A null list means the request failed, which is different from a user with no
