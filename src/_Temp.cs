@@ -5,5 +5,5 @@ namespace pelneza.CommonClass { class _T3 {} }
 namespace pelneza.Models { public class SmartMarkResInfo {} public class SmartMark {} public class ParmaInfos {} public class ModelMark {} public class UserInfo {} public class SmartMarkParmainfo {} }
 namespace pelneza { public class TransferFileInfo {} }
 namespace pelneza.Communication { public class NetCommunication { public static NetCommunication netCommunication; public static NetCommunication GetNetCommunication() => null; } }
-namespace pelneza.UserController { public class MaskRecangleControl : Avalonia.Controls.UserControl { public class SignMaskRecMoveREsultArgs : System.EventArgs {} } public class ModelMarkControl : Avalonia.Controls.UserControl {} }
+namespace pelneza.UserController { public class ModelMarkControl : Avalonia.Controls.UserControl {} }
 namespace pelneza.Views { public class MainWindow : Avalonia.Controls.Window {} }

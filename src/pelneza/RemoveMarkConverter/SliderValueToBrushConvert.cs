@@ -3,6 +3,7 @@ using Avalonia.Data.Converters;
 using Avalonia.Media;
 using System;
 using System.Globalization;
+using HsvColor = pelneza.Models.HsvColor;
 
 namespace pelneza.RemoveMarkConverter
 {
