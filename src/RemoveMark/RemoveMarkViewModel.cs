@@ -10,6 +10,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
+using Avalonia.Threading;
 using ReactiveUI;
 using pelneza;
 using pelneza.Models;
@@ -118,28 +119,28 @@ namespace RemoveMark
             this.colorSelectList = new ObservableCollection<IBrush>
             {
                 new ImageBrush(PermanentData.ColorCollection),
-                (SolidColorBrush)Brush.Parse("#99E53535"),
-                (SolidColorBrush)Brush.Parse("#99E5AE35"),
-                (SolidColorBrush)Brush.Parse("#9935D6E5"),
-                (SolidColorBrush)Brush.Parse("#992CE535"),
-                (SolidColorBrush)Brush.Parse("#9953B6FE"),
-                (SolidColorBrush)Brush.Parse("#994787EA"),
-                (SolidColorBrush)Brush.Parse("#99E57135"),
-                (SolidColorBrush)Brush.Parse("#9986E535"),
-                (SolidColorBrush)Brush.Parse("#99E53598"),
-                (SolidColorBrush)Brush.Parse("#99E53598"),
-                (SolidColorBrush)Brush.Parse("#99B825FC"),
-                (SolidColorBrush)Brush.Parse("#9987DABB"),
-                (SolidColorBrush)Brush.Parse("#99EB8BDA"),
-                (SolidColorBrush)Brush.Parse("#994AB090"),
-                (SolidColorBrush)Brush.Parse("#9915A378"),
-                (SolidColorBrush)Brush.Parse("#999DFF9D"),
-                (SolidColorBrush)Brush.Parse("#994A7C90"),
-                (SolidColorBrush)Brush.Parse("#99FE53B6"),
-                (SolidColorBrush)Brush.Parse("#9953FEB2"),
-                (SolidColorBrush)Brush.Parse("#99AB5612"),
-                (SolidColorBrush)Brush.Parse("#9990AB12"),
-                (SolidColorBrush)Brush.Parse("#99AB5616")
+                SolidColorBrush.Parse("#99E53535"),
+                SolidColorBrush.Parse("#99E5AE35"),
+                SolidColorBrush.Parse("#9935D6E5"),
+                SolidColorBrush.Parse("#992CE535"),
+                SolidColorBrush.Parse("#9953B6FE"),
+                SolidColorBrush.Parse("#994787EA"),
+                SolidColorBrush.Parse("#99E57135"),
+                SolidColorBrush.Parse("#9986E535"),
+                SolidColorBrush.Parse("#99E53598"),
+                SolidColorBrush.Parse("#99E53598"),
+                SolidColorBrush.Parse("#99B825FC"),
+                SolidColorBrush.Parse("#9987DABB"),
+                SolidColorBrush.Parse("#99EB8BDA"),
+                SolidColorBrush.Parse("#994AB090"),
+                SolidColorBrush.Parse("#9915A378"),
+                SolidColorBrush.Parse("#999DFF9D"),
+                SolidColorBrush.Parse("#994A7C90"),
+                SolidColorBrush.Parse("#99FE53B6"),
+                SolidColorBrush.Parse("#9953FEB2"),
+                SolidColorBrush.Parse("#99AB5612"),
+                SolidColorBrush.Parse("#9990AB12"),
+                SolidColorBrush.Parse("#99AB5616")
             };
             // The screen starts in the success state until a job reports otherwise.
             this.CurrentCreatResult = PermanentData.CreatSuccessed;
@@ -147,9 +148,10 @@ namespace RemoveMark
         }
         private Task StartLoadMarks()
         {           
-            // The load runs on the thread pool and is not awaited by the constructor. Its failures
-            // are logged inside LoadMarksAsync, not thrown to the caller.
-            return Task.Run(LoadMarksAsync);
+            // The load is not awaited by the constructor, and it resumes on the constructing (UI)
+            // thread, where the lists it fills are bound. Its failures are logged inside
+            // LoadMarksAsync, not thrown to the caller.
+            return LoadMarksAsync();
         }
 
         #region 属性
@@ -709,6 +711,12 @@ namespace RemoveMark
 
         private async void OnTaskProgress(object o, ProgressEventArgs arges)
         {
+            // Tasks report from the thread pool; the bound properties are set on the UI thread.
+            if (!Dispatcher.UIThread.CheckAccess())
+            {
+                await Dispatcher.UIThread.InvokeAsync(() => OnTaskProgress(o, arges));
+                return;
+            }
             // A task error ends the job just like a failure report: progress is pinned at 100,
             // drawing is re-enabled and status 1 is raised. The only difference is that the error
             // is also logged.
@@ -755,6 +763,7 @@ namespace RemoveMark
                             CurrentCreatResult = PermanentData.Creatfailed;
                             CurrentCreatResult.ErrorMsg = "服务器异常";
                             DiaryLog.WriteRecord("文件丢失", RecordType.Diary);
+                            StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
                             return;
                         }
                         using (var resCreateResultEvent = new WebClient())

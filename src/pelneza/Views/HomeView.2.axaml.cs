@@ -32,15 +32,15 @@ namespace pelneza.Views
                 // The undo entry records the canvas and the control's top-left before removal, so
                 // undo can re-add it at the same position; it must be pushed before the Remove
                 // below while Bounds is still meaningful.
-                cm.Add(new RecoverModelBase(this.CurrentModelControl, RecoverType.Delete, new RecoverCreatOrDelete(this.FindControl<Canvas>("ModelCanvasLayout"), this.CurrentModelControl.Bounds.TopLeft)));
+                cm.Add(new RecoverModelBase(this.CurrentModelControl, RecoverType.Delete, new RecoverCreatOrDelete(this.FindControl<Canvas>(UiId.MaskCanvas), this.CurrentModelControl.Bounds.TopLeft)));
                 this.undoStack.Push(cm);
 
-                this.FindControl<Canvas>("ModelCanvasLayout").Children.Remove(this.CurrentModelControl);
+                this.FindControl<Canvas>(UiId.MaskCanvas).Children.Remove(this.CurrentModelControl);
                 this.CurrentModelControl = null;
 
                 // Index 0 of BGCanvasLayout is never counted as a mark (loops here start at 1), so
                 // "> 1" means at least one smart mark exists besides it.
-                if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || this.FindControl<Canvas>("ModelCanvasLayout").Children.Count > 0 || this.FindControl<Canvas>("BGCanvasLayout").Children.Count > 1)
+                if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || this.FindControl<Canvas>(UiId.MaskCanvas).Children.Count > 0 || this.FindControl<Canvas>(UiId.SmartModeCanvas).Children.Count > 1)
                 {
                     this.editState.ContrastBTEnabled = true;
                 }
@@ -51,25 +51,25 @@ namespace pelneza.Views
 
                 // The mask preview only shows when no model marks remain, no OutTradeNo is set,
                 // and some smart mark is still selected; any model mark or order hides it.
-                if (this.FindControl<Canvas>("ModelCanvasLayout").Children.Count <= 0 && string.IsNullOrEmpty(editState.OutTradeNo) && this.FindControl<Canvas>("BGCanvasLayout").Children.Count > 1)
+                if (this.FindControl<Canvas>(UiId.MaskCanvas).Children.Count <= 0 && string.IsNullOrEmpty(editState.OutTradeNo) && this.FindControl<Canvas>(UiId.SmartModeCanvas).Children.Count > 1)
                 {
                     // The mask preview is sized to one fifth of the background image width, e.g.
                     // 1000 px wide gives 200 px.
-                    this.FindControl<Image>("mask_img").Width = this.FindControl<Image>("BGImg").Bounds.Width / 5.0;
+                    this.FindControl<Image>(UiId.ResultImageView).Width = this.FindControl<Image>(UiId.ImageView).Bounds.Width / 5.0;
                     bool IsSelected = false;
-                    for (int i = 0; i < this.FindControl<Canvas>("BGCanvasLayout").Children.Count; i++)
+                    for (int i = 0; i < this.FindControl<Canvas>(UiId.SmartModeCanvas).Children.Count; i++)
                     {
-                        if (this.FindControl<Canvas>("BGCanvasLayout").Children[i] is SmartModelControl && (this.FindControl<Canvas>("BGCanvasLayout").Children[i] as SmartModelControl).ImageIsVisible)
+                        if (this.FindControl<Canvas>(UiId.SmartModeCanvas).Children[i] is SmartModelControl && (this.FindControl<Canvas>(UiId.SmartModeCanvas).Children[i] as SmartModelControl).ImageIsVisible)
                         {
                             IsSelected = true;
                             break;
                         }
                     }
-                    this.FindControl<Image>("mask_img").IsVisible = IsSelected;
+                    this.FindControl<Image>(UiId.ResultImageView).IsVisible = IsSelected;
                 }
                 else
                 {
-                    this.FindControl<Image>("mask_img").IsVisible = false;
+                    this.FindControl<Image>(UiId.ResultImageView).IsVisible = false;
                 }
 
                 return;
@@ -167,7 +167,7 @@ namespace pelneza.Views
         /// </summary>
         private void OnCanvasPointerPressed2(object sender, PointerPressedEventArgs e)
         {
-            var chs = this.FindControl<Canvas>("BGCanvasLayout").Children;
+            var chs = this.FindControl<Canvas>(UiId.SmartModeCanvas).Children;
 
             for (int i = 1; i < chs.Count; i++)
             {
@@ -197,24 +197,24 @@ namespace pelneza.Views
                 // With an OutTradeNo or any model mark present, the mask preview is always hidden
                 // regardless of selection.
                 if (!string.IsNullOrEmpty(this.editState.OutTradeNo) ||
-                    this.FindControl<Canvas>("ModelCanvasLayout").Children.Count > 0)
+                    this.FindControl<Canvas>(UiId.MaskCanvas).Children.Count > 0)
                 {
-                    this.FindControl<Image>("mask_img").IsVisible = false;
+                    this.FindControl<Image>(UiId.ResultImageView).IsVisible = false;
                     return;
                 }
                 var ishstartSele = false;
 
-                for (int i = 0; i < this.FindControl<Canvas>("BGCanvasLayout").Children.Count; i++)
+                for (int i = 0; i < this.FindControl<Canvas>(UiId.SmartModeCanvas).Children.Count; i++)
                 {
-                    if (this.FindControl<Canvas>("BGCanvasLayout").Children[i] is SmartModelControl &&
-                        (this.FindControl<Canvas>("BGCanvasLayout").Children[i] as SmartModelControl).ImageIsVisible)
+                    if (this.FindControl<Canvas>(UiId.SmartModeCanvas).Children[i] is SmartModelControl &&
+                        (this.FindControl<Canvas>(UiId.SmartModeCanvas).Children[i] as SmartModelControl).ImageIsVisible)
                     {
                         ishstartSele = true;
                         break;
                     }
                 }
 
-                this.FindControl<Image>("mask_img").IsVisible = ishstartSele;
+                this.FindControl<Image>(UiId.ResultImageView).IsVisible = ishstartSele;
             }
             else if (r.ActionType == 1)
             {
@@ -222,7 +222,7 @@ namespace pelneza.Views
                 this.activeSmartModel.EditBorderIsVisible = true;
                 // Only the active mark keeps its edit border; all other smart marks have theirs
                 // cleared so at most one shows at a time.
-                foreach (var ctr in this.FindControl<Canvas>("BGCanvasLayout").Children)
+                foreach (var ctr in this.FindControl<Canvas>(UiId.SmartModeCanvas).Children)
                 {
                     if (ctr != this.activeSmartModel)
                     {
@@ -249,7 +249,7 @@ namespace pelneza.Views
             var loader = new ModelMarkLoader();
             loader.Host = this;
             loader.resumeState = e;
-            return Dispatcher.UIThread.InvokeAsync(new Func<Task>(loader.LoadMarksAsync), DispatcherPriority.Normal);
+            return Dispatcher.UIThread.InvokeAsync(new Func<Task>(loader.LoadAsync), DispatcherPriority.Normal);
         }
 
         private Task ResetAsync()
@@ -264,7 +264,7 @@ namespace pelneza.Views
             context.Index = e;
             // The index is captured in a context object so the Action run on the UI thread carries
             // it without a closure.
-            return Dispatcher.UIThread.InvokeAsync(new Action(context.ShowTip), DispatcherPriority.Normal);
+            return Dispatcher.UIThread.InvokeAsync(new Action(context.ApplySmartMark), DispatcherPriority.Normal).GetTask();
         }
 
         private Task<List<SmartMarkParmainfo>> LoadSmartMarkParamsAsync(string e)

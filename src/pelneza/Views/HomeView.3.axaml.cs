@@ -78,7 +78,7 @@ namespace pelneza.Views
             {
                 if (editState.GetSmartMarkResInfos().Count > 0)
                 {
-                    var canvas = this.Get<Canvas>("ImageCanvas");
+                    var canvas = this.Get<Canvas>(UiId.SmartModeCanvas);
                     // More than one child means the marks were already placed on an earlier call.
                     // Returning here keeps them from being added twice.
                     if (canvas.Children.Count > 1)
@@ -88,7 +88,7 @@ namespace pelneza.Views
                     }
                     // Scale from original pixels to displayed size. For example, an image 1000 px
                     // wide shown at 500 gives 0.5, so a mark at (200,100) is placed at (100,50).
-                    var panw = this.Get<Image>("imgMarkArea").Bounds.Width / editState.OrgImage.PixelSize.Width;
+                    var panw = this.Get<Image>(UiId.ImageView).Bounds.Width / editState.OrgImage.PixelSize.Width;
                     foreach (var item in editState.GetSmartMarkResInfos())
                     {
                         var smartControl = new SmartModelControl(panw)
@@ -180,20 +180,20 @@ namespace pelneza.Views
             // One undo step records the deletion of every mark control, together with the result
             // and order state it replaces.
             var undlist = new List<RecoverModelBase>();
-            foreach (var markControls in this.Get<Canvas>("RecCanvas").Children)
+            foreach (var markControls in this.Get<Canvas>("#009330").Children)
             {
                 undlist.Add(new RecoverModelBase(markControls, 
                     RecoverType.Delete,
                     new RecoverCreatOrDelete(
-                        this.Get<Canvas>("RecCanvas"),
+                        this.Get<Canvas>("#009330"),
                         markControls.Bounds.TopLeft)));
             }
-            foreach (var markControls in this.Get<Canvas>("OtherMarkCanvas").Children)
+            foreach (var markControls in this.Get<Canvas>("#009354").Children)
             {
                 undlist.Add(new RecoverModelBase(markControls,
                     RecoverType.Delete,
                     new RecoverCreatOrDelete(
-                        this.Get<Canvas>("OtherMarkCanvas"),
+                        this.Get<Canvas>("#009354"),
                         markControls.Bounds.TopLeft)));
             }
             undlist.Add(new RecoverModelBase(editState,
@@ -221,8 +221,8 @@ namespace pelneza.Views
             await editState.SmearMarkAsync(ImagePath1, new List<RecMark>(editState.RecMarkCollection));
             // The mark controls are cleared only after the smear call returns, since it is given a
             // copy of the rectangle marks taken beforehand.
-            this.Get<Canvas>("RecCanvas").Children.Clear();
-            this.Get<Canvas>("OtherMarkCanvas").Children.Clear();
+            this.Get<Canvas>("#009330").Children.Clear();
+            this.Get<Canvas>("#009354").Children.Clear();
         }
     }
 }

@@ -54,14 +54,14 @@ namespace pelneza.Views
                         // to be attached to the new instance.
                         this.undoStack = new StackNotifyCollection<List<RecoverModelBase>>();
                         this.undoStack.PropertyChanged += new PropertyChangedEventHandler(this.OnUndoStackChanged);
-                        ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9330))).Children).Clear();
-                        ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9354))).Children).Clear();
-                        ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children).Clear();
+                        ((Panel)this.Get<Canvas>(StringTable.Lookup(9330))).Children.Clear();
+                        ((Panel)this.Get<Canvas>(StringTable.Lookup(9354))).Children.Clear();
+                        ((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children.Clear();
                         // The first child of this canvas is kept and only the ones after it are
                         // removed. The checks further down treat a count above 1 as there being
                         // added marks.
-                        if (((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children).Count > 1)
-                            ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children).RemoveRange(1, ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children).Count - 1);
+                        if (((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count > 1)
+                            ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.RemoveRange(1, ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count - 1);
                         ((InputElement)this.Get<Button>(StringTable.Lookup(9048))).IsEnabled = false;
                         // Count >= 0 is true whenever the collection is not null, so this only
                         // guards against null lists before the index is reset.
@@ -124,7 +124,7 @@ namespace pelneza.Views
                 case 5:
                     await this.ResetAsync();
                     List<RecoverModelBase> recoverModelBaseList = new List<RecoverModelBase>();
-                    foreach (IControl id in (AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children)
+                    foreach (Control id in ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children)
                     {
                         if (id is SmartModelControl)
                             recoverModelBaseList.Add(new RecoverModelBase(id, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>(StringTable.Lookup(9148)), new Point(0.0, 0.0))));
@@ -136,22 +136,22 @@ namespace pelneza.Views
             }
             // The compare button is enabled when there is a trade number, any child on the first
             // canvas, or any child past the first one on the mark canvas.
-            if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children).Count > 0 || ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children).Count > 1)
+            if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || ((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children.Count > 0 || ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count > 1)
                 this.editState.ContrastBTEnabled = true;
             else
                 this.editState.ContrastBTEnabled = false;
             // The preview thumbnail applies only when smart marks exist, the other canvas is empty
             // and there is no trade number. It is then sized to one fifth of the main image width,
             // for example 1000 gives 200.
-            if (((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children).Count <= 0 && string.IsNullOrEmpty(this.editState.OutTradeNo) && ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children).Count > 1)
+            if (((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children.Count <= 0 && string.IsNullOrEmpty(this.editState.OutTradeNo) && ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count > 1)
             {
                 ((Layoutable)this.Get<Image>(StringTable.Lookup(9182))).Width = ((Visual)this.Get<Image>(StringTable.Lookup(9224))).Bounds.Width / 5.0;
                 bool flag = false;
-                for (int index = 0; index < ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children).Count; ++index)
+                for (int index = 0; index < ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count; ++index)
                 {
                     // The thumbnail is shown only if at least one smart mark currently has its
                     // image visible.
-                    if (((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children)[index] is SmartModelControl && ((SmartModelControl) ((AvaloniaList<IControl>)((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children)[index]).ImageIsVisible)
+                    if (((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children[index] is SmartModelControl && ((SmartModelControl) ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children[index]).ImageIsVisible)
                     {
                         flag = true;
                         break;

@@ -77,7 +77,7 @@ namespace pelneza.Views
                         CurrentModelControl?.TextBlockToTextBox();
 
                     //将衣服和模特半身图合成一张
-                    ImageUtil.ChangeImgSize(savedImagePath, fourthText, (int)editState.SourceBitmap.PixelSize.Width, (int)editState.SourceBitmap.PixelSize.Height);
+                    ImageUtil.ChangeImgSize(savedImagePath, fourthText, (int)editState.OrgImage.PixelSize.Width, (int)editState.OrgImage.PixelSize.Height);
                     // The mark parameters and the resized render are combined into the first temp
                     // file, which is the input to the processing calls below.
                     await ImageUtil.DrawMarkAsync(markPath, fourthText, firstText);
@@ -87,21 +87,21 @@ namespace pelneza.Views
                     // model-and-cloth call and its matching code getter.
                     if (this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1 && this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count == 0)
                     {
-                        var t = editState.ChangeImgSmartMask(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
+                        var t = editState.ProcessSmartMarkAsync(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
                         // The change call can return null, so it is awaited only when a task
                         // exists. GetModelCode then runs after processing has finished.
                         if (t != null)
                             await t;
 
-                        ModelCode = editState.GetModelCode();
+                        ModelCode = editState.GetModelRemoveUrl();
                     }
                     else
                     {
-                        var t = editState.ChangeImgSmartMaskWithModelCloth(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
+                        var t = editState.ProcessRemoveMarkAsync(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
                         if (t != null)
                             await t;
 
-                        ModelCode = editState.GetModelClothCode();
+                        ModelCode = editState.GetImageRemoveUrl();
                     }
 
                     // Temp files whose path contains the lookup text are deleted after both

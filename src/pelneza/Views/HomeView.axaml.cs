@@ -10,6 +10,7 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
+using Avalonia.Platform.Storage;
 using Avalonia.ReactiveUI;
 using Avalonia.VisualTree;
 using pelneza.Models;
@@ -192,12 +193,10 @@ namespace pelneza.Views
         {
             this.Get<Border>(UiId.LcaolImageLoadBorder).IsVisible = false;
             this.Get<Rectangle>(UiId.RetangleOutDrawLine).IsVisible = true;
-            // The platforms hand back the dropped file list as different types, a List<string> on
-            // Windows and a string array elsewhere; only the first file is taken.
-            dynamic? filename = App.PlatformStatus == Platform.Win
-                ? (e.Data.Get(DataFormats.FileNames) as List<string>)[0].ToString()
-                : ((string[])e.Data.Get(DataFormats.FileNames)).GetValue(0)!.ToString();
-            if (filename is null)
+            // Avalonia 11 hands the dropped files over as storage items on every platform; only the
+            // first file is taken, and a file of another type is refused.
+            dynamic? filename = e.Data.GetFiles()?.FirstOrDefault()?.TryGetLocalPath();
+            if (filename is null || GetDropEffect(e) == DragDropEffects.None)
             {
                 return;
             }
@@ -208,15 +207,12 @@ namespace pelneza.Views
 
         private DragDropEffects GetDropEffect(DragEventArgs e)
         {
-            if (e.Data.Contains(DataFormats.FileNames))
+            if (e.Data.Contains(DataFormats.Files))
             {
-                var input = e.Data.Get(DataFormats.FileNames);
-                string filename = App.PlatformStatus == Platform.Win
-                    ? (e.Data.Get(DataFormats.FileNames) as List<string>)[0].ToString()
-                    : ((string[])e.Data.Get(DataFormats.FileNames)).GetValue(0)!.ToString();
+                string filename = e.Data.GetFiles()?.FirstOrDefault()?.TryGetLocalPath();
                 // The extension is lower-cased before the lookup, so ".JPG" and ".jpg" match the
                 // same entry.
-                var extension = Path.GetExtension(filename).ToLower();
+                var extension = System.IO.Path.GetExtension(filename)?.ToLower();
                 if (PermanentData.SupportedFileExtensionsaddPoint.Contains(extension))
                 {
                     return DragDropEffects.Copy;

@@ -64,7 +64,7 @@ namespace pelneza.Views
                     List<ModelMark> modelMarks = new List<ModelMark>();
                     // The scale factors are displayed size over pixel size, the same ratio used
                     // when rendering.
-                    modelMarks.Add(new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(compvisible.Bounds.Width / 3, compvisible.Bounds.Height / 3), new Point(0, 0), true, new SelfImageMarkPart(path, imgae1Size.Width / this.Host.editState.CurrentImage.PixelSize.Width, imgae1Size.Height / this.Host.editState.CurrentImage.PixelSize.Height)));
+                    modelMarks.Add(new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(compvisible.Bounds.Width / 3, compvisible.Bounds.Height / 3), new Point(0, 0), true, new SelfImageMarkPart(path, imgae1Size.Width / this.Host.editState.OrgImage.PixelSize.Width, imgae1Size.Height / this.Host.editState.OrgImage.PixelSize.Height)));
                     template.ModelMarK = new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(compvisible.Bounds.Width / 3, compvisible.Bounds.Height / 3), new Point(-1, -1), false, parmainfo, modelMarks);
                 }
                 else
@@ -136,7 +136,7 @@ namespace pelneza.Views
                 var compvisible = this.View.Get<Canvas>(StringResources.StringTable.Lookup(9148));
                 // The output uses the current image's pixel size, not the on-screen size, so the
                 // render is at full resolution.
-                var _Bitmap = new System.Drawing.Bitmap(this.View.editState.CurrentImage.PixelSize.Width, this.View.editState.CurrentImage.PixelSize.Height);
+                var _Bitmap = new System.Drawing.Bitmap(this.View.editState.OrgImage.PixelSize.Width, this.View.editState.OrgImage.PixelSize.Height);
                 using (System.Drawing.Bitmap bitmapTemp = new System.Drawing.Bitmap(this.View.editState.OrgImagePath))
                 {
                     // The DPI is copied only when both values are non-zero, so the new bitmap's
@@ -202,7 +202,7 @@ namespace pelneza.Views
 	// The ratio of displayed width to pixel width maps control sizes and offsets from screen units
 	// to image pixels. For example, an image shown 500 wide with 2000 pixels gives 0.25, so a
 	// 100-wide control is drawn 400 pixels wide.
-	var _rate = _imagesize.Width / this.View.editState.CurrentImage.PixelSize.Width;
+	var _rate = _imagesize.Width / this.View.editState.OrgImage.PixelSize.Width;
                         var _bytelist = await new System.Net.WebClient().DownloadDataTaskAsync(url);
                         var _rotateBitmap = await ImageUtil.ChangedSizeBtAsync(new System.Drawing.Bitmap(new MemoryStream(_bytelist)), (int)(_parma.Item1 / (_rate)), (int)(_parma.Item2 / (_rate)), true);
                         var _rotateLeftPoint = new System.Drawing.Point((int)(_parma.Item3 / (_rate)), (int)(_parma.Item4 / (_rate)));
@@ -232,9 +232,9 @@ namespace pelneza.Views
                         // The badge is scaled to one fifth of the image width with its aspect
                         // ratio kept. Multiplying before dividing limits integer truncation: a
                         // 2000-wide image and a 300x100 badge give 400x133.
-                        var _rotateBitmap = await ImageUtil.ChangedSizeBtAsync(PermanentData.SmartMarkBT, this.View.editState.CurrentImage.PixelSize.Width / 5, this.View.editState.CurrentImage.PixelSize.Width * PermanentData.SmartMarkBT.Height / PermanentData.SmartMarkBT.Width / 5, true);
+                        var _rotateBitmap = await ImageUtil.ChangedSizeBtAsync(PermanentData.SmartMarkBT, this.View.editState.OrgImage.PixelSize.Width / 5, this.View.editState.OrgImage.PixelSize.Width * PermanentData.SmartMarkBT.Height / PermanentData.SmartMarkBT.Width / 5, true);
                         // This places the badge in the bottom-right corner with a 10-pixel margin.
-                        var point = new System.Drawing.Point(this.View.editState.CurrentImage.PixelSize.Width - _rotateBitmap.Width - 10, this.View.editState.CurrentImage.PixelSize.Height - _rotateBitmap.Height - 10);
+                        var point = new System.Drawing.Point(this.View.editState.OrgImage.PixelSize.Width - _rotateBitmap.Width - 10, this.View.editState.OrgImage.PixelSize.Height - _rotateBitmap.Height - 10);
                         g.DrawImage(_rotateBitmap, point.X, point.Y, _rotateBitmap.Width, _rotateBitmap.Height);
                         _rotateBitmap.Dispose();
 

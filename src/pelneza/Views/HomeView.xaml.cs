@@ -35,7 +35,7 @@ namespace pelneza.Views
                 List<RecoverModelBase> list = new List<RecoverModelBase>();
                 if (editState.EditType == 0)
                 {
-                    list.Add(new RecoverModelBase(this.Get<RadioButton>("removeWaterMarkSec"), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
+                    list.Add(new RecoverModelBase(this.Get<RadioButton>("#009492"), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
                     list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.EditType), 0)));
                 }
                 else if (editState.EditType == 2)
@@ -48,7 +48,7 @@ namespace pelneza.Views
             editState.EditType = 1;
             // ImageMaskCanvas is compared with 1, not 0, so it is treated as having one child that
             // is not a result.
-            if (!string.IsNullOrEmpty(editState.OutTradeNo) || (this.Get<Canvas>("MaskCanvas")).Children.Count > 0 || (this.Get<Canvas>("ImageMaskCanvas")).Children.Count > 1)
+            if (!string.IsNullOrEmpty(editState.OutTradeNo) || (this.Get<Canvas>(UiId.MaskCanvas)).Children.Count > 0 || (this.Get<Canvas>(UiId.SmartModeCanvas)).Children.Count > 1)
             {
                 editState.ContrastBTEnabled = true;
             }
@@ -58,23 +58,23 @@ namespace pelneza.Views
             }
             // The small comparison image is shown only when no order or mask exists and a smart
             // model control has its image visible; its width is one fifth of the edited image.
-            if ((this.Get<Canvas>("MaskCanvas")).Children.Count <= 0 && string.IsNullOrEmpty(editState.OutTradeNo) && (this.Get<Canvas>("ImageMaskCanvas")).Children.Count > 1)
+            if ((this.Get<Canvas>(UiId.MaskCanvas)).Children.Count <= 0 && string.IsNullOrEmpty(editState.OutTradeNo) && (this.Get<Canvas>(UiId.SmartModeCanvas)).Children.Count > 1)
             {
-                this.Get<Image>("ImageContrast").Width = (this.Get<Image>("editImage")).Bounds.Width / 5;
+                this.Get<Image>(UiId.ResultImageView).Width = (this.Get<Image>(UiId.ImageView)).Bounds.Width / 5;
                 bool visible = false;
-                for (int i = 0; i < (this.Get<Canvas>("ImageMaskCanvas")).Children.Count; i++)
+                for (int i = 0; i < (this.Get<Canvas>(UiId.SmartModeCanvas)).Children.Count; i++)
                 {
-                    if ((this.Get<Canvas>("ImageMaskCanvas")).Children[i] is SmartModelControl && ((SmartModelControl)(this.Get<Canvas>("ImageMaskCanvas")).Children[i]).ImageIsVisible)
+                    if ((this.Get<Canvas>(UiId.SmartModeCanvas)).Children[i] is SmartModelControl && ((SmartModelControl)(this.Get<Canvas>(UiId.SmartModeCanvas)).Children[i]).ImageIsVisible)
                     {
                         visible = true;
                         break;
                     }
                 }
-                this.Get<Image>("ImageContrast").IsVisible = visible;
+                this.Get<Image>(UiId.ResultImageView).IsVisible = visible;
             }
             else
             {
-                (this.Get<Image>("ImageContrast")).IsVisible = false;
+                (this.Get<Image>(UiId.ResultImageView)).IsVisible = false;
             }
 
             if (activeSmartModel != null)
@@ -105,7 +105,7 @@ namespace pelneza.Views
 
         private void OnCanvasPointerPressed(object? sender, PointerPressedEventArgs e)
         {
-            if (this.Get<CheckBox>("DrawsMaskRec").IsChecked == false)
+            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
             {
                 return;
             }
@@ -131,7 +131,7 @@ namespace pelneza.Views
         }
         private void OnCanvasPointerReleased(object? sender, PointerReleasedEventArgs e)
         {
-            if (this.Get<CheckBox>("DrawsMaskRec").IsChecked == false)
+            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
             {
                 return;
             }
@@ -141,12 +141,12 @@ namespace pelneza.Views
             // mask.
             if (drawingRectangle != default(Rectangle) && drawingRectangle.Width > 5 && drawingRectangle.Height > 5)
             {
-                Canvas canvas = this.Get<Canvas>("MaskCanvas");
+                Canvas canvas = this.Get<Canvas>("#009330");
                 MaskRecangleControl maskRec = new MaskRecangleControl();
                 // The two trailing factors are image pixels per displayed unit on each axis, e.g.
                 // a 2000-pixel-wide image shown 500 units wide gives 4, so the mark can be mapped
                 // from screen space back to image pixels.
-                maskRec.RecMarkInfo = new RecMark(drawingRectangle.Bounds.TopLeft, drawingRectangle.Bounds.Size, 0, editState.OrgImage.PixelSize.Width / this.Get<Image>("editImage").Bounds.Width, editState.OrgImage.PixelSize.Height / this.Get<Image>("editImage").Bounds.Height);
+                maskRec.RecMarkInfo = new RecMark(drawingRectangle.Bounds.TopLeft, drawingRectangle.Bounds.Size, 0, editState.OrgImage.PixelSize.Width / this.Get<Image>(UiId.ImageView).Bounds.Width, editState.OrgImage.PixelSize.Height / this.Get<Image>(UiId.ImageView).Bounds.Height);
                 maskRec.MaskRecangleEvent = OnMaskRectMoved;
                 canvas.Children.Add(maskRec);
                 activeMaskControl = maskRec;
@@ -161,10 +161,8 @@ namespace pelneza.Views
                 editState.RecMarkCollection.Add(maskRec.RecMarkInfo);
             }
             //进行撤销记录数据的修改
-            if (activeMaskControl != null)
+            if (activeMaskControl != null && undoStack.Count > 0)
             {
-                // This assumes the stack is not empty whenever a mask control is active; Peek on
-                // an empty stack throws.
                 List<RecoverModelBase> list = undoStack.Peek();
                 RecoverModelBase item = null;
                 foreach (RecoverModelBase each in list)
@@ -199,7 +197,7 @@ namespace pelneza.Views
 
         private void OnCanvasPointerCancelled(object? sender, PointerEventArgs e)
         {
-            if (this.Get<CheckBox>("DrawsMaskRec").IsChecked == false)
+            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
             {
                 return;
             }
@@ -226,7 +224,7 @@ namespace pelneza.Views
 
         private void OnCanvasPointerMoved(object? sender, PointerEventArgs e)
         {
-            if (this.Get<CheckBox>("DrawsMaskRec").IsChecked == false)
+            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
             {
                 return;
             }
@@ -347,7 +345,7 @@ namespace pelneza.Views
 
         private void OnMaskRectMoved(object? e, MaskRecangleControl.SignMaskRecMoveREsultArgs m)
         {
-            if (this.Get<CheckBox>("DrawsMaskRec").IsChecked == false)
+            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
             {
                 return;
             }
@@ -361,11 +359,11 @@ namespace pelneza.Views
             if (m.ActionType == 0)
             {
                 List<RecoverModelBase> list = new List<RecoverModelBase>();
-                list.Add(new RecoverModelBase(activeMaskControl, RecoverType.Delete, new RecoverCreatOrDelete(this.Get<Canvas>("MaskCanvas"), activeMaskControl.Bounds.TopLeft)));
+                list.Add(new RecoverModelBase(activeMaskControl, RecoverType.Delete, new RecoverCreatOrDelete(this.Get<Canvas>("#009330"), activeMaskControl.Bounds.TopLeft)));
                 list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.RecMarkCollection), new ObservableCollection<RecMark>(editState.RecMarkCollection))));
                 undoStack.Push(list);
                 editState.RecMarkCollection.Remove(activeMaskControl.RecMarkInfo);
-                this.Get<Canvas>("MaskCanvas").Children.Remove(activeMaskControl);
+                this.Get<Canvas>("#009330").Children.Remove(activeMaskControl);
                 activeMaskControl = default;
                 return;
             }
@@ -397,15 +395,20 @@ namespace pelneza.Views
 
         private void OnPathPointerReleased(object? sender, PointerReleasedEventArgs e)
         {
+            // Only a release that ends a stroke started on this canvas records anything.
+            if (activePathControl == null)
+            {
+                return;
+            }
             List<RecoverModelBase> list = new List<RecoverModelBase>();
             // The creation and the collection copy taken before the Add are pushed together so
             // that one undo removes the stroke and restores the list.
-            list.Add(new RecoverModelBase(activePathControl, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>("AutoMarkerCanvas"), new Point(0, 0))));
+            list.Add(new RecoverModelBase(activePathControl, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>("#009354"), new Point(0, 0))));
             list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.PathMarkCollection), new ObservableCollection<PathMark>(editState.PathMarkCollection))));
             undoStack.Push(list);
             editState.PathMarkCollection.Add(activePathControl.PathMarkInfo);
             // The release point becomes the start point of the next stroke.
-            pathStartPoint = e.GetPosition(this.Get<Canvas>("AutoMarkerCanvas"));
+            pathStartPoint = e.GetPosition(this.Get<Canvas>("#009354"));
             isDrawingPath = false;
             activePathControl = null;
         }

@@ -1,0 +1,160 @@
+using System;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using pelneza.Models;
+using pelneza.UserController;
+using PermanentData2;
+using RemoveMark;
+
+namespace pelneza.Views
+{
+    public partial class HomeView : UserControl
+    {
+        /// <summary>
+        /// The template control placed last on the template canvas; undo and the edit panel act on it.
+        /// </summary>
+        private ModelMarkControl CurrentModelControl { get; set; }
+
+        /// <summary>
+        /// Shows or hides the panel that edits the current template (next template, close).
+        /// </summary>
+        private bool EditModelOpen
+        {
+            get { return this.Get<Grid>("EditModelGrid").IsVisible; }
+            set { this.Get<Grid>("EditModelGrid").IsVisible = value; }
+        }
+
+        public HomeView()
+        {
+            LoadView();
+            editState = new RemoveMarkViewModel();
+            DataContext = editState;
+            editState.StatusChanged = new EventHandler<BaseEventArgs2>(OnWinCallbackAsync);
+            undoStack.PropertyChanged += OnUndoStackChanged;
+            drawTip = new DrawRecTipControl();
+            brushSize = (int)(this.Get<Slider>("templateSizeBar").Value * 8);
+
+            AddHandler(DragDrop.DragEnterEvent, HandleDragEnter);
+            AddHandler(DragDrop.DragOverEvent, HandleDragOver);
+            AddHandler(DragDrop.DragLeaveEvent, HandleDragLeave);
+            AddHandler(DragDrop.DropEvent, HandleFileDrop);
+            // These three take no event arguments, so they are wired here rather than in the view.
+            this.Get<RadioButton>(UiId.BodyRB).Click += (s, e) => SwitchToSmartMark();
+            this.Get<Button>("StartRemoveBT").Click += (s, e) => OnAttached();
+            this.Get<Button>("FinishBT").Click += (s, e) => ShowContrast();
+        }
+
+        /// <summary>
+        /// Status messages of the view model may come from any thread; each is handled on the UI thread.
+        /// </summary>
+        private void OnWinCallbackAsync(object sender, BaseEventArgs2 e)
+        {
+            InvokeOnUiThread(e);
+        }
+
+        /// <summary>
+        /// With stroke drawing on, a press starts a stroke: a PathMarkControl at the canvas origin
+        /// whose path begins at the press point.
+        /// </summary>
+        private void OnPathPointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            Canvas canvas = sender as Canvas;
+            if (this.Get<CheckBox>(UiId.BabyBT).IsChecked != true || canvas == null || editState.OrgImage == null)
+            {
+                return;
+            }
+            lastPoint = e.GetPosition(canvas);
+            // Scral is displayed size over pixel size, e.g. 500 shown for 2000 pixels gives 0.25.
+            var scral = this.Get<Image>(UiId.ImageView).Bounds.Width / editState.OrgImage.PixelSize.Width;
+            activePathControl = new PathMarkControl();
+            activePathControl.PathMarkInfo = new PathMark(lastPoint, FormattableString.Invariant($"M {lastPoint.X},{lastPoint.Y} L {lastPoint.X},{lastPoint.Y}"), brushSize, scral);
+            // The control shows the brush size; the mark keeps it in image pixels, as
+            // RenderSmearImageAsync reads it.
+            activePathControl.PathMarkInfo.StrokeWidth = brushSize / scral;
+            canvas.Children.Add(activePathControl);
+            isDrawingPath = true;
+        }
+
+        private void OnPathPointerMoved(object? sender, PointerEventArgs e)
+        {
+            if (!isDrawingPath || activePathControl == null)
+            {
+                return;
+            }
+            lastPoint = e.GetPosition(sender as Canvas);
+            activePathControl.Data += FormattableString.Invariant($" L {lastPoint.X},{lastPoint.Y}");
+        }
+
+        private sealed partial class ModelMarkLoader
+        {
+            internal HomeView Host;
+            // Index of the picked template; 0 with the "all" group is the default one.
+            internal int resumeState;
+        }
+
+        private sealed class PlaceholderAsyncHolder
+        {
+            public BaseEventArgs2 placeholderModel;
+            public HomeView ParentView;
+
+            internal Task LoadAsync()
+            {
+                return ParentView.HandleParams(placeholderModel);
+            }
+        }
+
+        private sealed class MessageContext
+        {
+            public static readonly MessageContext Instance = new MessageContext();
+            public static Func<Task> TaskFactory;
+
+            internal Task RunNoOpAsync()
+            {
+                return Task.CompletedTask;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Names of the HomeView controls that the code finds under more than one name; each value is
+    /// the name the view gives the control (the hidden key's placeholder where it has one).
+    /// </summary>
+    public static class UiId
+    {
+        public const string MaskCanvas = "#009076";
+        public const string SmartModeCanvas = "#009148";
+        public const string ImageView = "#009224";
+        public const string ResultImageView = "#009182";
+        public const string SmartModelBT = "#009126";
+        public const string BabyBT = "#009106";
+        public const string BackUndoBT = "#009048";
+        public const string FaceRB = "#009400";
+        public const string BodyRB = "pathMarkSec";
+        public const string LcaolImageLoadBorder = "LcaolImageLoadBorder";
+        public const string RetangleOutDrawLine = "RetangleOutDrawLine";
+        public const string MaskCanvasContainGrid = "MaskCanvasContainGrid";
+    }
+
+    /// <summary>
+    /// The edit modes as RemoveMarkViewModel.EditType holds them: none (remove watermark),
+    /// templates, smart marks.
+    /// </summary>
+    public static class Position
+    {
+        public const int None = 0;
+        public const int Face = 1;
+        public const int Body = 2;
+    }
+
+    /// <summary>
+    /// Status codes of HomeWinCallbackArgs that HomeView raises to the main window.
+    /// </summary>
+    public static class HomeWinCallbackType
+    {
+        // The finished picture: parmers is (original path, result URL or order number, group
+        // name), or null when composing it failed.
+        public const int ToContrastWin = 0;
+    }
+}
