@@ -3,5 +3,4 @@ namespace pelneza.WindowS { class _T1 {} }
 namespace pelneza.Net_Modle { class _T2 {} }
 namespace pelneza.CommonClass { class _T3 {} }
 namespace pelneza { public class TransferFileInfo {} }
-namespace pelneza.UserController { public class ModelMarkControl : Avalonia.Controls.UserControl {} }
 namespace pelneza.Views { public class MainWindow : Avalonia.Controls.Window {} }

@@ -168,7 +168,7 @@ namespace pelneza
         /// </summary>
         /// <param name="bitmap">bitmap based on which to create graphics object</param>
         /// <returns>Higher quality graphics object</returns>
-        public static System.Drawing.Graphics GetHQGraphicsFromImage(this System.Drawing.Image bitmap)
+        public static System.Drawing.Graphics GetHQGraphicsFromImage(System.Drawing.Image bitmap)
         {
             // create a new 'higher' quality version of the image (a new graphics object)
             Graphics g = Graphics.FromImage(bitmap);
