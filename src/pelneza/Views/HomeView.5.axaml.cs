@@ -23,7 +23,9 @@ namespace pelneza.Views
             string ModelCode = "";
             if (!string.IsNullOrEmpty(editState.OutTradeNo))
             {
-                ModelCode = editState.OutTradeNo;
+                // The main window saves the picture from this address, so the removal result's
+                // URL is passed rather than its order number.
+                ModelCode = editState.ResultRemoveMarkUrl;
             }
             activeSmartModel = null;
             string firstText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15888));
@@ -31,8 +33,8 @@ namespace pelneza.Views
             string savedImagePath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15944));
             string fourthText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15980));
             // The merge runs only when the 9076 canvas has any child or the 9148 canvas has more
-            // than one. Otherwise the contrast view opens directly, and ModelCode stays the trade
-            // number or empty.
+            // than one. Otherwise the contrast view opens directly, and ModelCode stays the removal
+            // result's URL or empty.
             if (this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count > 0 || this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)
             {
                 try
