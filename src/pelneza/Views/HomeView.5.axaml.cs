@@ -23,7 +23,9 @@ namespace pelneza.Views
             string ModelCode = "";
             if (!string.IsNullOrEmpty(editState.OutTradeNo))
             {
-                ModelCode = editState.OutTradeNo;
+                // The main window saves the picture from this address, so the removal result's
+                // URL is passed rather than its order number.
+                ModelCode = editState.ResultRemoveMarkUrl;
             }
             activeSmartModel = null;
             string firstText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15888));
@@ -31,8 +33,8 @@ namespace pelneza.Views
             string savedImagePath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15944));
             string fourthText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15980));
             // The merge runs only when the 9076 canvas has any child or the 9148 canvas has more
-            // than one. Otherwise the contrast view opens directly, and ModelCode stays the trade
-            // number or empty.
+            // than one. Otherwise the contrast view opens directly, and ModelCode stays the removal
+            // result's URL or empty.
             if (this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count > 0 || this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)
             {
                 try
@@ -77,7 +79,7 @@ namespace pelneza.Views
                         CurrentModelControl?.TextBlockToTextBox();
 
                     //将衣服和模特半身图合成一张
-                    ImageUtil.ChangeImgSize(savedImagePath, fourthText, (int)editState.SourceBitmap.PixelSize.Width, (int)editState.SourceBitmap.PixelSize.Height);
+                    ImageUtil.ChangeImgSize(savedImagePath, fourthText, (int)editState.OrgImage.PixelSize.Width, (int)editState.OrgImage.PixelSize.Height);
                     // The mark parameters and the resized render are combined into the first temp
                     // file, which is the input to the processing calls below.
                     await ImageUtil.DrawMarkAsync(markPath, fourthText, firstText);
@@ -87,21 +89,21 @@ namespace pelneza.Views
                     // model-and-cloth call and its matching code getter.
                     if (this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1 && this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count == 0)
                     {
-                        var t = editState.ChangeImgSmartMask(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
+                        var t = editState.ProcessSmartMarkAsync(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
                         // The change call can return null, so it is awaited only when a task
                         // exists. GetModelCode then runs after processing has finished.
                         if (t != null)
                             await t;
 
-                        ModelCode = editState.GetModelCode();
+                        ModelCode = editState.GetModelRemoveUrl();
                     }
                     else
                     {
-                        var t = editState.ChangeImgSmartMaskWithModelCloth(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
+                        var t = editState.ProcessRemoveMarkAsync(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
                         if (t != null)
                             await t;
 
-                        ModelCode = editState.GetModelClothCode();
+                        ModelCode = editState.GetImageRemoveUrl();
                     }
 
                     // Temp files whose path contains the lookup text are deleted after both
