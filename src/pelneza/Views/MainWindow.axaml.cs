@@ -11,7 +11,7 @@ using pelneza.ViewModels;
 namespace pelneza.Views
 {
     /// <summary>
-    /// 主窗口: HomeView under the account buttons, the redeem and order overlays, the masks and
+    /// The main window: HomeView under the account buttons, the redeem and order overlays, the masks and
     /// the loading overlay.
     /// </summary>
     public class MainWindow : Window
