@@ -11,8 +11,8 @@ using pelneza.ViewModels;
 namespace pelneza.Views
 {
     /// <summary>
-    /// The main window: HomeView under the account buttons, the redeem and order overlays, the masks and
-    /// the loading overlay.
+    /// The main window: HomeView under the account buttons, the redeem and order overlays, the
+    /// masks and the loading overlay.
     /// </summary>
     public class MainWindow : Window
     {
