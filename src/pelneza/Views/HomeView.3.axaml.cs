@@ -154,6 +154,8 @@ namespace pelneza.Views
                         };
                         canvas.Children.Add(path);
                     }
+                    // The new paths are laid out before the render, or they are drawn at no size.
+                    canvas.UpdateLayout();
                     
                     // This renders at the on-screen size. The next step resizes the result to the
                     // original pixel size, so the removal step gets a mask that lines up with the

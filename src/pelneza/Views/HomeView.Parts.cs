@@ -33,7 +33,8 @@ namespace pelneza.Views
             DataContext = editState;
             editState.StatusChanged = new EventHandler<BaseEventArgs2>(OnWinCallbackAsync);
             undoStack.PropertyChanged += OnUndoStackChanged;
-            drawTip = new DrawRecTipControl();
+            // The tip follows the pointer, so it must not take the press that starts a rectangle.
+            drawTip = new DrawRecTipControl() { IsHitTestVisible = false };
             brushSize = (int)(this.Get<Slider>("templateSizeBar").Value * 8);
 
             AddHandler(DragDrop.DragEnterEvent, HandleDragEnter);

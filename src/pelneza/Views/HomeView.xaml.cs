@@ -119,7 +119,7 @@ namespace pelneza.Views
             if (isDrawing == false)
             {
                 isCreatingRect = true;
-                drawingRectangle = new Rectangle() { StrokeThickness = 3, Stroke = Brush.Parse("#FFCB2334"), Fill = Brush.Parse("#19CB2334") };
+                drawingRectangle = new Rectangle() { IsHitTestVisible = false, StrokeThickness = 3, Stroke = Brush.Parse("#FFCB2334"), Fill = Brush.Parse("#19CB2334") };
                 canvas.Children.Add(drawingRectangle);
                 Canvas.SetLeft(drawingRectangle, drawStartPoint.X);
                 Canvas.SetTop(drawingRectangle, drawStartPoint.Y);
