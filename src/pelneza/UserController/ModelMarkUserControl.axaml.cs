@@ -6,7 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using Avalonia.Threading;
 using pelneza.Models;
 using System;
 using System.Collections.Generic;
@@ -178,7 +177,7 @@ namespace pelneza.UserController
         /// <summary>
         /// Shows the texts as text blocks, so a render of the canvas has no caret or selection.
         /// </summary>
-        public async Task TextboxToTextBlock()
+        public Task TextboxToTextBlock()
         {
             foreach (var part in parts)
             {
@@ -188,7 +187,9 @@ namespace pelneza.UserController
                     grid.Children[0].IsVisible = false;
                 }
             }
-            await Dispatcher.UIThread.InvokeAsync(UpdateLayout, DispatcherPriority.Render);
+            // Laid out now, so a render right after the call already shows the text blocks.
+            UpdateLayout();
+            return Task.CompletedTask;
         }
 
         public void TextBlockToTextBox()
@@ -213,7 +214,14 @@ namespace pelneza.UserController
                 var grid = new Grid();
                 grid.Children.Add(box);
                 grid.Children.Add(block);
-                box.TextChanged += (s, e) => { text.Text = box.Text; block.Text = box.Text; };
+                box.PropertyChanged += (s, e) =>
+                {
+                    if (e.Property == TextBox.TextProperty)
+                    {
+                        text.Text = box.Text;
+                        block.Text = box.Text;
+                    }
+                };
                 box.GotFocus += (s, e) => OnTextFocused(text, grid);
                 ApplyTextStyle(text, grid);
                 block.Text = text.Text;

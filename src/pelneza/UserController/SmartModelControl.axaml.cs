@@ -13,7 +13,6 @@ using pelneza.Models;
 using System.Drawing.Drawing2D;
 using System.Drawing;
 using Avalonia.Animation;
-using pelneza.WindowS;
 using Bitmap = Avalonia.Media.Imaging.Bitmap;
 using Image = Avalonia.Controls.Image;
 using Color = System.Drawing.Color;
