@@ -14,7 +14,6 @@ namespace Tests
         [AvaloniaFact]
         public async Task AppOpensMainWindowWithHomeViewAndLoadsTemplatesAndSmartMarks()
         {
-            Server.Start();
             var window = App.mainWindow;
             Assert.NotNull(window);
             Assert.IsType<MainWindowViewModel>(window.DataContext);

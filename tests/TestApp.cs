@@ -9,14 +9,19 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The program's own App, started headless with Skia drawing so that rendering to bitmaps works.
+    /// The program's own App, started headless with Skia drawing so that rendering to bitmaps works,
+    /// after the stand-in server, as a user starts the server before the program.
     /// </summary>
     public class TestApp
     {
-        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<pelneza.App>()
-            .UseSkia()
-            .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
-            .UseReactiveUI();
+        public static AppBuilder BuildAvaloniaApp()
+        {
+            Server.Start();
+            return AppBuilder.Configure<pelneza.App>()
+                .UseSkia()
+                .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+                .UseReactiveUI();
+        }
     }
 }
 
