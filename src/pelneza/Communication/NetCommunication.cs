@@ -17,8 +17,8 @@ namespace pelneza.Communication
 {
     /// <summary>
     /// 网络通信: the program's one client of its server (HTTP with JSON). The server's address is
-    /// "server" in settings.json beside the program. A failed request gives null (or false, or an
-    /// empty list where the caller checks that), never a made-up value.
+    /// "server" in settings.json beside the program. A failed request gives null (redeeming a code
+    /// throws its reason), never a made-up value.
     /// </summary>
     public class NetCommunication
     {
@@ -68,29 +68,34 @@ namespace pelneza.Communication
         {
             try
             {
-                var request = new HttpRequestMessage(method, new Uri(baseUri, path));
-                if (token != null)
-                {
-                    request.Headers.Add("token", token);
-                }
-                if (body != null)
-                {
-                    request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-                }
-                using (var response = await http.SendAsync(request))
-                {
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        DiaryLog.WriteRecord(path + ": " + (int)response.StatusCode, RecordType.Error);
-                        return null;
-                    }
-                    return JToken.Parse(await response.Content.ReadAsStringAsync());
-                }
+                return await RequestAsync(method, path, body);
             }
             catch (Exception ex)
             {
                 DiaryLog.WriteRecord(path + ": " + ex.Message, RecordType.Error);
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// Sends one request; the parsed JSON answer. Throws, with the HTTP layer's reason, when it
+        /// fails or is refused.
+        /// </summary>
+        private async Task<JToken> RequestAsync(HttpMethod method, string path, object body)
+        {
+            var request = new HttpRequestMessage(method, new Uri(baseUri, path));
+            if (token != null)
+            {
+                request.Headers.Add("token", token);
+            }
+            if (body != null)
+            {
+                request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            }
+            using (var response = await http.SendAsync(request))
+            {
+                response.EnsureSuccessStatusCode();
+                return JToken.Parse(await response.Content.ReadAsStringAsync());
             }
         }
 
@@ -174,12 +179,12 @@ namespace pelneza.Communication
         }
 
         /// <summary>
-        /// Empty when the code was exchanged, otherwise why not.
+        /// Empty when the code was exchanged, otherwise the server's reason. A failed request throws
+        /// (its caller takes empty as success and reports the exception).
         /// </summary>
         public async Task<string> ReceiveRedemptionCode(string code)
         {
-            var res = await SendAsync(HttpMethod.Post, "api/redeem", new { code });
-            return res == null ? "request failed" : (string)res["error"];
+            return (string)(await RequestAsync(HttpMethod.Post, "api/redeem", new { code }))["error"];
         }
         #endregion
 
