@@ -391,7 +391,8 @@ namespace pelneza
                 if (srcBmp.PixelFormat != destFormat)
                 {
                     // CMYK sources are converted by redrawing them instead of calling Clone.
-                    if ((int)srcBmp.PixelFormat == PixelFormat32bppCmyk)
+                    // So are non-indexed targets: libgdiplus's Clone keeps the source format.
+                    if ((int)srcBmp.PixelFormat == PixelFormat32bppCmyk || (destFormat & PixelFormat.Indexed) == 0)
                     {
                         destBmp = new Bitmap(srcBmp.Width, srcBmp.Height, destFormat);
                         using (Graphics graph = GetHQGraphicsFromImage(destBmp))
