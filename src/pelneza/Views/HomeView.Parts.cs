@@ -2,7 +2,10 @@ using System;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Media;
 using pelneza.Models;
 using pelneza.UserController;
 using PermanentData2;
@@ -86,6 +89,43 @@ namespace pelneza.Views
             }
             lastPoint = e.GetPosition(sender as Canvas);
             activePathControl.Data += FormattableString.Invariant($" L {lastPoint.X},{lastPoint.Y}");
+        }
+
+        /// <summary>
+        /// The text panel's colour, alignment, opacity and font go to the current template's
+        /// picked text; undo restores them through the ModelMarK copy pushed when the text was picked.
+        /// </summary>
+        private void OnTextColorSelected(object? sender, SelectionChangedEventArgs e)
+        {
+            if (CurrentModelControl != null && (sender as ListBox).SelectedItem is SolidColorBrush brush)
+            {
+                CurrentModelControl.TextForeground = brush;
+            }
+        }
+
+        private void OnTextAlignChecked(object? sender, RoutedEventArgs e)
+        {
+            if (CurrentModelControl != null)
+            {
+                CurrentModelControl.TextAlignment = (TextAlignment)(sender as RadioButton).Tag;
+            }
+        }
+
+        private void OnTextOpacityChanged(object? sender, RangeBaseValueChangedEventArgs e)
+        {
+            if (CurrentModelControl != null)
+            {
+                // The slider works in percent, e.g. 35 gives 0.35.
+                CurrentModelControl.ContentOpacity = e.NewValue / 100;
+            }
+        }
+
+        private void OnTextFontSelected(object? sender, SelectionChangedEventArgs e)
+        {
+            if (CurrentModelControl != null)
+            {
+                CurrentModelControl.TextFontName = (sender as FontComboBox).CurrentFontName;
+            }
         }
 
         private sealed partial class ModelMarkLoader
