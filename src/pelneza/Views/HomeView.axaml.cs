@@ -78,6 +78,11 @@ namespace pelneza.Views
             {
                 CurrentModelControl = null;
             }
+            else
+            {
+                // An undone delete or replacement puts a template back; it is the current one again.
+                CurrentModelControl = this.Get<Canvas>(UiId.MaskCanvas).Children[^1] as ModelMarkControl;
+            }
 
             this.Get<CheckBox>(UiId.BabyBT).IsChecked = false;
             this.Get<CheckBox>(UiId.SmartModelBT).IsChecked = false;
