@@ -711,10 +711,11 @@ namespace RemoveMark
 
         private async void OnTaskProgress(object o, ProgressEventArgs arges)
         {
-            // Tasks report from the thread pool; the bound properties are set on the UI thread.
+            // Tasks report from the thread pool; the bound properties are set on the UI thread,
+            // and the task waits for that, so its caller reads the URLs once it has finished.
             if (!Dispatcher.UIThread.CheckAccess())
             {
-                await Dispatcher.UIThread.InvokeAsync(() => OnTaskProgress(o, arges));
+                Dispatcher.UIThread.Invoke(() => OnTaskProgress(o, arges));
                 return;
             }
             // A task error ends the job just like a failure report: progress is pinned at 100,
