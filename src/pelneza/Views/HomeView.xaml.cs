@@ -197,7 +197,9 @@ namespace pelneza.Views
 
         private void OnCanvasPointerCancelled(object? sender, PointerEventArgs e)
         {
-            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
+            // While a drag holds the pointer, Avalonia 11 reports leaving the pressed part as an
+            // exit; only a pointer that is not dragging has really left the canvas.
+            if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false || e.Pointer.Captured != null)
             {
                 return;
             }
