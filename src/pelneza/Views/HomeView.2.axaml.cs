@@ -283,7 +283,7 @@ namespace pelneza.Views
         }
 
         /// <summary>
-        /// The first hover creates and attaches the GIF paused; later hovers reuse it, raising it
+        /// The first hover creates, attaches and plays the GIF; later hovers reuse it, raising it
         /// above siblings and resuming playback. Returning after the first GifImage keeps one per
         /// grid.
         /// </summary>
@@ -307,7 +307,7 @@ namespace pelneza.Views
             gif.Width = 386;
             gif.Height = 261;
             gif.Stretch = Stretch.Uniform;
-            gif.AutoStart = false;
+            gif.AutoStart = true;
             gif.SourceStream = PermanentData.assets.Open(new Uri(PermanentData.GifImg01), null);
             grid.Children.Add(gif);
         }
@@ -346,7 +346,7 @@ namespace pelneza.Views
             gif.Width = 386;
             gif.Height = 261;
             gif.Stretch = Stretch.Uniform;
-            gif.AutoStart = false;
+            gif.AutoStart = true;
             gif.SourceStream = PermanentData.assets.Open(new Uri(PermanentData.GifImg02), null);
             grid.Children.Add(gif);
         }
@@ -381,7 +381,7 @@ namespace pelneza.Views
             gif.Width = 386;
             gif.Height = 261;
             gif.Stretch = Stretch.Uniform;
-            gif.AutoStart = false;
+            gif.AutoStart = true;
             gif.SourceStream = PermanentData.assets.Open(new Uri(PermanentData.GifImg03), null);
             grid.Children.Add(gif);
         }
