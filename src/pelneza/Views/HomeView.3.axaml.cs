@@ -113,6 +113,13 @@ namespace pelneza.Views
                     App.mainWindow.AppLoadingWinIsVisiable = false;
                 }
             }
+            else
+            {
+                // A recognition that failed gives no list at all; it ends as a failed run too.
+                editState.CreatImgEnd = true;
+                editState.CurrentCreatResult = PermanentData.Creatfailed;
+                App.mainWindow.AppLoadingWinIsVisiable = false;
+            }
         }
 
         private async Task<string> RenderSmearImageAsync()
