@@ -6,7 +6,8 @@ using pelneza.ViewModels;
 namespace pelneza
 {
     /// <summary>
-    /// Finds the view for a view model by name: pelneza.ViewModels.XViewModel shows as pelneza.Views.XView.
+    /// Finds the view for a view model by name: pelneza.ViewModels.XViewModel shows as pelneza.Views.XView;
+    /// other data (models) is left to the controls' own templates.
     /// </summary>
     public class ViewLocator : IDataTemplate
     {
@@ -23,7 +24,7 @@ namespace pelneza
 
         public bool Match(object data)
         {
-            return data is ViewModelBase;
+            return data is ViewModelBase && data.GetType().Name.EndsWith("ViewModel");
         }
     }
 }

@@ -87,7 +87,7 @@ namespace pelneza
         /// 이 프로그램으로 지원하는 파일명.관련 이미지 확장자
         /// </summary>
         public static List<String> SupportedFileExtensions = new List<String>()
-        { "*.jpg", "*.jpeg", "*.bmp", "*.png"};
+        { "jpg", "jpeg", "bmp", "png"};
         /// <summary>
         /// 지원되는 파일 관련 이미지 확장명
         /// </summary>

@@ -21,7 +21,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Threading;
-using pelneza.CommonClass;
 using pelneza.ViewModels;
 using Newtonsoft.Json.Linq;
 using Aliyun.OSS;
