@@ -4,7 +4,7 @@
 // from the requests and that file; pictures are generated or blank placeholders.
 // Run: dotnet run --project stubs/server -- 5080. Routes under /test/ stand for what happens
 // outside the program (a phone scans the sign-in QR, an order is paid, a code is issued); the
-// program never calls them.
+// program never calls them. "newest" in place of a ticket or order means the one made last.
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
@@ -25,6 +25,7 @@ public static class Program
     static readonly Dictionary<string, Code> codes = new();          // redemption code -> plan
     static readonly List<Job> jobs = new();                          // finished pictures (order history)
     static readonly Dictionary<string, byte[]> storage = new();      // "bucket/key" -> file
+    static string newestTicket, newestOrder;                          // "newest" in the test routes
 
     record PayOrder(string ProductId, string Token) { public bool Paid; }
     record Code(string ProductId) { public bool Used; }
@@ -51,7 +52,7 @@ public static class Program
         app.MapGet("/api/login/qr", (HttpContext c) =>
         {
             var ticket = NewId();
-            lock (gate) tickets[ticket] = null;
+            lock (gate) tickets[newestTicket = ticket] = null;
             return Results.Json(new { Ticket = ticket, URL = Base(c) + "api/login/qr/" + ticket + ".png", ExpireSeconds = 300, ErrCode = 0 });
         });
         app.MapGet("/api/login/qr/{ticket}.png", (string ticket) => Png(Pattern("login:" + ticket, 200)));
@@ -67,6 +68,7 @@ public static class Program
         {
             lock (gate)
             {
+                if (ticket == "newest") ticket = newestTicket ?? "";
                 if (!tickets.TryGetValue(ticket, out var token)) return Results.NotFound();
                 if (token == null)
                 {
@@ -88,7 +90,7 @@ public static class Program
             var productId = (string)body["productId"];
             if (Plan(productId) == null) return Results.NotFound();
             var no = NewId();
-            lock (gate) payOrders[no] = new PayOrder(productId, Token(c));
+            lock (gate) payOrders[newestOrder = no] = new PayOrder(productId, Token(c));
             return Results.Json(new { outTradeNo = no });
         });
         app.MapGet("/api/pay/{channel}", (HttpContext c, string channel, string order, int size = 0) =>
@@ -106,6 +108,7 @@ public static class Program
         {
             lock (gate)
             {
+                if (order == "newest") order = newestOrder ?? "";
                 if (!payOrders.TryGetValue(order, out var o)) return Results.NotFound();
                 if (!o.Paid && o.Token != null && users.TryGetValue(o.Token, out var user)) Grant(user, o.ProductId);
                 o.Paid = true;

@@ -1,0 +1,299 @@
+using System;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Platform.Storage;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using Newtonsoft.Json.Linq;
+using OrderHistory;
+using pelneza;
+using pelneza.Communication;
+using pelneza.Models;
+using pelneza.ViewModels;
+using pelneza.Views;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Sign-in, VIP, redemption codes, order history and MessageBox, driven through MainWindow and its
+    /// view model as the program joins them.
+    /// </summary>
+    public class AccountTests
+    {
+        // The stand-in server's data: the user a scan signs in, the plans.
+        private static readonly JObject data = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+
+        private static MainWindowViewModel Vm
+        {
+            get
+            {
+                App.mainWindow.Show();
+                return (MainWindowViewModel)App.mainWindow.DataContext;
+            }
+        }
+
+        private static async Task<T> Dialog<T>() where T : Window
+        {
+            await Wait.Until(() => App.mainWindow.OwnedWindows.OfType<T>().Any());
+            return App.mainWindow.OwnedWindows.OfType<T>().First();
+        }
+
+        private static void Click(Control control)
+        {
+            var top = TopLevel.GetTopLevel(control);
+            Dispatcher.UIThread.RunJobs();
+            top.UpdateLayout();
+            var p = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), top).Value;
+            top.MouseDown(p, MouseButton.Left);
+            top.MouseUp(p, MouseButton.Left);
+        }
+
+        /// <summary>
+        /// Signs a new user in: the phone's scan of the ticket on screen is the server's test route.
+        /// </summary>
+        private static async Task<LogInWindow> SignIn()
+        {
+            var done = Vm.LogInBTClick();
+            var win = await Dialog<LogInWindow>();
+            await Wait.Until(() => ((LogInViewModel)win.DataContext).LogInQR != null);
+            await Server.PostAsync("test/scan/newest");
+            await Wait.Until(() => done.IsCompleted);
+            return win;
+        }
+
+        /// <summary>
+        /// Stands for the user's choice in the system's save dialog, which the headless platform lacks.
+        /// </summary>
+        public class SavePicker : DispatchProxy
+        {
+            public static string Chosen;
+
+            protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
+            {
+                "get_CanSave" => true,
+                "SaveFilePickerAsync" => Task.FromResult(Create<IStorageFile, SavePicker>()),
+                "get_Path" => new Uri(Chosen),
+                "get_Name" => Path.GetFileName(Chosen),
+                _ => throw new NotSupportedException(method.Name)
+            };
+        }
+
+        [AvaloniaFact]
+        public async Task SignInShowsTheServersQrClosesWithTrueOnceScannedAndClosingLeavesSignedOut()
+        {
+            var vm = Vm;
+            var win = await SignIn();
+            Assert.Same(((LogInViewModel)win.DataContext).LogInQR, win.Get<Image>("QRImage").Source);
+            Assert.DoesNotContain(win, App.mainWindow.OwnedWindows);
+            Assert.True(vm.LogIn);
+            Assert.False(vm.MaskVisi);
+            Assert.Equal((string)data["user"]["NickName"], vm.UserInfo.NickName);
+            Assert.Equal(vm.UserInfo.NickName, App.mainWindow.Get<TextBlock>("NickNameText").Text);
+
+            var closed = vm.LogInBTClick();
+            Click((await Dialog<LogInWindow>()).Get<TextBlock>("btnColse"));
+            await Wait.Until(() => closed.IsCompleted);
+            Assert.False(vm.LogIn);
+            Assert.False(vm.MaskVisi);
+            Assert.True(App.mainWindow.Get<Button>("LogInBT").IsVisible);
+        }
+
+        [AvaloniaFact]
+        public async Task VipListsThePlansShowsBothQrsForTheChosenPlanAndPaidRefreshesTheUser()
+        {
+            var vm = Vm;
+            await SignIn();
+            var done = vm.VipCost();
+            var win = await Dialog<PayWindow>();
+            var pay = (PayWinViewModel)win.DataContext;
+            await Wait.Until(() => pay.CurrentPayQR != null);
+            var list = win.Get<ListBox>("ComboList");
+            Assert.Equal(((JArray)data["plans"]).Count, list.ItemCount);
+
+            var first = pay.CurrentPayQR;
+            Click(list.ContainerFromIndex(1));
+            await Wait.Until(() => pay.CurrentPayQR != first);
+            Assert.Same(pay.AliPayQR, win.Get<Image>("PayQRImage").Source);
+            Click(win.Get<RadioButton>("WechatPayRB"));
+            Assert.Same(pay.WeChatPayQR, win.Get<Image>("PayQRImage").Source);
+            Assert.NotSame(pay.AliPayQR, pay.WeChatPayQR);
+
+            // Unpaid until the payment is made (the server's test route).
+            await Task.Delay(1000);
+            Assert.False(done.IsCompleted);
+            await Server.PostAsync("test/pay/newest");
+            await Wait.Until(() => done.IsCompleted);
+            Assert.Equal(((PayComboInfo)list.Items[1]).Name, vm.UserInfo.Combo.ComboName);
+            Assert.Equal(vm.UserInfo.Combo.ComboName, App.mainWindow.Get<TextBlock>("ComboNameText").Text);
+            Assert.False(vm.MaskVisi);
+        }
+
+        [AvaloniaFact]
+        public async Task PayWindowCancelDoesNothingAndAnErrorShowsItsMessage()
+        {
+            var vm = Vm;
+            await SignIn();
+            var user = vm.UserInfo;
+            var done = vm.VipCost();
+            var win = await Dialog<PayWindow>();
+            await Wait.Until(() => ((PayWinViewModel)win.DataContext).CurrentPayQR != null);
+            Click(win.Get<Button>("ButtonCancel"));
+            await Wait.Until(() => done.IsCompleted);
+            Assert.Same(user, vm.UserInfo);
+            Assert.Empty(App.mainWindow.OwnedWindows);
+            Assert.False(vm.MaskVisi);
+
+            // No plans can be had while the server is down.
+            await Server.StopAsync();
+            try
+            {
+                done = vm.VipCost();
+                var box = await Dialog<MessageBox>();
+                Assert.Equal("无支付信息", box.Get<TextBlock>("MessageText").Text);
+                Assert.True(vm.AppMaskVisi);
+                Click(box.Get<Button>("YesButton"));
+                await Wait.Until(() => done.IsCompleted);
+                Assert.False(vm.AppMaskVisi);
+                Assert.Same(user, vm.UserInfo);
+            }
+            finally
+            {
+                Server.Start();
+            }
+        }
+
+        [AvaloniaFact]
+        public async Task RedeemChecksTheTypedCodeExchangesARegisteredOneRefusesAnUnknownOneAndCloses()
+        {
+            var vm = Vm;
+            await SignIn();
+            var view = App.mainWindow.Get<ExchangVIPView>("ExchangVIPView");
+            var code = view.Get<TextBox>("CDKEY_TextBox");
+            var tip = view.Get<TextBlock>("TipTextBlock");
+            var plan = (string)data["plans"][2]["Name"];
+            var registered = Guid.NewGuid().ToString("N");
+            await Server.PostAsync("test/codes", new { code = registered, productId = (string)data["plans"][2]["ProductId"] });
+
+            Click(App.mainWindow.Get<Button>("ExchangeBT"));
+            Assert.True(view.IsVisible);
+            // A code is checked once typing paused for a second.
+            await Task.Delay(1100);
+            code.Text = registered;
+            await Wait.Until(() => !string.IsNullOrEmpty(tip.Text));
+            Assert.Contains(plan, tip.Text);
+            Click(view.Get<Button>("ExchangeButton"));
+            var box = await Dialog<MessageBox>();
+            Assert.False(view.IsVisible);
+            Assert.Equal(plan, vm.UserInfo.Combo.ComboName);
+            Click(box.Get<Button>("YesButton"));
+
+            Click(App.mainWindow.Get<Button>("ExchangeBT"));
+            await Task.Delay(1100);
+            var before = tip.Text;
+            code.Text = Guid.NewGuid().ToString("N");
+            await Wait.Until(() => tip.Text != before);
+            Assert.DoesNotContain(plan, tip.Text);
+            Click(view.Get<Button>("ExchangeButton"));
+            Click((await Dialog<MessageBox>()).Get<Button>("YesButton"));
+            Assert.True(view.IsVisible);
+            Click(view.Get<TextBlock>("CloseImage"));
+            Assert.False(view.IsVisible);
+        }
+
+        [AvaloniaFact]
+        public async Task HistoryPagesThroughTheUsersOrdersTwelveAPageSavesAPictureRefreshesAndExits()
+        {
+            await SignIn();
+            // Finished pictures, made as the program makes them: the picture uploaded, then removal asked for.
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var picture = new System.Drawing.Bitmap(40, 30))
+                picture.Save(file, ImageFormat.Png);
+            var net = NetCommunication.netCommunication;
+            var upload = await net.TPostImageUpLoad(StartFunType.home);
+            new OssStore(upload.Item3, file, upload.Item2).PutObject();
+            var oldest = await net.TPostRatermarkRemove(upload.Item1, "", null);
+            for (int i = 0; i < 12; i++)
+                await net.TPostRatermarkRemove(upload.Item1, "", null);
+
+            var view = App.mainWindow.Get<HistoryOrderListView>("HistoryOrderListView");
+            var history = (HistoryViewModel)view.DataContext;
+            Click(App.mainWindow.Get<Button>("HistoryBT"));
+            await Wait.Until(() => history.HaveOrders);
+            Assert.Equal(12, history.HistoryOrders.Count);
+            Assert.Equal(new[] { 1, 2 }, history.Pages);
+            Click(view.Get<Button>("btnRight"));
+            Assert.Equal(oldest.Item1, Assert.Single(history.HistoryOrders).ID);
+            Assert.False(view.Get<Button>("btnRight").IsEnabled);
+
+            var storage = typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance);
+            storage.SetValue(App.mainWindow, DispatchProxy.Create<IStorageProvider, SavePicker>());
+            SavePicker.Chosen = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            Click(view.Get<DataGrid>("OrderList").GetVisualDescendants().OfType<Button>().First());
+            Click((await Dialog<MessageBox>()).Get<Button>("YesButton"));
+            storage.SetValue(App.mainWindow, null);
+            using (var saved = new System.Drawing.Bitmap(SavePicker.Chosen))
+                Assert.Equal(new System.Drawing.Size(40, 30), saved.Size);
+
+            var newest = await net.TPostRatermarkRemove(upload.Item1, "", null);
+            Click(view.Get<Button>("btnRefresh"));
+            await Wait.Until(() => history.HaveOrders && history.HistoryOrders[0].ID == newest.Item1);
+            Assert.False(view.Get<Button>("btnLeft").IsEnabled);
+            Click(view.Get<Button>("btnExit"));
+            Assert.False(view.IsVisible);
+        }
+
+        [AvaloniaFact]
+        public async Task HistoryShowsNoOrdersForANewUserAndTheFailedStateWhenTheLoadFails()
+        {
+            await SignIn();
+            var view = App.mainWindow.Get<HistoryOrderListView>("HistoryOrderListView");
+            var history = (HistoryViewModel)view.DataContext;
+            Click(App.mainWindow.Get<Button>("HistoryBT"));
+            await Wait.Until(() => !history.Loading);
+            Assert.True(history.NullOrder);
+            Assert.False(history.HaveOrders || history.FailInit);
+
+            await Server.StopAsync();
+            try
+            {
+                Click(view.Get<Button>("btnRefresh"));
+                await Wait.Until(() => !history.Loading);
+                Assert.True(history.FailInit);
+                Assert.False(history.HaveOrders || history.NullOrder);
+            }
+            finally
+            {
+                Server.Start();
+            }
+            Click(view.Get<Button>("btnExit"));
+        }
+
+        [AvaloniaFact]
+        public async Task MessageBoxShowsTitleMessageAndButtonsAndClosesWithItsResult()
+        {
+            App.mainWindow.Show();
+            var yesNo = new MessageBox("Title", "Message", MessageBox.MessageBoxButtons.YesNo);
+            var result = yesNo.ShowDialog<int>(App.mainWindow);
+            Assert.Equal("Title", yesNo.Get<TextBlock>("TitleText").Text);
+            Assert.Equal("Message", yesNo.Get<TextBlock>("MessageText").Text);
+            Click(yesNo.Get<Button>("NoButton"));
+            Assert.Equal(0, await result);
+
+            var ok = new MessageBox("Title", "Message", MessageBox.MessageBoxButtons.OK);
+            result = ok.ShowDialog<int>(App.mainWindow);
+            Assert.False(ok.Get<Button>("NoButton").IsVisible);
+            Assert.Equal("OK", ok.Get<Button>("YesButton").Content);
+            Click(ok.Get<Button>("YesButton"));
+            Assert.Equal(1, await result);
+        }
+    }
+}
