@@ -21,6 +21,11 @@ namespace pelneza.Views
         private ModelMarkControl CurrentModelControl { get; set; }
 
         /// <summary>
+        /// Index in the template list of the template placed last; "next" moves on from it.
+        /// </summary>
+        private int pickedModelIndex = -1;
+
+        /// <summary>
         /// Shows or hides the panel that edits the current template (next template, close).
         /// </summary>
         private bool EditModelOpen

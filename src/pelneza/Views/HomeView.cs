@@ -87,6 +87,7 @@ namespace pelneza.Views
                     this.Host.CurrentModelControl = null;
                 }
                 this.Host.CurrentModelControl = template;
+                this.Host.pickedModelIndex = this.resumeState;
                 compvisible.Children.Add(this.Host.CurrentModelControl);
                 recoverList.Add(new RecoverModelBase(this.Host.CurrentModelControl, RecoverType.Creat, new RecoverCreatOrDelete(compvisible, new Point(0, 0))));
                 this.Host.undoStack.Push(recoverList);

@@ -89,13 +89,14 @@ namespace pelneza.Views
         private void SelectNextItem(object? sender, RoutedEventArgs e)
         {
             ListBox listBox = this.Get<ListBox>("templateListBox");
-            // Moving past the last item goes back to the first.
-            if (listBox.SelectedIndex == listBox.ItemCount - 1)
+            // Moving past the last item goes back to the first. A pick clears the list's
+            // selection, so the step starts from the template picked last.
+            if (pickedModelIndex == listBox.ItemCount - 1)
             {
                 listBox.SelectedIndex = 0;
                 return;
             }
-            listBox.SelectedIndex++;
+            listBox.SelectedIndex = pickedModelIndex + 1;
         }
 
         private void CloseEditModel(object sender, RoutedEventArgs e)
