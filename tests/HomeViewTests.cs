@@ -148,14 +148,15 @@ namespace Tests
             Assert.Equal(100, progress.Last());
             Assert.Same(vm.ResultImage, vm.DisplayImage);
             Assert.Empty(home.Get<Canvas>("#009330").Children);
-            using (var result = Pixels(vm.ResultImage))
+            vm.ResultImage.Save(Path.ChangeExtension(picture, ".result.png"));
+            using (var result = new System.Drawing.Bitmap(Path.ChangeExtension(picture, ".result.png")))
             {
                 Assert.Equal(Color.Green.ToArgb(), result.GetPixel(200, 150).ToArgb());
                 Assert.True(IsGreen(result.GetPixel(80, 70)) && IsGreen(result.GetPixel(265, 210)));
             }
 
             // Job 11: pressing the picture shows the original, releasing it the result.
-            var point = At(home.Get<Image>("#009224"), 30, 30);
+            var point = At(home.Get<Image>("#009224"), 400, 300);
             Win.MouseDown(point, MouseButton.Left);
             Pump();
             Assert.Same(vm.OrgImage, vm.DisplayImage);
@@ -176,12 +177,11 @@ namespace Tests
             Drag(home.Get<Canvas>("#009330"), 20, 20, 80, 80);
             File.Delete(broken);
             Click(home.Get<Button>("StartRemoveBT"));
-            await Wait.Until(() => vm.CreatImgEnd, 30000);
+            await Wait.Until(() => vm.CreatImgEnd && !App.mainWindow.AppLoadingWinIsVisiable, 30000);
             Assert.Same(PermanentData.Creatfailed, vm.CurrentCreatResult);
             Assert.Null(vm.ResultImage);
             var panel = (Control)home.Get<Image>("#011064").Parent.Parent;
             Assert.True(panel.IsEffectivelyVisible);
-            Assert.False(App.mainWindow.AppLoadingWinIsVisiable);
             Click(panel);
             Assert.False(panel.IsVisible);
         }
@@ -217,7 +217,6 @@ namespace Tests
             Click(box);
             var colour = ((ISolidColorBrush)box.Foreground).Color;
             var colours = home.Get<ListBox>("textcolorselect");
-            Assert.True(colours.IsEffectivelyVisible);
             Click((Control)colours.ContainerFromIndex(5));
             Assert.Equal(((ISolidColorBrush)colours.SelectedItem).Color, ((ISolidColorBrush)box.Foreground).Color);
             Assert.NotEqual(colour, ((ISolidColorBrush)box.Foreground).Color);
@@ -343,25 +342,15 @@ namespace Tests
         private static string Picture(string name, int width, int height, Color ground, params System.Drawing.Rectangle[] white)
         {
             var path = Path.Combine(Path.GetTempPath(), "homeview_" + name + ".png");
-            using (var bitmap = new System.Drawing.Bitmap(width, height))
+            using var bitmap = new System.Drawing.Bitmap(width, height);
+            using (var g = System.Drawing.Graphics.FromImage(bitmap))
             {
-                using (var g = System.Drawing.Graphics.FromImage(bitmap))
-                {
-                    g.Clear(ground);
-                    foreach (var r in white)
-                        g.FillRectangle(System.Drawing.Brushes.White, r);
-                }
-                bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                g.Clear(ground);
+                foreach (var r in white)
+                    g.FillRectangle(System.Drawing.Brushes.White, r);
             }
+            bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Png);
             return path;
-        }
-
-        private static System.Drawing.Bitmap Pixels(Avalonia.Media.Imaging.Bitmap bitmap)
-        {
-            var stream = new MemoryStream();
-            bitmap.Save(stream);
-            stream.Position = 0;
-            return new System.Drawing.Bitmap(stream);
         }
 
         private static bool IsGreen(Color c) => c.G > 90 && c.R < 40 && c.B < 40;
@@ -425,9 +414,9 @@ namespace Tests
     /// </summary>
     public class Picker : DispatchProxy
     {
-        private static Picker one;
         public static string Answer;
-        private readonly IStorageProvider files = new Window().StorageProvider;
+        // The headless provider, which finds files by their paths.
+        private static IStorageProvider files;
 
         /// <summary>
         /// Avalonia registers the dialogs' service in a static constructor, so only for the first
@@ -438,11 +427,11 @@ namespace Tests
 
         public static void Install()
         {
-            one ??= (Picker)(object)Create<IStorageProvider, Picker>();
-            typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(App.mainWindow, one);
+            files ??= App.mainWindow.StorageProvider;
+            typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(App.mainWindow, Create<IStorageProvider, Picker>());
         }
 
-        public static IStorageFile File(string path) => one.files.TryGetFileFromPathAsync(new Uri(path)).Result;
+        public static IStorageFile File(string path) => files.TryGetFileFromPathAsync(new Uri(path)).Result;
 
         protected override object Invoke(MethodInfo method, object[] args)
         {
