@@ -2,14 +2,12 @@ using System;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
-using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Newtonsoft.Json.Linq;
@@ -68,23 +66,6 @@ namespace Tests
             await Server.PostAsync("test/scan/newest");
             await Wait.Until(() => done.IsCompleted);
             return win;
-        }
-
-        /// <summary>
-        /// Stands for the user's choice in the system's save dialog, which the headless platform lacks.
-        /// </summary>
-        public class SavePicker : DispatchProxy
-        {
-            public static string Chosen;
-
-            protected override object Invoke(MethodInfo method, object[] args) => method.Name switch
-            {
-                "get_CanSave" => true,
-                "SaveFilePickerAsync" => Task.FromResult(Create<IStorageFile, SavePicker>()),
-                "get_Path" => new Uri(Chosen),
-                "get_Name" => Path.GetFileName(Chosen),
-                _ => throw new NotSupportedException(method.Name)
-            };
         }
 
         [AvaloniaFact]
@@ -234,13 +215,11 @@ namespace Tests
             Assert.Equal(oldest.Item1, Assert.Single(history.HistoryOrders).ID);
             Assert.False(view.Get<Button>("btnRight").IsEnabled);
 
-            var storage = typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance);
-            storage.SetValue(App.mainWindow, DispatchProxy.Create<IStorageProvider, SavePicker>());
-            SavePicker.Chosen = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            Picker.Install();
+            var chosen = Picker.Answer = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
             Click(view.Get<DataGrid>("OrderList").GetVisualDescendants().OfType<Button>().First());
             Click((await Dialog<MessageBox>()).Get<Button>("YesButton"));
-            storage.SetValue(App.mainWindow, null);
-            using (var saved = new System.Drawing.Bitmap(SavePicker.Chosen))
+            using (var saved = new System.Drawing.Bitmap(chosen))
                 Assert.Equal(new System.Drawing.Size(40, 30), saved.Size);
 
             var newest = await net.TPostRatermarkRemove(upload.Item1, "", null);
