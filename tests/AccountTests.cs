@@ -199,6 +199,7 @@ namespace Tests
             using (var picture = new System.Drawing.Bitmap(40, 30))
                 picture.Save(file, ImageFormat.Png);
             var net = NetCommunication.netCommunication;
+            net.GetTokenFunc();
             var upload = await net.TPostImageUpLoad(StartFunType.home);
             new OssStore(upload.Item3, file, upload.Item2).PutObject();
             var oldest = await net.TPostRatermarkRemove(upload.Item1, "", null);
