@@ -240,6 +240,8 @@ namespace Tests
             // the main window saves the finished picture through DownLoadWin.
             var saved = Path.Combine(Path.GetTempPath(), "homeview_saved.png");
             File.Delete(saved);
+            // As on a fresh machine, the program's temp folder is not there yet.
+            if (Directory.Exists(PermanentData.TempPath)) Directory.Delete(PermanentData.TempPath, true);
             var payload = await Finish(home, saved, () => File.Exists(saved) && new FileInfo(saved).Length > 0 && !Win.OwnedWindows.Any());
             Assert.Equal(vm.OrgImagePath, payload.Item1);
             Assert.Equal(vm.GetImageRemoveUrl(), payload.Item2);

@@ -28,6 +28,10 @@ namespace pelneza.Views
                 ModelCode = editState.ResultRemoveMarkUrl;
             }
             activeSmartModel = null;
+            if (!Directory.Exists(PermanentData.TempPath))
+            {
+                Directory.CreateDirectory(PermanentData.TempPath);
+            }
             string firstText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15888));
             string markPath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15906));
             string savedImagePath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15944));
