@@ -189,20 +189,20 @@ namespace pelneza.Views
             // One undo step records the deletion of every mark control, together with the result
             // and order state it replaces.
             var undlist = new List<RecoverModelBase>();
-            foreach (var markControls in this.Get<Canvas>("#009330").Children)
+            foreach (var markControls in this.Get<Canvas>(UiId.RecCanvas).Children)
             {
                 undlist.Add(new RecoverModelBase(markControls, 
                     RecoverType.Delete,
                     new RecoverCreatOrDelete(
-                        this.Get<Canvas>("#009330"),
+                        this.Get<Canvas>(UiId.RecCanvas),
                         markControls.Bounds.TopLeft)));
             }
-            foreach (var markControls in this.Get<Canvas>("#009354").Children)
+            foreach (var markControls in this.Get<Canvas>(UiId.OtherMarkCanvas).Children)
             {
                 undlist.Add(new RecoverModelBase(markControls,
                     RecoverType.Delete,
                     new RecoverCreatOrDelete(
-                        this.Get<Canvas>("#009354"),
+                        this.Get<Canvas>(UiId.OtherMarkCanvas),
                         markControls.Bounds.TopLeft)));
             }
             undlist.Add(new RecoverModelBase(editState,
@@ -230,8 +230,8 @@ namespace pelneza.Views
             await editState.SmearMarkAsync(ImagePath1, new List<RecMark>(editState.RecMarkCollection));
             // The mark controls are cleared only after the smear call returns, since it is given a
             // copy of the rectangle marks taken beforehand.
-            this.Get<Canvas>("#009330").Children.Clear();
-            this.Get<Canvas>("#009354").Children.Clear();
+            this.Get<Canvas>(UiId.RecCanvas).Children.Clear();
+            this.Get<Canvas>(UiId.OtherMarkCanvas).Children.Clear();
         }
     }
 }

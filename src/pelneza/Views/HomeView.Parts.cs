@@ -165,18 +165,21 @@ namespace pelneza.Views
 
     /// <summary>
     /// Names of the HomeView controls that the code finds under more than one name; each value is
-    /// the name the view gives the control (the hidden key's placeholder where it has one).
+    /// the name the view gives the control, read through StringTable where the name is hidden.
     /// </summary>
     public static class UiId
     {
-        public const string MaskCanvas = "#009076";
-        public const string SmartModeCanvas = "#009148";
-        public const string ImageView = "#009224";
-        public const string ResultImageView = "#009182";
-        public const string SmartModelBT = "#009126";
-        public const string BabyBT = "#009106";
-        public const string BackUndoBT = "#009048";
-        public const string FaceRB = "#009400";
+        public static readonly string MaskCanvas = StringResources.StringTable.Lookup(9076);
+        public static readonly string SmartModeCanvas = StringResources.StringTable.Lookup(9148);
+        public static readonly string ImageView = StringResources.StringTable.Lookup(9224);
+        public static readonly string ResultImageView = StringResources.StringTable.Lookup(9182);
+        public static readonly string SmartModelBT = StringResources.StringTable.Lookup(9126);
+        public static readonly string BabyBT = StringResources.StringTable.Lookup(9106);
+        public static readonly string BackUndoBT = StringResources.StringTable.Lookup(9048);
+        public static readonly string FaceRB = StringResources.StringTable.Lookup(9400);
+        public static readonly string RecCanvas = StringResources.StringTable.Lookup(9330);
+        public static readonly string OtherMarkCanvas = StringResources.StringTable.Lookup(9354);
+        public static readonly string RemoveWaterMarkSec = StringResources.StringTable.Lookup(9492);
         public const string BodyRB = "pathMarkSec";
         public const string LcaolImageLoadBorder = "LcaolImageLoadBorder";
         public const string RetangleOutDrawLine = "RetangleOutDrawLine";

@@ -35,7 +35,7 @@ namespace pelneza.Views
                 List<RecoverModelBase> list = new List<RecoverModelBase>();
                 if (editState.EditType == 0)
                 {
-                    list.Add(new RecoverModelBase(this.Get<RadioButton>("#009492"), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
+                    list.Add(new RecoverModelBase(this.Get<RadioButton>(UiId.RemoveWaterMarkSec), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
                     list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.EditType), 0)));
                 }
                 else if (editState.EditType == 2)
@@ -142,7 +142,7 @@ namespace pelneza.Views
             // mask.
             if (drawingRectangle != default(Rectangle) && drawingRectangle.Width > 5 && drawingRectangle.Height > 5)
             {
-                Canvas canvas = this.Get<Canvas>("#009330");
+                Canvas canvas = this.Get<Canvas>(UiId.RecCanvas);
                 MaskRecangleControl maskRec = new MaskRecangleControl();
                 // The two trailing factors are image pixels per displayed unit on each axis, e.g.
                 // a 2000-pixel-wide image shown 500 units wide gives 4, so the mark can be mapped
@@ -362,11 +362,11 @@ namespace pelneza.Views
             if (m.ActionType == 0)
             {
                 List<RecoverModelBase> list = new List<RecoverModelBase>();
-                list.Add(new RecoverModelBase(activeMaskControl, RecoverType.Delete, new RecoverCreatOrDelete(this.Get<Canvas>("#009330"), activeMaskControl.Bounds.TopLeft)));
+                list.Add(new RecoverModelBase(activeMaskControl, RecoverType.Delete, new RecoverCreatOrDelete(this.Get<Canvas>(UiId.RecCanvas), activeMaskControl.Bounds.TopLeft)));
                 list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.RecMarkCollection), new ObservableCollection<RecMark>(editState.RecMarkCollection))));
                 undoStack.Push(list);
                 editState.RecMarkCollection.Remove(activeMaskControl.RecMarkInfo);
-                this.Get<Canvas>("#009330").Children.Remove(activeMaskControl);
+                this.Get<Canvas>(UiId.RecCanvas).Children.Remove(activeMaskControl);
                 activeMaskControl = default;
                 return;
             }
@@ -406,12 +406,12 @@ namespace pelneza.Views
             List<RecoverModelBase> list = new List<RecoverModelBase>();
             // The creation and the collection copy taken before the Add are pushed together so
             // that one undo removes the stroke and restores the list.
-            list.Add(new RecoverModelBase(activePathControl, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>("#009354"), new Point(0, 0))));
+            list.Add(new RecoverModelBase(activePathControl, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>(UiId.OtherMarkCanvas), new Point(0, 0))));
             list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.PathMarkCollection), new ObservableCollection<PathMark>(editState.PathMarkCollection))));
             undoStack.Push(list);
             editState.PathMarkCollection.Add(activePathControl.PathMarkInfo);
             // The release point becomes the start point of the next stroke.
-            pathStartPoint = e.GetPosition(this.Get<Canvas>("#009354"));
+            pathStartPoint = e.GetPosition(this.Get<Canvas>(UiId.OtherMarkCanvas));
             isDrawingPath = false;
             activePathControl = null;
         }
