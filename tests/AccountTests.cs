@@ -119,7 +119,7 @@ namespace Tests
         }
 
         [AvaloniaFact]
-        public async Task PayWindowCancelDoesNothingAndAnErrorShowsItsMessage()
+        public async Task PayWindowCancelDoesNothingAndAnErrorShowsTheWaitingNotice()
         {
             var vm = Vm;
             await SignIn();
@@ -139,7 +139,7 @@ namespace Tests
             {
                 done = vm.VipCost();
                 var box = await Dialog<MessageBox>();
-                Assert.Equal("无支付信息", box.Get<TextBlock>("MessageText").Text);
+                Assert.Equal("请不要关闭软件，查询结果中！", box.Get<TextBlock>("MessageText").Text);
                 Assert.True(vm.AppMaskVisi);
                 Click(box.Get<Button>("YesButton"));
                 await Wait.Until(() => done.IsCompleted);

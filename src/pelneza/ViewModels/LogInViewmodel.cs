@@ -40,20 +40,11 @@ namespace pelneza.ViewModels
             }
             else
             {
-                try
+                using (WebClient client = new WebClient())
                 {
-                    using (WebClient client = new WebClient())
-                    {
-                        byte[] bytes = await client.DownloadDataTaskAsync(data.URL);
+                    byte[] bytes = await client.DownloadDataTaskAsync(data.URL);
 
-                        LogInQR = new Bitmap(new MemoryStream(bytes));
-                    }
-                }
-                catch (Exception ex)
-                {
-                    // A QR picture that can't be had closes the window signed out.
-                    LogInEventHandler?.Invoke(this, new LogInCallBackArgs(false, ex));
-                    return;
+                    LogInQR = new Bitmap(new MemoryStream(bytes));
                 }
 
                 // Polls on a background thread until IsChecking turns false or a check returns

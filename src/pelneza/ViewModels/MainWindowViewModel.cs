@@ -103,7 +103,7 @@ namespace pelneza.ViewModels
             // handled.
             MaskVisi = false;
 
-            // -1 shows the error's message, 0 reloads the user details, and 3 raises status 1 to
+            // -1 shows a waiting message, 0 reloads the user details, and 3 raises status 1 to
             // listeners. Other codes, and a window closed by the system, do nothing.
             switch (data?.result)
             {
@@ -112,7 +112,7 @@ namespace pelneza.ViewModels
                     DiaryLog.WriteRecord("提示", RecordType.Diary);
                     // Runs on the UI thread because it opens a modal dialog and changes bound
                     // properties.
-                    await Dispatcher.UIThread.InvokeAsync(() => ShowMessage(data.exception.Message));
+                    await Dispatcher.UIThread.InvokeAsync(ShowMessage);
                     break;
                 //成功
                 case 0:
@@ -138,11 +138,11 @@ namespace pelneza.ViewModels
             }
         }
 
-        private async Task ShowMessage(string message)
+        private async Task ShowMessage()
         {
             //显示遮罩
             AppMaskVisi = true;
-            MessageBox msg = new MessageBox("提示", message, 1);
+            MessageBox msg = new MessageBox("提示", "请不要关闭软件，查询结果中！", 1);
             await msg.ShowDialog(App.mainWindow);
             AppMaskVisi = false;
         }
