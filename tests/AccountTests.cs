@@ -271,7 +271,7 @@ namespace Tests
             var ok = new MessageBox("Title", "Message", MessageBox.MessageBoxButtons.OK);
             result = ok.ShowDialog<int>(App.mainWindow);
             Assert.False(ok.Get<Button>("NoButton").IsVisible);
-            Assert.Equal("OK", ok.Get<Button>("YesButton").Content);
+            Assert.Equal("确定", ok.Get<Button>("YesButton").Content);
             Click(ok.Get<Button>("YesButton"));
             Assert.Equal(1, await result);
         }

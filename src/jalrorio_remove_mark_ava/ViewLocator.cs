@@ -19,7 +19,7 @@ namespace pelneza
             {
                 return (Control)Activator.CreateInstance(type);
             }
-            return new TextBlock { Text = "Not Found: " + name };
+            return new TextBlock { Text = "未找到: " + name };
         }
 
         public bool Match(object data)

@@ -70,10 +70,10 @@ namespace pelneza.Views
             {
                 if (vm.LogIn)
                     await vm.RefreshUserInfo();
-                await ShowMessage("VIP", "Redeemed");
+                await ShowMessage("会员", "兑换成功");
             }
             else
-                await ShowMessage("VIP", e.Error?.Message ?? "The code was refused");
+                await ShowMessage("会员", e.Error?.Message ?? "兑换失败");
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace pelneza.Views
             var result = e.parmers as Tuple<string, string, string>;
             if (string.IsNullOrEmpty(result?.Item2))
             {
-                await ShowMessage("Save", "No finished picture");
+                await ShowMessage("保存", "没有完成的图片");
                 return;
             }
             var dialog = new SaveFileDialog { InitialFileName = Path.GetFileName(result.Item1) };

@@ -27,7 +27,7 @@ namespace pelneza.Views
             if (buttons == MessageBoxButtons.YesNo)
                 this.Get<Button>("NoButton").IsVisible = true;
             else
-                this.Get<Button>("YesButton").Content = "OK";
+                this.Get<Button>("YesButton").Content = "确定";
         }
 
         public static class MessageBoxButtons
