@@ -164,6 +164,9 @@ namespace Tests
             Pump();
             Assert.Same(vm.ResultImage, vm.DisplayImage);
 
+            // Recognition after a removal works on the result, through its order number.
+            Assert.Equal(2, (await vm.GetSmartMarkResInfosAsync())?.Count);
+
             // Undoing the removal brings the marks and the original back.
             Click(home.Get<Button>("#009048"));
             Assert.Null(vm.ResultImage);
@@ -184,6 +187,30 @@ namespace Tests
             Assert.True(panel.IsEffectivelyVisible);
             Click(panel);
             Assert.False(panel.IsVisible);
+
+            // A result that can't be downloaded (the server went away once it had answered) ends
+            // as a failed result.
+            System.ComponentModel.PropertyChangedEventHandler stop = (s, e) =>
+            {
+                if (e.PropertyName == nameof(vm.ProgressValue) && vm.ProgressValue == 95)
+                    Task.Run(Server.StopAsync).Wait();
+            };
+            (home, vm) = await Open(picture);
+            Click(home.Get<CheckBox>("#009126"));
+            Drag(home.Get<Canvas>("#009330"), 20, 20, 80, 80);
+            vm.PropertyChanged += stop;
+            try
+            {
+                Click(home.Get<Button>("StartRemoveBT"));
+                await Wait.Until(() => vm.CreatImgEnd && !App.mainWindow.AppLoadingWinIsVisiable, 30000);
+                Assert.Same(PermanentData.Creatfailed, vm.CurrentCreatResult);
+                Assert.Null(vm.ResultImage);
+            }
+            finally
+            {
+                vm.PropertyChanged -= stop;
+                Server.Start();
+            }
         }
 
         [AvaloniaFact]

@@ -169,9 +169,10 @@ namespace ImageWatermarking
                     {
                         using (Bitmap orgmap = new Bitmap(ms))
                         {
-                            // A fresh bitmap of the same size and pixel format is drawn into, so
-                            // the saved file does not keep the downloaded stream open.
-                            var bitmap = new Bitmap(orgmap.Width, orgmap.Height, orgmap.PixelFormat);
+                            // A fresh bitmap of the same size and pixel format (32bpp ARGB for an
+                            // indexed one, which can't be drawn into) is drawn into, so the saved
+                            // file does not keep the downloaded stream open.
+                            using var bitmap = new Bitmap(orgmap.Width, orgmap.Height, ImageUtil.GetDrawablePixelFormat(orgmap.PixelFormat));
                             var graphics = ImageUtil.GetHQGraphicsFromImage(bitmap);
                             graphics.DrawImage(orgmap, 0, 0);
                             graphics.DrawImage(_image, Position.X,
@@ -198,7 +199,7 @@ namespace ImageWatermarking
             {
                 using (Image imgLogo = Image.FromFile(LogoImagePath))
                 {
-                    var bitmap = new Bitmap(imgTop.Width, imgTop.Height, imgTop.PixelFormat);
+                    using var bitmap = new Bitmap(imgTop.Width, imgTop.Height, ImageUtil.GetDrawablePixelFormat(imgTop.PixelFormat));
                     var graphics = ImageUtil.GetHQGraphicsFromImage(bitmap);
                     graphics.DrawImage(imgTop, 0, 0);
                     graphics.DrawImage(imgLogo, Position.X,

@@ -348,7 +348,7 @@ namespace RemoveMark
 
         public bool SmartWaterMarkImageIsVisible
         {
-            get => smartWaterMarkImageIsVisible = false;
+            get => smartWaterMarkImageIsVisible;
             set => this.RaiseAndSetIfChanged(ref smartWaterMarkImageIsVisible, value);
         }
         public bool SmartMarkCheckBoxChecked
@@ -767,21 +767,35 @@ namespace RemoveMark
                             StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
                             return;
                         }
-                        using (var resCreateResultEvent = new WebClient())
+                        try
                         {
-                            ResultRemoveMarkUrl = arges.Message;
-                            resCreateResultEvent.DownloadDataAsync(new Uri(arges.Message));
-                            var webClient = new WebClient();
-                            byte[] bytes = await webClient.DownloadDataTaskAsync(ResultRemoveMarkUrl);
-
-                            using (var ms = new MemoryStream(bytes))
+                            using (var resCreateResultEvent = new WebClient())
                             {
-                                ResultImage = new Bitmap(ms);
+                                ResultRemoveMarkUrl = arges.Message;
+                                resCreateResultEvent.DownloadDataAsync(new Uri(arges.Message));
+                                using var webClient = new WebClient();
+                                byte[] bytes = await webClient.DownloadDataTaskAsync(ResultRemoveMarkUrl);
+
+                                using (var ms = new MemoryStream(bytes))
+                                {
+                                    ResultImage = new Bitmap(ms);
+                                }
+                                // The watermark flag and status 1 follow the result image. ResultImage
+                                // has already swapped the display and enabled comparison.
+                                SecurityWatermarkIsVisiable = true;   
+                                StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
                             }
-                            // The watermark flag and status 1 follow the result image. ResultImage
-                            // has already swapped the display and enabled comparison.
-                            SecurityWatermarkIsVisiable = true;   
+                        }
+                        catch (Exception exception)
+                        {
+                            // A result that can't be downloaded ends the job as failed, as a task
+                            // error does.
+                            CreatImgEnd = true;
+                            CurrentCreatResult = PermanentData.Creatfailed;
+                            CurrentCreatResult.ErrorMsg = "服务器异常";
+                            DiaryLog.WriteRecord(exception.Message, RecordType.Error);
                             StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
+                            return;
                         }
                         this.TipText = resultTip;
                         DiaryLog.WriteRecord("成功得到去标记图片。", RecordType.Diary);

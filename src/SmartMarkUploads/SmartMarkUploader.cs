@@ -61,9 +61,10 @@ namespace SmartMarkUploads
             uploadedKey = uploadInfo.Item1;
             // Mark is drawn at the origin over the whole downloaded image, in place, rather than
             // into a new bitmap.
-            byte[] markBytes = await new WebClient().DownloadDataTaskAsync(markImageUrl);
-            Bitmap markBitmap = new Bitmap(new MemoryStream(markBytes));
-            Bitmap image = new Bitmap(new MemoryStream(await new WebClient().DownloadDataTaskAsync(GetImagePath())));
+            using WebClient client = new WebClient();
+            byte[] markBytes = await client.DownloadDataTaskAsync(markImageUrl);
+            using Bitmap markBitmap = new Bitmap(new MemoryStream(markBytes));
+            using Bitmap image = new Bitmap(new MemoryStream(await client.DownloadDataTaskAsync(GetImagePath())));
             // Matching DPI keeps DrawImage from rescaling the mark by the resolution ratio.
             markBitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
             Graphics graphics = ImageUtil.GetHQGraphicsFromImage(image);

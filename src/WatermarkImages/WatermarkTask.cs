@@ -117,10 +117,11 @@ namespace WatermarkImages
                 {
                     using (MemoryStream stream = new MemoryStream(client.DownloadData(new Uri(OrgImagePath))))
                     {
-                        Bitmap source = new Bitmap(stream);
-                        // Result copies the source size and pixel format, so a mark extending past
-                        // the edge is clipped.
-                        Bitmap result = new Bitmap(source.Width, source.Height, source.PixelFormat);
+                        using Bitmap source = new Bitmap(stream);
+                        // Result copies the source size and pixel format (32bpp ARGB for an indexed
+                        // one, which can't be drawn into), so a mark extending past the edge is
+                        // clipped.
+                        using Bitmap result = new Bitmap(source.Width, source.Height, ImageUtil.GetDrawablePixelFormat(source.PixelFormat));
                         Graphics graphics = ImageUtil.GetHQGraphicsFromImage(result);
                         graphics.DrawImage(source, 0, 0);
                         // Position defaults to (0,0) because nothing in this class assigns
@@ -139,7 +140,7 @@ namespace WatermarkImages
             {
                 using (Image watermark = Image.FromFile(WatermarkImagePath))
                 {
-                    Bitmap result = new Bitmap(source.Width, source.Height, source.PixelFormat);
+                    using Bitmap result = new Bitmap(source.Width, source.Height, ImageUtil.GetDrawablePixelFormat(source.PixelFormat));
                     Graphics graphics = ImageUtil.GetHQGraphicsFromImage(result);
                     graphics.DrawImage(source, 0, 0);
                     graphics.DrawImage(watermark, WatermarkPosition.X, WatermarkPosition.Y);

@@ -127,6 +127,8 @@ namespace WatermarkRemoval
 
         NetCommunication netCommunication;
 
+        Bitmap resultBitmap;
+
         /// <summary>
         /// Bootstrapper.Initialize has to run before GetNetCommunication so the shared
         /// communication object is ready. This constructor keeps a single mark rectangle and leaves
@@ -162,10 +164,9 @@ namespace WatermarkRemoval
             if (string.IsNullOrEmpty(GetUploadedPath()))
             {
                 var ossInfo = await netCommunication.GetUploadOssPath(Path.GetFileName(GetSourcePath()));
-                // All three parts are required: Item1 is the object path, Item2 must be non-empty,
-                // and Item3 is passed to OssStore. If any is missing, an error is raised at stage
-                // 0 and nothing is uploaded.
-                if (string.IsNullOrEmpty(ossInfo.Item1) || string.IsNullOrEmpty(ossInfo.Item2) || ossInfo.Item3 == null)
+                // No answer, or one without all three parts (Item1 the object path, Item2
+                // non-empty, Item3 for OssStore), raises an error at stage 0 and uploads nothing.
+                if (ossInfo == null || string.IsNullOrEmpty(ossInfo.Item1) || string.IsNullOrEmpty(ossInfo.Item2) || ossInfo.Item3 == null)
                 {
                     ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(0, 0, null, null, null, null, false, new Exception(StringTable.Lookup(1076))));
                     return;
@@ -183,14 +184,15 @@ namespace WatermarkRemoval
         }
 
         /// <summary>
-        /// OSS upload callback. Only State 1 moves the flow on to NotifyPreview; other states are
-        /// ignored.
+        /// OSS upload callback. A failed upload is raised as an error at stage 0; only State 1
+        /// moves the flow on to NotifyPreview, and other states are ignored.
         /// </summary>
         void OssTransforResulter(object sender, OssTransforResulterArgs e)
         {
             if (e.Ex != null)
             {
-                throw e.Ex;
+                ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(0, 100, null, null, null, null, false, e.Ex));
+                return;
             }
             if (e.State == 1)
             {
@@ -447,10 +449,12 @@ namespace WatermarkRemoval
                     return;
                 }
                 var notify = await netCommunication.NotifyUploadSuccess(GetUploadedPath(), GetMark());
-                using (var stream = new MemoryStream(new WebClient().DownloadData(notify.Item2)))
+                using (var client = new WebClient())
+                using (var stream = new MemoryStream(client.DownloadData(notify.Item2)))
                 {
-                    var bitmap = new Bitmap(stream);
+                    resultBitmap = new Bitmap(stream);
                 }
+                ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(3, 100, GetUploadedPath(), null, null, null, true, null));
             }
             catch (Exception ex)
             {
@@ -460,6 +464,7 @@ namespace WatermarkRemoval
 
         void OnDownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
             if (e.Error != null)
             {
                 DiaryLog.WriteRecord(e.Error.Message, RecordType.Error);
@@ -468,8 +473,9 @@ namespace WatermarkRemoval
             }
             using (var stream = new MemoryStream(e.Result))
             {
-                var bitmap = new Bitmap(stream);
+                resultBitmap = new Bitmap(stream);
             }
+            ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(3, 100, GetUploadedPath(), null, null, null, true, null));
         }
 
         /// <summary>
@@ -491,12 +497,12 @@ namespace WatermarkRemoval
         }
 
         /// <summary>
-        /// The image is never produced here. Callers must use the ImageGenerated events for result
-        /// locations.
+        /// The downloaded result once ImageGenerated has reported stage 3 with success; null
+        /// before that.
         /// </summary>
         public override Bitmap CreateBitmap()
         {
-            return null;
+            return resultBitmap;
         }
     }
 }

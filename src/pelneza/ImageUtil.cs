@@ -164,6 +164,15 @@ namespace pelneza
             });
         }
         /// <summary>
+        /// The format to draw a picture of the given format into: indexed formats can't back a
+        /// Graphics object, so they give 32bpp ARGB; any other format is kept.
+        /// </summary>
+        public static PixelFormat GetDrawablePixelFormat(PixelFormat pixelFormat)
+        {
+            return (pixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : pixelFormat;
+        }
+
+        /// <summary>
         /// Create a higher quality graphics object from image
         /// </summary>
         /// <param name="bitmap">bitmap based on which to create graphics object</param>
