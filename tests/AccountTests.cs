@@ -86,6 +86,22 @@ namespace Tests
             Assert.False(vm.LogIn);
             Assert.False(vm.MaskVisi);
             Assert.True(App.mainWindow.Get<Button>("LogInBT").IsVisible);
+
+            // A QR picture that can't be downloaded (the server went away once it had answered
+            // with the ticket, while the UI thread was busy) closes the window signed out.
+            var failed = vm.LogInBTClick();
+            System.Threading.Thread.Sleep(1000);
+            Task.Run(Server.StopAsync).Wait();
+            try
+            {
+                await Wait.Until(() => failed.IsCompleted);
+                Assert.False(vm.LogIn);
+                Assert.False(vm.MaskVisi);
+            }
+            finally
+            {
+                Server.Start();
+            }
         }
 
         [AvaloniaFact]
@@ -227,6 +243,19 @@ namespace Tests
             Click(view.Get<Button>("btnRefresh"));
             await Wait.Until(() => history.HaveOrders && history.HistoryOrders[0].ID == newest.Item1);
             Assert.False(view.Get<Button>("btnLeft").IsEnabled);
+
+            // An order whose stored file is no picture gives the error box.
+            var text = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            File.WriteAllText(text, "not a picture");
+            var damaged = await net.TPostImageUpLoad(2);
+            new OssStore(damaged.Item3, text, damaged.Item2).PutObject();
+            Click(view.Get<Button>("btnRefresh"));
+            await Wait.Until(() => history.HaveOrders && history.HistoryOrders[0].ImgUrl == damaged.Item1);
+            Picker.Answer = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            Click(view.Get<DataGrid>("OrderList").GetVisualDescendants().OfType<Button>().First(b => b.DataContext == history.HistoryOrders[0]));
+            var error = await Dialog<MessageBox>();
+            Assert.Equal("保存出错", error.Get<TextBlock>("MessageText").Text);
+            Click(error.Get<Button>("YesButton"));
             Click(view.Get<Button>("btnExit"));
             Assert.False(view.IsVisible);
         }

@@ -325,6 +325,36 @@ namespace Tests
             Assert.Same(vm.SmartMarkCollection[0], marks[1].SmartMark);
             Assert.Null(marks[0].SmartMark);
 
+            // A pos3d mark is stretched from the cheeks to the chin, its foot point on the cheek centre.
+            Click(marks[0], 2);
+            await Task.Delay(300);
+            var pos3d = vm.SmartMarkCollection.First(m => m.MarkType == "pos3d");
+            Click((Control)list.ContainerFromIndex(vm.SmartMarkCollection.IndexOf(pos3d)));
+            await Wait.Until(() => marks[0].SmartMark == pos3d);
+            var image = marks[0].Get<Image>("Image");
+            var cheek = ((HeadSmartMarkResInfoData)marks[0].ResInfo.Data).CheekCenter;
+            var foot = ((CheekMarkData)pos3d.Data).GetFootPoint();
+            Assert.Equal((cheek.X - marks[0].ResInfo.LeftPoint.X) * scale, image.Margin.Left + foot.X * image.Width / pos3d.MarkSize.Width, 6);
+            Assert.Equal((cheek.Y - marks[0].ResInfo.LeftPoint.Y) * scale, image.Margin.Top + foot.Y * image.Height / pos3d.MarkSize.Height, 6);
+
+            // The same smart mark is picked again; with the server gone its picture can't be had,
+            // and the mark shows none.
+            await Server.StopAsync();
+            try
+            {
+                Click((Control)list.ContainerFromIndex(0));
+                await Wait.Until(() => marks[0].SmartMark == vm.SmartMarkCollection[0]);
+                await Task.Delay(500);
+                Pump();
+                Assert.Null(image.Source);
+            }
+            finally
+            {
+                Server.Start();
+            }
+            Click((Control)list.ContainerFromIndex(0));
+            await Wait.Until(() => image.Source != null);
+
             // Job 14: with smart marks only, the finished picture comes through MarkRecognitionTask.
             var payload = await Finish(home, null, () => true);
             Assert.Equal(vm.GetModelRemoveUrl(), payload.Item2);

@@ -71,6 +71,12 @@ namespace Tests
                 Assert.Equal(new Size(20, 10), high.Size);
             }
             Assert.Same(source, ImageUtil.ChangeImgMaxSize(source, 41, 21));
+            // An indexed picture (one that can't be drawn into) is brought within the bound too.
+            using (var indexed = new Bitmap(40, 20, PixelFormat.Format8bppIndexed))
+            using (var bounded = ImageUtil.ChangeImgMaxSize(indexed, 10))
+            {
+                Assert.Equal(new Size(10, 5), bounded.Size);
+            }
         }
 
         [Fact]

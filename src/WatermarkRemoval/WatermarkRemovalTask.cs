@@ -157,7 +157,7 @@ namespace WatermarkRemoval
         /// <summary>
         /// When the source is already uploaded, the upload is skipped and the flow goes straight to
         /// NotifyPreview. Otherwise NotifyPreview runs from the upload callback once State reaches
-        /// 1.
+        /// 200.
         /// </summary>
         async void UploadSource()
         {
@@ -184,8 +184,8 @@ namespace WatermarkRemoval
         }
 
         /// <summary>
-        /// OSS upload callback. A failed upload is raised as an error at stage 0; only State 1
-        /// moves the flow on to NotifyPreview, and other states are ignored.
+        /// OSS upload callback. A failed upload is raised as an error at stage 0; only State 200
+        /// (done) moves the flow on to NotifyPreview, and other states are ignored.
         /// </summary>
         void OssTransforResulter(object sender, OssTransforResulterArgs e)
         {
@@ -194,7 +194,7 @@ namespace WatermarkRemoval
                 ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(0, 100, null, null, null, null, false, e.Ex));
                 return;
             }
-            if (e.State == 1)
+            if (e.State == 200)
             {
                 DiaryLog.WriteRecord(StringTable.Lookup(1036), RecordType.Diary);
                 NotifyPreview();

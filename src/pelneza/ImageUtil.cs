@@ -32,8 +32,8 @@ namespace pelneza
             using (System.Drawing.Image image = System.Drawing.Image.FromFile(orgPath))
             {
                 // The new bitmap keeps the source pixel format. Indexed formats cannot back a
-                // Graphics object, so such sources throw when GetHQGraphicsFromImage runs below.
-                Bitmap finalBitmap = new Bitmap(width, height, image.PixelFormat);
+                // Graphics object, so such sources give a 32bpp ARGB bitmap.
+                Bitmap finalBitmap = new Bitmap(width, height, GetDrawablePixelFormat(image.PixelFormat));
                 // Some images report zero DPI, and SetResolution rejects zero, so the source DPI
                 // is copied only when both axes are non-zero.
                 if (image.HorizontalResolution != 0 && image.VerticalResolution != 0)
@@ -67,7 +67,7 @@ namespace pelneza
                 {
                     // The caller owns the returned bitmap, and orgbt is never disposed here,
                     // whatever delte holds.
-                    Bitmap finalBitmap = new Bitmap(width, height, orgbt.PixelFormat);  //保持orgbt的像素格式
+                    Bitmap finalBitmap = new Bitmap(width, height, GetDrawablePixelFormat(orgbt.PixelFormat));  //保持orgbt的像素格式
                     if (orgbt.HorizontalResolution != 0 && orgbt.VerticalResolution != 0)
                     {
                         finalBitmap.SetResolution(orgbt.HorizontalResolution, orgbt.VerticalResolution);
@@ -115,7 +115,8 @@ namespace pelneza
 
                     // orgPath is passed to WebClient as an address, so it can be an http(s) URL or
                     // a file URI.
-                    buff = await new WebClient().DownloadDataTaskAsync(orgPath);
+                    using var client = new WebClient();
+                    buff = await client.DownloadDataTaskAsync(orgPath);
 
                     // The MemoryStream must outlive the Bitmap, because GDI+ reads from it lazily.
                     // It is never disposed here, so it lives on with the byte array.
@@ -127,7 +128,7 @@ namespace pelneza
                             finalBitmap.SetResolution(image.HorizontalResolution, image.VerticalResolution);
                         }
 
-                        buff = await new WebClient().DownloadDataTaskAsync(markPath);
+                        buff = await client.DownloadDataTaskAsync(markPath);
 
                         using (Bitmap image2 = new System.Drawing.Bitmap(new System.IO.MemoryStream(buff)))
                         {
@@ -345,9 +346,9 @@ namespace pelneza
         {
             try
             {
-                // PixelFormat.Undefined means the source format is kept. Indexed formats throw in
-                // Graphics.FromImage and fall into the catch.
-                Bitmap finalBitmap = new Bitmap(width, height, pixelFormat == PixelFormat.Undefined ? sourceImage.PixelFormat : pixelFormat);
+                // PixelFormat.Undefined means the source format is kept; an indexed one, which
+                // can't be drawn into, gives 32bpp ARGB.
+                Bitmap finalBitmap = new Bitmap(width, height, pixelFormat == PixelFormat.Undefined ? GetDrawablePixelFormat(sourceImage.PixelFormat) : pixelFormat);
                 using (Graphics finalGraph = Graphics.FromImage(finalBitmap))
                 {
                     finalGraph.DrawImage(sourceImage, 0, 0, width, height);
@@ -374,7 +375,7 @@ namespace pelneza
         /// <param name="rectangle">矩形区域</param>
         public static System.Drawing.Bitmap CropImage(System.Drawing.Bitmap sourceImage, System.Drawing.Rectangle rectangle, bool disposeSourceImage = false)
         {
-            Bitmap bitmap = new Bitmap(rectangle.Width, rectangle.Height, sourceImage.PixelFormat);
+            Bitmap bitmap = new Bitmap(rectangle.Width, rectangle.Height, GetDrawablePixelFormat(sourceImage.PixelFormat));
             Graphics graphics = GetHQGraphicsFromImage(bitmap);
             // The rectangle is in source pixels and is copied to the origin at its own size. Parts
             // outside the source stay empty.

@@ -27,16 +27,16 @@ namespace pelneza.Communication
                 // The key is objectName with name appended directly, so any separator must already
                 // be in one of them.
                 ossClient.PutObject(oss.bucketName, oss.objectName + name, localpath);
-                // Handlers get 1 on success, 0 with an exception on failure.
-                OssTransforResult?.Invoke(this, new OssTransforResulterArgs(1, null));
+                // Handlers get 200 on success, -1 with an exception on failure.
+                OssTransforResult?.Invoke(this, new OssTransforResulterArgs(200, null));
             }
             catch (Aliyun.OSS.Common.OssException)
             {
-                OssTransforResult?.Invoke(this, new OssTransforResulterArgs(0, new Exception("上传失败！")));
+                OssTransforResult?.Invoke(this, new OssTransforResulterArgs(-1, new Exception("上传失败！")));
             }
             catch (Exception)
             {
-                OssTransforResult?.Invoke(this, new OssTransforResulterArgs(0, new Exception("上传失败！")));
+                OssTransforResult?.Invoke(this, new OssTransforResulterArgs(-1, new Exception("上传失败！")));
             }
         }
 
@@ -53,7 +53,7 @@ namespace pelneza.Communication
                 }
                 catch (Exception)
                 {
-                    OssTransforResult?.Invoke(this, new OssTransforResulterArgs(0, new Exception("上传失败！")));
+                    OssTransforResult?.Invoke(this, new OssTransforResulterArgs(-1, new Exception("上传失败！")));
                     return false;
                 }
             });

@@ -105,9 +105,10 @@ namespace pelneza.Models
 
         private void OnDownloadDataCompleted(object e, DownloadDataCompletedEventArgs m)
         {
+            ((WebClient)e).Dispose();
 
-
-            // On any download error nothing is written; only the error dialog is shown.
+            // On any download error, or data that can't be decoded or saved, nothing more is
+            // written; only the error dialog is shown.
             if (m.Error != null)
             {
 
@@ -125,22 +126,36 @@ namespace pelneza.Models
 
             byte[] imgbt = m.Result;
 
-            // A System.Drawing Bitmap needs its source stream open, so the save must happen inside
-            // this using block.
-            using (MemoryStream ms = new MemoryStream(imgbt))
+            try
             {
-                Bitmap img = new Bitmap(ms);
-                // Save with no format argument writes the decoded image's own format, whatever
-                // extension the user picked.
-                img.Save(savePath);
+                // A System.Drawing Bitmap needs its source stream open, so the save must happen
+                // inside this using block.
+                using (MemoryStream ms = new MemoryStream(imgbt))
+                using (Bitmap img = new Bitmap(ms))
+                {
+                    // Save with no format argument writes the decoded image's own format, whatever
+                    // extension the user picked.
+                    img.Save(savePath);
+                }
+            }
+            catch (Exception)
+            {
                 Dispatcher.UIThread.InvokeAsync(async () =>
                 {
                     App.mainWindow.AppMaskVisiable = true;
-                    await new MessageBox("成功", "保存成功", 1).ShowDialog(App.mainWindow);
+                    await new MessageBox("错误", "保存出错", 1).ShowDialog(App.mainWindow);
                     App.mainWindow.AppMaskVisiable = false;
 
                 });
+                return;
             }
+            Dispatcher.UIThread.InvokeAsync(async () =>
+            {
+                App.mainWindow.AppMaskVisiable = true;
+                await new MessageBox("成功", "保存成功", 1).ShowDialog(App.mainWindow);
+                App.mainWindow.AppMaskVisiable = false;
+
+            });
 
         }
 

@@ -104,9 +104,8 @@ namespace pelneza.Models
         /// <returns></returns>
         public static PathMark DeepClone(PathMark org)
         {
-            // The copy is built with the four-argument constructor, so its ListPoint is null
-            // whatever the source holds.
-            return new PathMark(org.TopLeft, org.Data, org.StrokeWidth, org.Scral);
+            // The copy gets its own list of the source's points (null when the source has none).
+            return new PathMark(org.TopLeft, org.Data, org.StrokeWidth, org.Scral, org.ListPoint == null ? null : new List<Avalonia.Point>(org.ListPoint));
         }
     }
 }

@@ -180,8 +180,8 @@ namespace pelneza.Models
                 {
                     return false;
                 }
-                // ModelMark values use their own Equals. Other values use object.Equals, with the
-                // value taken from the first entry.
+                // ModelMark values use their own Equals. Other values use object.Equals, which
+                // takes two null values as equal.
                 if (r1.CurrentValue is ModelMark)
                 {
                     if (!(r1.CurrentValue as ModelMark).Equals(r2.CurrentValue as ModelMark))
@@ -189,7 +189,7 @@ namespace pelneza.Models
                         return false;
                     }
                 }
-                else if (!r1.CurrentValue.Equals(r2.CurrentValue))
+                else if (!Equals(r1.CurrentValue, r2.CurrentValue))
                 {
                     return false;
                 }

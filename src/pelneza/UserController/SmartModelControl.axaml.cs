@@ -89,8 +89,17 @@ namespace pelneza.UserController
             image.Height = ResInfo.MarkHeight * scale;
             grid.Height = image.Height + 5;
             grid.Width = image.Width + 5;
-            var ss = await new WebClient().DownloadDataTaskAsync(ResInfo.Default_url);
-            image.Source = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(ss)));
+            try
+            {
+                using var client = new WebClient();
+                var ss = await client.DownloadDataTaskAsync(ResInfo.Default_url);
+                image.Source = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(ss)));
+            }
+            catch (Exception ex)
+            {
+                // A picture that can't be had leaves the region without one.
+                Diary.DiaryLog.WriteRecord(ex.Message, RecordType.Error);
+            }
             if (ResInfo.MarkType == "2d")
             {
                 // Rotates the whole grid by the negative roll, turning against the face's roll.
@@ -110,9 +119,9 @@ namespace pelneza.UserController
         {
             return await Task.Run(async () =>
             {
-                MemoryStream ms = new MemoryStream();
+                using MemoryStream ms = new MemoryStream();
                 bitmap2.Save(ms);
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms);
+                using System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms);
                 var radio = 1.0;
                 // Thresholds are checked from smallest to largest, so the last matching one wins:
                 // a 1300x400 image matches 200, 500, 800, 1000 and 1200 and ends at 0.2.
@@ -144,7 +153,7 @@ namespace pelneza.UserController
                 // Both sides use the same ratio, so the aspect ratio is kept. For example,
                 // 1600x900 at 0.1 gives 160x90. The int cast truncates, so a very small result can
                 // reach a width or height of zero.
-                System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap((int)(bitmap.Width * radio), (int)(bitmap.Height * radio));
+                using System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap((int)(bitmap.Width * radio), (int)(bitmap.Height * radio));
                 Graphics g = Graphics.FromImage(bitmap1);
                 g.CompositingQuality = CompositingQuality.HighQuality;
 
@@ -155,15 +164,17 @@ namespace pelneza.UserController
                 g.SmoothingMode = SmoothingMode.AntiAlias;
                 // Fills with fully transparent black before drawing, so any area the drawn image
                 // does not cover stays transparent on the new bitmap.
-                g.FillRectangle(new SolidBrush(Color.FromArgb(0, 0, 0, 0)), new Rectangle(0, 0, bitmap1.Width, bitmap1.Height));
+                using (var brush = new SolidBrush(Color.FromArgb(0, 0, 0, 0)))
+                    g.FillRectangle(brush, new Rectangle(0, 0, bitmap1.Width, bitmap1.Height));
                 g.DrawImage(bitmap, 0, 0, bitmap1.Width, bitmap1.Height);
                 g.Dispose();
-                var bitmapPath = Path.Combine(PermanentData.TempPath, Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + ".jpg");
+                var bitmapPath = Path.Combine(PermanentData.TempPath, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".jpg");
                 bitmap1.Save(bitmapPath);
                 // Reads the saved file back through WebClient with the local path as the address,
                 // and the file is deleted right after. The temp name makes each call's file
                 // unique.
-                var bt = await new WebClient().DownloadDataTaskAsync(bitmapPath);
+                using var client = new WebClient();
+                var bt = await client.DownloadDataTaskAsync(bitmapPath);
                 if (File.Exists(bitmapPath))
                 {
                     File.Delete(bitmapPath);
@@ -250,9 +261,12 @@ namespace pelneza.UserController
                         Image.VerticalAlignment = Avalonia.Layout.VerticalAlignment.Top;
                         Image.HorizontalAlignment = Avalonia.Layout.HorizontalAlignment.Left;
                         var radio = CurrentSmartMark.MarkSize.Width / Image.Width;
+                        // Fill stretches the height by its own ratio, so the foot point's height
+                        // is converted with that one.
+                        var radioY = CurrentSmartMark.MarkSize.Height / Image.Height;
                         // Same placement as pos, but anchored at the cheek centre instead of the
                         // eye centre.
-                        Image.Margin = new Avalonia.Thickness((markdata.CheekCenter.X - ResInfo.LeftPoint.X) * scale - data.GetFootPoint().X / radio, (markdata.CheekCenter.Y - ResInfo.LeftPoint.Y) * scale - data.GetFootPoint().Y / radio, 0, 0);
+                        Image.Margin = new Avalonia.Thickness((markdata.CheekCenter.X - ResInfo.LeftPoint.X) * scale - data.GetFootPoint().X / radio, (markdata.CheekCenter.Y - ResInfo.LeftPoint.Y) * scale - data.GetFootPoint().Y / radioY, 0, 0);
                         Image.Stretch = Avalonia.Media.Stretch.Fill;
                         url = CurrentSmartMark.RealUrl;
                     }
@@ -264,8 +278,19 @@ namespace pelneza.UserController
                     url = CurrentSmartMark.RealUrl;
                 }
             }
-            var bytedata = await new WebClient().DownloadDataTaskAsync(url);
-            var bitmap = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(bytedata)));
+            Bitmap bitmap;
+            try
+            {
+                using var client = new WebClient();
+                var bytedata = await client.DownloadDataTaskAsync(url);
+                bitmap = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(bytedata)));
+            }
+            catch (Exception ex)
+            {
+                // A mark whose picture can't be had shows none.
+                Diary.DiaryLog.WriteRecord(ex.Message, RecordType.Error);
+                return;
+            }
             // The download and scaling are awaited, and the SmartMark can be replaced meanwhile,
             // which starts another init. Only the result for the current mark is shown, so an
             // older, slower load cannot overwrite a newer image.
@@ -286,7 +311,8 @@ namespace pelneza.UserController
             {
                 // A single click waits 200 ms before acting. If a double click arrives in that
                 // window, the flag is set and the toggle is skipped, so a double click never also
-                // toggles visibility.
+                // toggles visibility. A flag left by a later double click is cleared first.
+                isDoubleClicked = false;
                 await Task.Delay(200);
                 if (!isDoubleClicked)
                 {
@@ -319,7 +345,7 @@ namespace pelneza.UserController
         }
         private void ShowBorder_Click(object sender, RoutedEventArgs e)
         {
-            this.Get<Canvas>("Border").IsVisible = true;
+            this.Get<Border>("Border").IsVisible = true;
         }
         public Tuple<int, int, int, int> GetParmas()
         {

@@ -40,11 +40,20 @@ namespace pelneza.ViewModels
             }
             else
             {
-                using (WebClient client = new WebClient())
+                try
                 {
-                    byte[] bytes = await client.DownloadDataTaskAsync(data.URL);
+                    using (WebClient client = new WebClient())
+                    {
+                        byte[] bytes = await client.DownloadDataTaskAsync(data.URL);
 
-                    LogInQR = new Bitmap(new MemoryStream(bytes));
+                        LogInQR = new Bitmap(new MemoryStream(bytes));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    // A QR picture that can't be had fails the sign-in, with its reason.
+                    LogInEventHandler?.Invoke(this, new LogInCallBackArgs(false, ex));
+                    return;
                 }
 
                 // Polls on a background thread until IsChecking turns false or a check returns
