@@ -15,6 +15,7 @@ using OrderHistory;
 using pelneza;
 using pelneza.Communication;
 using pelneza.Models;
+using pelneza.Net_Modle;
 using pelneza.ViewModels;
 using pelneza.Views;
 using Xunit;
@@ -284,6 +285,47 @@ namespace Tests
                 Server.Start();
             }
             Click(view.Get<Button>("btnExit"));
+        }
+
+        /// <summary>
+        /// DownLoadWin, which saves the finished pictures: a failed file is retried in a new window
+        /// and its success reaches the first window's listener; a file it can't read ends the queue.
+        /// </summary>
+        [AvaloniaFact]
+        public async Task TransfersRetryTheFailedFilesAndEndAtAFileThatCantBeRead()
+        {
+            App.mainWindow.Show();
+            var net = NetCommunication.netCommunication;
+            net.GetTokenFunc();
+            var stored = await net.TPostImageUpLoad(StartFunType.home);
+            var later = await net.TPostImageUpLoad(StartFunType.home);
+            var picture = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+            using (var bitmap = new System.Drawing.Bitmap(40, 30))
+                bitmap.Save(picture, ImageFormat.Png);
+            new OssStore(stored.Item3, picture, stored.Item2).PutObject();
+            TransferFileInfo Down(string url) => new TransferFileInfo { Type = QueryType.DownLoad, Url = url, Filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png") };
+
+            var win = new DownLoadWin();
+            System.ComponentModel.AsyncCompletedEventArgs completed = null;
+            win.LastFileCompleted += (s, e) => completed = e;
+            var files = new System.Collections.Generic.List<TransferFileInfo> { Down(stored.Item1), Down(later.Item1) };
+            win.TransferFiles(files);
+            win.Show(App.mainWindow);
+            var retry = await Dialog<MessageBox>();
+            new OssStore(later.Item3, picture, later.Item2).PutObject();
+            Click(retry.Get<Button>("YesButton"));
+            await Wait.Until(() => completed != null);
+            Assert.True(win.TransferSucceeded);
+            Assert.Equal(File.ReadAllBytes(picture), File.ReadAllBytes(files[1].Filename));
+
+            var missing = new TransferFileInfo { Type = QueryType.UpLoad, Url = later.Item1, Filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png") };
+            var ended = new DownLoadWin();
+            ended.TransferFiles(new System.Collections.Generic.List<TransferFileInfo> { Down(stored.Item1), missing });
+            ended.Show(App.mainWindow);
+            var error = await Dialog<MessageBox>();
+            Assert.StartsWith("Error:", error.Get<TextBlock>("MessageText").Text);
+            Assert.False(ended.IsVisible);
+            Click(error.Get<Button>("YesButton"));
         }
 
         [AvaloniaFact]

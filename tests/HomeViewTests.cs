@@ -363,6 +363,16 @@ namespace Tests
                 var face = marks[0].ResInfo;
                 Assert.True(Brightness(picture.GetPixel(3, 3)) < 10 && Brightness(picture.GetPixel(face.LeftPoint.X + face.MarkWidth / 2, face.LeftPoint.Y + face.MarkHeight / 2)) > 20);
             }
+
+            // A recognition that finds nothing (the picture can't be uploaded) ends as a failed
+            // result, with the loading window hidden.
+            Click(home.Get<RadioButton>("#009492"));
+            var unreadable = Picture("unreadable", 300, 200, Color.Black);
+            (home, vm) = await Open(unreadable);
+            File.Delete(unreadable);
+            Click(home.Get<RadioButton>("pathMarkSec"));
+            await Wait.Until(() => vm.CreatImgEnd && !App.mainWindow.AppLoadingWinIsVisiable);
+            Assert.Same(PermanentData.Creatfailed, vm.CurrentCreatResult);
         }
 
         private static Window Win => App.mainWindow;

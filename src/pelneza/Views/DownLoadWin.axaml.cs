@@ -171,8 +171,9 @@ namespace pelneza.Views
                     if (v == 1)
                     {
                         // The retry runs in a fresh window with its own counters, over only the
-                        // failed files.
+                        // failed files; its full success counts as this transfer's.
                         var win = new DownLoadWin();
+                        win.LastFileCompleted += (s, a) => { m_TransferSucceeded = true; LastFileCompleted?.Invoke(this, a); };
                         win.TransferFiles(m_failedList);
                         win.Show();
 
@@ -204,6 +205,9 @@ namespace pelneza.Views
                     await vRst.ShowDialog(App.mainWindow);
                     App.mainWindow.AppMaskVisiable = false;
                 });
+                // The queue can't go on: the transfer ends here, as a cancelled one does.
+                m_runing = false;
+                this.Close();
                 return;
             }
         }

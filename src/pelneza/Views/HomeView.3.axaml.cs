@@ -167,7 +167,7 @@ namespace pelneza.Views
                     // This renders at the on-screen size. The next step resizes the result to the
                     // original pixel size, so the removal step gets a mask that lines up with the
                     // source image.
-                    RenderTargetBitmap rtb = new RenderTargetBitmap(PixelSize.FromSize(new Size(canvas.Bounds.Width, canvas.Bounds.Height), Vector.One));
+                    using RenderTargetBitmap rtb = new RenderTargetBitmap(PixelSize.FromSize(new Size(canvas.Bounds.Width, canvas.Bounds.Height), Vector.One));
                     rtb.Render(canvas);
                     rtb.Save(tmpPath1);
                 });

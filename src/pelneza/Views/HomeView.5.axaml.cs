@@ -124,8 +124,9 @@ namespace pelneza.Views
                 catch (Exception ex)
                 {
                     DiaryLog.WriteRecord(StringTable.Lookup(16022) + ex.Message + StringTable.Lookup(16048) + ex.Source, RecordType.Diary);
-                    // On failure, the contrast callback still fires, but with a null payload, and
-                    // the method returns early.
+                    // On failure, the loading overlay is hidden and the contrast callback still
+                    // fires, but with a null payload, and the method returns early.
+                    App.mainWindow.AppLoadingWinIsVisiable = false;
                     HomeWinCallbackHandler?.Invoke(this, new HomeWinCallbackArgs(HomeWinCallbackType.ToContrastWin, null, null));
                     var files = Directory.GetFiles(PermanentData.TempPath);
                     foreach (var item in files)

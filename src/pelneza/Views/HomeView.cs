@@ -205,7 +205,8 @@ namespace pelneza.Views
 	// 100-wide control is drawn 400 pixels wide.
 	var _rate = _imagesize.Width / this.View.editState.OrgImage.PixelSize.Width;
                         var _bytelist = await new System.Net.WebClient().DownloadDataTaskAsync(url);
-                        var _rotateBitmap = await ImageUtil.ChangedSizeBtAsync(new System.Drawing.Bitmap(new MemoryStream(_bytelist)), (int)(_parma.Item1 / (_rate)), (int)(_parma.Item2 / (_rate)), true);
+                        using var _sourceBitmap = new System.Drawing.Bitmap(new MemoryStream(_bytelist));
+                        var _rotateBitmap = await ImageUtil.ChangedSizeBtAsync(_sourceBitmap, (int)(_parma.Item1 / (_rate)), (int)(_parma.Item2 / (_rate)), true);
                         var _rotateLeftPoint = new System.Drawing.Point((int)(_parma.Item3 / (_rate)), (int)(_parma.Item4 / (_rate)));
                         // The copied transform is changed and then assigned back, because changing
                         // the copy alone does not affect g.

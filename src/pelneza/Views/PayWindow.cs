@@ -28,7 +28,7 @@ namespace pelneza.Views
                     // An exception takes precedence over any PayResult and closes with code -1.
                     if (m.Exception != null)
                     {
-                        Close(new PayResult(-1, m.Exception));
+                        Close(new PayResult(-1, ex: m.Exception));
                         return;
                     }
                     // Only Success, Failed and ScanPayOK close the window; any other PayResult
