@@ -788,13 +788,8 @@ namespace RemoveMark
                         }
                         catch (Exception exception)
                         {
-                            // A result that can't be downloaded ends the job as failed, as a task
-                            // error does.
-                            CreatImgEnd = true;
-                            CurrentCreatResult = PermanentData.Creatfailed;
-                            CurrentCreatResult.ErrorMsg = "服务器异常";
-                            DiaryLog.WriteRecord(exception.Message, RecordType.Error);
-                            StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
+                            // A result that can't be downloaded ends the job as a task error does.
+                            OnTaskProgress(o, new ProgressEventArgs(0, 100, "", "", null, exception));
                             return;
                         }
                         this.TipText = resultTip;

@@ -109,7 +109,27 @@ namespace pelneza.Models
 
             // On any download error, or data that can't be decoded or saved, nothing more is
             // written; only the error dialog is shown.
-            if (m.Error != null)
+            var error = m.Error;
+            if (error == null)
+            {
+                try
+                {
+                    // A System.Drawing Bitmap needs its source stream open, so the save must
+                    // happen inside this using block.
+                    using (MemoryStream ms = new MemoryStream(m.Result))
+                    using (Bitmap img = new Bitmap(ms))
+                    {
+                        // Save with no format argument writes the decoded image's own format,
+                        // whatever extension the user picked.
+                        img.Save(savePath);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+            }
+            if (error != null)
             {
 
                 // The dialog goes through the UI thread. The mask stays up while the modal dialog
@@ -124,31 +144,6 @@ namespace pelneza.Models
                 return;
             }
 
-            byte[] imgbt = m.Result;
-
-            try
-            {
-                // A System.Drawing Bitmap needs its source stream open, so the save must happen
-                // inside this using block.
-                using (MemoryStream ms = new MemoryStream(imgbt))
-                using (Bitmap img = new Bitmap(ms))
-                {
-                    // Save with no format argument writes the decoded image's own format, whatever
-                    // extension the user picked.
-                    img.Save(savePath);
-                }
-            }
-            catch (Exception)
-            {
-                Dispatcher.UIThread.InvokeAsync(async () =>
-                {
-                    App.mainWindow.AppMaskVisiable = true;
-                    await new MessageBox("错误", "保存出错", 1).ShowDialog(App.mainWindow);
-                    App.mainWindow.AppMaskVisiable = false;
-
-                });
-                return;
-            }
             Dispatcher.UIThread.InvokeAsync(async () =>
             {
                 App.mainWindow.AppMaskVisiable = true;
