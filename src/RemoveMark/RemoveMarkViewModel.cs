@@ -32,7 +32,7 @@ namespace RemoveMark
         private RemoveMarkTaskBase currentTask;
         private Dictionary<string, List<ModelMark>> modelMarkGroups;
         private List<SmartMark> smartMarks;
-        public EventHandler<PermanentData2.BaseEventArgs2> StatusChanged;
+        public EventHandler<StatusChangedEventArgs> StatusChanged;
         private string removeMarkTip;
         private string resultTip;
         private string smartMarkTip;
@@ -200,11 +200,11 @@ namespace RemoveMark
                 this.TipText = removeMarkTip;                
                 // Status 0 is always raised first. When smart marking is on, status 5 follows and
                 // its tip replaces the one set here, so smart mode ends up with the last word.
-                StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(0, null, null));
+                StatusChanged?.Invoke(this, new StatusChangedEventArgs(0, null, null));
                 if(SmartMarkCheckBoxChecked)
                 {
                     this.TipText = smartMarkTip;
-                    StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(5, null, null));
+                    StatusChanged?.Invoke(this, new StatusChangedEventArgs(5, null, null));
                 }
             }
         }
@@ -393,7 +393,7 @@ namespace RemoveMark
                 {
                     return;
                 }
-                StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(3, modelMarksIndex, null));                
+                StatusChanged?.Invoke(this, new StatusChangedEventArgs(3, modelMarksIndex, null));                
             }
         }
 
@@ -461,7 +461,7 @@ namespace RemoveMark
                 {
                     return;
                 }
-                StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(4, smartMarkIndex, null));                
+                StatusChanged?.Invoke(this, new StatusChangedEventArgs(4, smartMarkIndex, null));                
             }
         }
         public ObservableCollection<SmartTitleInfo> SmartMarkTitle
@@ -729,7 +729,7 @@ namespace RemoveMark
                 this.ProgressValue = 100;
                 DrawToolVisiable = true;   
                 DiaryLog.WriteRecord(arges.Error.Message, RecordType.Error);
-                StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
+                StatusChanged?.Invoke(this, new StatusChangedEventArgs(1, null, null));
                 return; 
             }
             // Kind 0 is a failure, kind 2 is a progress step and kind 3 is completion. Any other
@@ -742,7 +742,7 @@ namespace RemoveMark
                     CurrentCreatResult.ErrorMsg = "服务器异常";
                     this.ProgressValue = 100;
                     DrawToolVisiable = true;
-                    StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
+                    StatusChanged?.Invoke(this, new StatusChangedEventArgs(1, null, null));
                     break;
                 case 2:
                     CreatImgEnd = false;
@@ -764,7 +764,7 @@ namespace RemoveMark
                             CurrentCreatResult = PermanentData.Creatfailed;
                             CurrentCreatResult.ErrorMsg = "服务器异常";
                             DiaryLog.WriteRecord("文件丢失", RecordType.Diary);
-                            StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
+                            StatusChanged?.Invoke(this, new StatusChangedEventArgs(1, null, null));
                             return;
                         }
                         try
@@ -783,7 +783,7 @@ namespace RemoveMark
                                 // The watermark flag and status 1 follow the result image. ResultImage
                                 // has already swapped the display and enabled comparison.
                                 SecurityWatermarkIsVisiable = true;   
-                                StatusChanged?.Invoke(this, new PermanentData2.BaseEventArgs2(1, null, null));
+                                StatusChanged?.Invoke(this, new StatusChangedEventArgs(1, null, null));
                             }
                         }
                         catch (Exception exception)

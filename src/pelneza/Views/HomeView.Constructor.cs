@@ -8,7 +8,6 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using pelneza.Models;
 using pelneza.UserController;
-using PermanentData2;
 using RemoveMark;
 
 namespace pelneza.Views
@@ -39,7 +38,7 @@ namespace pelneza.Views
             LoadView();
             editState = new RemoveMarkViewModel();
             DataContext = editState;
-            editState.StatusChanged = new EventHandler<BaseEventArgs2>(OnWinCallbackAsync);
+            editState.StatusChanged = new EventHandler<StatusChangedEventArgs>(OnStatusChanged);
             undoStack.PropertyChanged += OnUndoStackChanged;
             // The tip follows the pointer, so it must not take the press that starts a rectangle.
             drawTip = new DrawRecTipControl() { IsHitTestVisible = false };
@@ -51,14 +50,14 @@ namespace pelneza.Views
             AddHandler(DragDrop.DropEvent, HandleFileDrop);
             // These three take no event arguments, so they are wired here rather than in the view.
             this.Get<RadioButton>(UiId.BodyRB).Click += (s, e) => SwitchToSmartMark();
-            this.Get<Button>("StartRemoveBT").Click += (s, e) => OnAttached();
+            this.Get<Button>("StartRemoveBT").Click += (s, e) => OnStartRemoveClick();
             this.Get<Button>("FinishBT").Click += (s, e) => ShowContrast();
         }
 
         /// <summary>
         /// Status messages of the view model may come from any thread; each is handled on the UI thread.
         /// </summary>
-        private void OnWinCallbackAsync(object sender, BaseEventArgs2 e)
+        private void OnStatusChanged(object sender, StatusChangedEventArgs e)
         {
             InvokeOnUiThread(e);
         }
@@ -137,17 +136,17 @@ namespace pelneza.Views
         {
             internal HomeView Host;
             // Index of the picked template; 0 with the "all" group is the default one.
-            internal int resumeState;
+            internal int Index;
         }
 
-        private sealed class PlaceholderAsyncHolder
+        private sealed class HandleParamsContext
         {
-            public BaseEventArgs2 placeholderModel;
+            public StatusChangedEventArgs Args;
             public HomeView ParentView;
 
             internal Task LoadAsync()
             {
-                return ParentView.HandleParams(placeholderModel);
+                return ParentView.HandleParams(Args);
             }
         }
 

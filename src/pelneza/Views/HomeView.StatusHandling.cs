@@ -17,7 +17,6 @@ using Avalonia.Threading;
 using pelneza.Models;
 using pelneza.UserController;
 using Newtonsoft.Json;
-using PermanentData2;
 using ReactiveUI;
 using RemoveMark;
 using StringResources;
@@ -30,24 +29,24 @@ namespace pelneza.Views
         /// Handles one status message from the edit view model. An error replaces the whole view
         /// model and skips every status branch and the compare and preview updates below.
         /// </summary>
-        private async Task HandleParams(BaseEventArgs2 placeholderModel)
+        private async Task HandleParams(StatusChangedEventArgs args)
         {
-            if (placeholderModel.Error != null)
+            if (args.Error != null)
             {
                 this.editState = new RemoveMarkViewModel();
                 ((StyledElement)this).DataContext = this.editState;
                 // The new view model has no handler yet, so it is wired here, or later status
                 // messages would never reach this view.
-                this.editState.StatusChanged = new EventHandler<BaseEventArgs2>(this.OnWinCallbackAsync);
+                this.editState.StatusChanged = new EventHandler<StatusChangedEventArgs>(this.OnStatusChanged);
                 return;
             }
-            switch (placeholderModel.Status)
+            switch (args.Status)
             {
                 case 0:
                 case 1:
                     // Statuses 0 and 1 share the common reset below. Only status 0 also drops the
                     // undo history, clears the mark canvases and forgets the active controls.
-                    if (placeholderModel.Status == 0)
+                    if (args.Status == 0)
                     {
                         this.undoStack?.Clear();
                         // The old stack is replaced rather than reused, so the change handler has
@@ -96,7 +95,7 @@ namespace pelneza.Views
                     }
                     break;
                 case 2:
-                    await this.RunOnUIThreadAsync();
+                    await this.SaveAndClearMarksOnUiThreadAsync();
                     break;
                 case 3:
                     // Without an original image no model mark is applied. The selection index is
@@ -108,7 +107,7 @@ namespace pelneza.Views
                     }
                     // Payload is converted with Convert.ToInt32, so a payload that is not numeric
                     // throws here.
-                    await this.UpdateStateAsync(Convert.ToInt32(placeholderModel.Payload));
+                    await this.LoadModelMarkAsync(Convert.ToInt32(args.Payload));
                     if (this.CurrentModelControl != null)
                         this.EditModelOpen = true;
                     this.editState.ModelMarksIndex = -1;
@@ -119,10 +118,10 @@ namespace pelneza.Views
                         this.editState.SmartMarkIndex = -1;
                         return;
                     }
-                    await this.ShowTipAsync(Convert.ToInt32(placeholderModel.Payload));
+                    await this.ApplySmartMarkAsync(Convert.ToInt32(args.Payload));
                     break;
                 case 5:
-                    await this.ResetAsync();
+                    await this.LoadSmartMarksOnUiThreadAsync();
                     List<RecoverModelBase> recoverModelBaseList = new List<RecoverModelBase>();
                     foreach (Control id in ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children)
                     {

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Threading;
 using Diary;
-using PermanentData2;
+using RemoveMark;
 
 namespace pelneza.Views
 {
@@ -158,10 +158,10 @@ namespace pelneza.Views
             HomeWinCallbackHandler?.Invoke(this, new HomeWinCallbackArgs(HomeWinCallbackType.ToContrastWin, new Tuple<string, string, string>(editState.OrgImagePath, ModelCode, gname), null));
         }
 
-        async void InvokeOnUiThread(BaseEventArgs2 args)
+        async void InvokeOnUiThread(StatusChangedEventArgs args)
         {
-            PlaceholderAsyncHolder holder = new PlaceholderAsyncHolder();
-            holder.placeholderModel = args;
+            HandleParamsContext holder = new HandleParamsContext();
+            holder.Args = args;
             holder.ParentView = this;
             // LoadAsync is run on the UI thread through the dispatcher. Because the method is
             // async void, callers cannot await it or catch its exceptions.
@@ -191,7 +191,7 @@ namespace pelneza.Views
                     }
                     // The reset is awaited before the canvas is enumerated, so the creation
                     // records describe the children that remain after the reset.
-                    await ResetAsync();
+                    await LoadSmartMarksOnUiThreadAsync();
                     Canvas canvasMark = this.Get<Canvas>(StringTable.Lookup(9148));
                     foreach (var item in canvasMark.Children)
                     {

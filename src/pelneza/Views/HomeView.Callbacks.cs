@@ -165,7 +165,7 @@ namespace pelneza.Views
         /// Clicking empty canvas clears every smart mark's edit border and drops the active smart
         /// mark.
         /// </summary>
-        private void OnCanvasPointerPressed2(object sender, PointerPressedEventArgs e)
+        private void OnSmartCanvasPointerPressed(object sender, PointerPressedEventArgs e)
         {
             var chs = this.FindControl<Canvas>(UiId.SmartModeCanvas).Children;
 
@@ -239,25 +239,25 @@ namespace pelneza.Views
         /// These helpers marshal work onto the UI thread because they touch Avalonia controls,
         /// which may only be accessed there.
         /// </summary>
-        private Task RunOnUIThreadAsync()
+        private Task SaveAndClearMarksOnUiThreadAsync()
         {
             return Dispatcher.UIThread.InvokeAsync(new Func<Task>(SaveAndClearMarksAsync), DispatcherPriority.Normal);
         }
 
-        private Task UpdateStateAsync(int e)
+        private Task LoadModelMarkAsync(int e)
         {
             var loader = new ModelMarkLoader();
             loader.Host = this;
-            loader.resumeState = e;
+            loader.Index = e;
             return Dispatcher.UIThread.InvokeAsync(new Func<Task>(loader.LoadAsync), DispatcherPriority.Normal);
         }
 
-        private Task ResetAsync()
+        private Task LoadSmartMarksOnUiThreadAsync()
         {
             return Dispatcher.UIThread.InvokeAsync(new Func<Task>(LoadSmartMarksAsync), DispatcherPriority.Normal);
         }
 
-        private Task ShowTipAsync(int e)
+        private Task ApplySmartMarkAsync(int e)
         {
             var context = new ShowTipContext();
             context.View = this;

@@ -45,7 +45,7 @@ namespace pelneza.Views
 
                 // The file picker is shown only for a fresh mark. Otherwise a stored mark is
                 // deep-cloned so editing the control leaves the stored copy unchanged.
-                if (this.resumeState == 0 && this.Host.editState.TitleIndex == 0)
+                if (this.Index == 0 && this.Host.editState.TitleIndex == 0)
                 {
                     var openFileDialog = new OpenFileDialog() { AllowMultiple = false };
                     openFileDialog.Filters = new List<FileDialogFilter>() { new FileDialogFilter() { Name = StringResources.StringTable.Lookup(5758), Extensions = PermanentData.SupportedFileExtensions } };
@@ -69,7 +69,7 @@ namespace pelneza.Views
                 }
                 else
                 {
-                    template.ModelMarK = this.Host.editState.ModelMarks[this.resumeState].DeepClone();
+                    template.ModelMarK = this.Host.editState.ModelMarks[this.Index].DeepClone();
                 }
 
                 // 给模型控件绑定点击回调
@@ -87,7 +87,7 @@ namespace pelneza.Views
                     this.Host.CurrentModelControl = null;
                 }
                 this.Host.CurrentModelControl = template;
-                this.Host.pickedModelIndex = this.resumeState;
+                this.Host.pickedModelIndex = this.Index;
                 compvisible.Children.Add(this.Host.CurrentModelControl);
                 recoverList.Add(new RecoverModelBase(this.Host.CurrentModelControl, RecoverType.Creat, new RecoverCreatOrDelete(compvisible, new Point(0, 0))));
                 this.Host.undoStack.Push(recoverList);
@@ -254,9 +254,9 @@ namespace pelneza.Views
             }
         }
 
-        private async void OnAttached()
+        private async void OnStartRemoveClick()
         {
-            await this.RunOnUIThreadAsync();
+            await this.SaveAndClearMarksOnUiThreadAsync();
         }
     }
 }

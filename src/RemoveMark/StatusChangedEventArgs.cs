@@ -1,11 +1,11 @@
 using System;
 
-namespace PermanentData2
+namespace RemoveMark
 {
     /// <summary>
     /// 可作为一个通用的传递参数用的回调参数。
     /// </summary>
-    internal class BaseEventArgs2 : EventArgs
+    internal class StatusChangedEventArgs : EventArgs
     {
         //自定义一个状态码
         public int Status;
@@ -18,7 +18,7 @@ namespace PermanentData2
         /// Status is required; message and exception default to null, so Payload and Error may be
         /// null.
         /// </summary>
-        public BaseEventArgs2(int status, object message = null, Exception exception = null)
+        public StatusChangedEventArgs(int status, object message = null, Exception exception = null)
         {
             Status = status;
             Payload = message;
