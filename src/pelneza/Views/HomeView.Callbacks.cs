@@ -38,7 +38,7 @@ namespace pelneza.Views
                 this.FindControl<Canvas>(UiId.MaskCanvas).Children.Remove(this.CurrentModelControl);
                 this.CurrentModelControl = null;
 
-                // Index 0 of BGCanvasLayout is never counted as a mark (loops here start at 1), so
+                // Child 0 of SmartModeCanvas is the result thumbnail, not a mark, so
                 // "> 1" means at least one smart mark exists besides it.
                 if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || this.FindControl<Canvas>(UiId.MaskCanvas).Children.Count > 0 || this.FindControl<Canvas>(UiId.SmartModeCanvas).Children.Count > 1)
                 {
@@ -76,11 +76,11 @@ namespace pelneza.Views
             }
             else if (e.ActionType == 4)
             {
-                var x = e.Parmers[0] as SolidColorBrush;
+                var brush = e.Parmers[0] as SolidColorBrush;
 
-                TextAlignment c = (TextAlignment)e.Parmers[1];
+                TextAlignment alignment = (TextAlignment)e.Parmers[1];
 
-                if (x == null)
+                if (brush == null)
                     return;
 
                 int index = -1;
@@ -88,7 +88,7 @@ namespace pelneza.Views
                 // a new colour never displaces it.
                 for (int i = 1; i < this.editState.ColorSelectList.Count; i++)
                 {
-                    if (((SolidColorBrush)this.editState.ColorSelectList[i]).Color.Equals(x.Color))
+                    if (((SolidColorBrush)this.editState.ColorSelectList[i]).Color.Equals(brush.Color))
                     {
                         index = i;
                         break;
@@ -106,11 +106,11 @@ namespace pelneza.Views
                     if (this.editState.ColorSelectList.Count >= 25)
                     {
                         this.editState.ColorSelectList.RemoveAt(1);
-                        this.editState.ColorSelectList.Insert(1, x);
+                        this.editState.ColorSelectList.Insert(1, brush);
                     }
                     else
                     {
-                        this.editState.ColorSelectList.Insert(1, x);
+                        this.editState.ColorSelectList.Insert(1, brush);
                     }
 
                     this.FindControl<ListBox>("textcolorselect").SelectedIndex = 1;
@@ -118,17 +118,17 @@ namespace pelneza.Views
 
                 // An alignment other than Left, Right or Center leaves the radio buttons as they
                 // were.
-                if (c == TextAlignment.Left)
+                if (alignment == TextAlignment.Left)
                 {
                     this.FindControl<RadioButton>("HomeTextAlignLeft").IsChecked = true;
                 }
 
-                if (c == TextAlignment.Right)
+                if (alignment == TextAlignment.Right)
                 {
                     this.FindControl<RadioButton>("HomeTextAlignRight").IsChecked = true;
                 }
 
-                if (c == TextAlignment.Center)
+                if (alignment == TextAlignment.Center)
                 {
                     this.FindControl<RadioButton>("HomeTextAlignCenter").IsChecked = true;
                 }
@@ -184,14 +184,14 @@ namespace pelneza.Views
         /// Handles callbacks from a SmartModelControl: ActionType 0 toggles a mark's selection, 1
         /// makes it the single active mark with an edit border.
         /// </summary>
-        private void OnSmartMarkCallBack(object e, SmartMarkControlCallBackEventArgs r)
+        private void OnSmartMarkCallBack(object sender, SmartMarkControlCallBackEventArgs e)
         {
-            if (r.ActionType == 0)
+            if (e.ActionType == 0)
             {
                 var cm = new List<RecoverModelBase>();
                 // The pushed value is the one carried in the callback parameters, which undo
                 // restores to ImageIsVisible.
-                cm.Add(new RecoverModelBase((SmartModelControl)e, RecoverType.Property, new RecoverProperty("ImageIsVisible", (bool)r.parmas)));
+                cm.Add(new RecoverModelBase((SmartModelControl)sender, RecoverType.Property, new RecoverProperty("ImageIsVisible", (bool)e.parmas)));
                 this.undoStack.Push(cm);
 
                 // With an OutTradeNo or any model mark present, the mask preview is always hidden
@@ -202,23 +202,23 @@ namespace pelneza.Views
                     this.FindControl<Image>(UiId.ResultImageView).IsVisible = false;
                     return;
                 }
-                var ishstartSele = false;
+                var anyMarkVisible = false;
 
                 for (int i = 0; i < this.FindControl<Canvas>(UiId.SmartModeCanvas).Children.Count; i++)
                 {
                     if (this.FindControl<Canvas>(UiId.SmartModeCanvas).Children[i] is SmartModelControl &&
                         (this.FindControl<Canvas>(UiId.SmartModeCanvas).Children[i] as SmartModelControl).ImageIsVisible)
                     {
-                        ishstartSele = true;
+                        anyMarkVisible = true;
                         break;
                     }
                 }
 
-                this.FindControl<Image>(UiId.ResultImageView).IsVisible = ishstartSele;
+                this.FindControl<Image>(UiId.ResultImageView).IsVisible = anyMarkVisible;
             }
-            else if (r.ActionType == 1)
+            else if (e.ActionType == 1)
             {
-                this.activeSmartModel = e as SmartModelControl;
+                this.activeSmartModel = sender as SmartModelControl;
                 this.activeSmartModel.EditBorderIsVisible = true;
                 // Only the active mark keeps its edit border; all other smart marks have theirs
                 // cleared so at most one shows at a time.
@@ -244,11 +244,11 @@ namespace pelneza.Views
             return Dispatcher.UIThread.InvokeAsync(new Func<Task>(SaveAndClearMarksAsync), DispatcherPriority.Normal);
         }
 
-        private Task LoadModelMarkAsync(int e)
+        private Task LoadModelMarkAsync(int index)
         {
             var loader = new ModelMarkLoader();
             loader.Host = this;
-            loader.Index = e;
+            loader.Index = index;
             return Dispatcher.UIThread.InvokeAsync(new Func<Task>(loader.LoadAsync), DispatcherPriority.Normal);
         }
 
@@ -257,29 +257,29 @@ namespace pelneza.Views
             return Dispatcher.UIThread.InvokeAsync(new Func<Task>(LoadSmartMarksAsync), DispatcherPriority.Normal);
         }
 
-        private Task ApplySmartMarkAsync(int e)
+        private Task ApplySmartMarkAsync(int index)
         {
-            var context = new ShowTipContext();
+            var context = new ApplySmartMarkContext();
             context.View = this;
-            context.Index = e;
+            context.Index = index;
             // The index is captured in a context object so the Action run on the UI thread carries
             // it without a closure.
             return Dispatcher.UIThread.InvokeAsync(new Action(context.ApplySmartMark), DispatcherPriority.Normal).GetTask();
         }
 
-        private Task<List<SmartMarkParmainfo>> LoadSmartMarkParamsAsync(string e)
+        private Task<List<SmartMarkParmainfo>> LoadSmartMarkParamsAsync(string savePath)
         {
             var context = new LoadParamsContext();
             context.View = this;
-            context.SavePath = e;
+            context.SavePath = savePath;
             return Dispatcher.UIThread.InvokeAsync<List<SmartMarkParmainfo>>(new Func<Task<List<SmartMarkParmainfo>>>(context.CollectSmartMarkParams), DispatcherPriority.Normal);
         }
 
-        private Task ShowMessageAsync(string e)
+        private Task ShowMessageAsync(string message)
         {
-            // The delegate is created once and cached in MessageContext.TaskFactory; the message
+            // The delegate is created once and cached in MessageContext.CachedNoOp; the message
             // argument is not passed along.
-            return Dispatcher.UIThread.InvokeAsync(MessageContext.TaskFactory ?? (MessageContext.TaskFactory = new Func<Task>(MessageContext.Instance.RunNoOpAsync)), DispatcherPriority.Normal);
+            return Dispatcher.UIThread.InvokeAsync(MessageContext.CachedNoOp ?? (MessageContext.CachedNoOp = new Func<Task>(MessageContext.Instance.RunNoOpAsync)), DispatcherPriority.Normal);
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace pelneza.Views
         /// </summary>
         public Task<string> GetSmearImgPath()
         {
-            return Task.Run<string>(new Func<Task<string>>(RenderSmearImageAsync));
+            return Task.Run<string>(RenderSmearImageAsync);
         }
 
         public void ReponseActionTipPoniterPress(int action, object parms = null)

@@ -38,7 +38,7 @@ namespace pelneza.Views
             LoadView();
             editState = new RemoveMarkViewModel();
             DataContext = editState;
-            editState.StatusChanged = new EventHandler<StatusChangedEventArgs>(OnStatusChanged);
+            editState.StatusChanged = OnStatusChanged;
             undoStack.PropertyChanged += OnUndoStackChanged;
             // The tip follows the pointer, so it must not take the press that starts a rectangle.
             drawTip = new DrawRecTipControl() { IsHitTestVisible = false };
@@ -144,7 +144,7 @@ namespace pelneza.Views
             public StatusChangedEventArgs Args;
             public HomeView ParentView;
 
-            internal Task LoadAsync()
+            internal Task HandleAsync()
             {
                 return ParentView.HandleParams(Args);
             }
@@ -153,7 +153,7 @@ namespace pelneza.Views
         private sealed class MessageContext
         {
             public static readonly MessageContext Instance = new MessageContext();
-            public static Func<Task> TaskFactory;
+            public static Func<Task> CachedNoOp;
 
             internal Task RunNoOpAsync()
             {

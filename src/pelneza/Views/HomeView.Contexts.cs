@@ -40,7 +40,7 @@ namespace pelneza.Views
         {
             internal async Task LoadAsync()
             {
-                var compvisible = this.Host.Get<Canvas>(StringResources.StringTable.Lookup(9076));
+                var templateCanvas = this.Host.Get<Canvas>(StringResources.StringTable.Lookup(9076));
                 ModelMarkControl template = new ModelMarkControl();
 
                 // The file picker is shown only for a fresh mark. Otherwise a stored mark is
@@ -49,23 +49,23 @@ namespace pelneza.Views
                 {
                     var openFileDialog = new OpenFileDialog() { AllowMultiple = false };
                     openFileDialog.Filters = new List<FileDialogFilter>() { new FileDialogFilter() { Name = StringResources.StringTable.Lookup(5758), Extensions = PermanentData.SupportedFileExtensions } };
-                    var dialog = await openFileDialog.ShowAsync(App.mainWindow);
+                    var selectedPaths = await openFileDialog.ShowAsync(App.mainWindow);
                     // A cancelled or empty selection returns before the canvas or the undo stack
                     // is touched.
-                    if (dialog == null || dialog.Length == 0 || string.IsNullOrEmpty(dialog[0]))
+                    if (selectedPaths == null || selectedPaths.Length == 0 || string.IsNullOrEmpty(selectedPaths[0]))
                     {
                         return;
                     }
-                    var path = dialog[0];
+                    var path = selectedPaths[0];
 
-                    var imgae1Size = this.Host.Get<Image>(StringResources.StringTable.Lookup(9224)).Bounds;
+                    var imageBounds = this.Host.Get<Image>(StringResources.StringTable.Lookup(9224)).Bounds;
 
                     var parmainfo = new ParentMarkPart(PermanentData.selfModelUrl, "模型自身");
                     List<ModelMark> modelMarks = new List<ModelMark>();
                     // The scale factors are displayed size over pixel size, the same ratio used
                     // when rendering.
-                    modelMarks.Add(new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(compvisible.Bounds.Width / 3, compvisible.Bounds.Height / 3), new Point(0, 0), true, new SelfImageMarkPart(path, imgae1Size.Width / this.Host.editState.OrgImage.PixelSize.Width, imgae1Size.Height / this.Host.editState.OrgImage.PixelSize.Height)));
-                    template.ModelMarK = new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(compvisible.Bounds.Width / 3, compvisible.Bounds.Height / 3), new Point(-1, -1), false, parmainfo, modelMarks);
+                    modelMarks.Add(new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(templateCanvas.Bounds.Width / 3, templateCanvas.Bounds.Height / 3), new Point(0, 0), true, new SelfImageMarkPart(path, imageBounds.Width / this.Host.editState.OrgImage.PixelSize.Width, imageBounds.Height / this.Host.editState.OrgImage.PixelSize.Height)));
+                    template.ModelMarK = new ModelMark("模型控件创建时的参数信息", @"图片地址", MarkType.selfimage, new Size(templateCanvas.Bounds.Width / 3, templateCanvas.Bounds.Height / 3), new Point(-1, -1), false, parmainfo, modelMarks);
                 }
                 else
                 {
@@ -73,7 +73,7 @@ namespace pelneza.Views
                 }
 
                 // 给模型控件绑定点击回调
-                template.ModelMarkUserControlHandler = new EventHandler<ModelMarkUserControlCallBack>(this.Host.OnModelMarkCallBack);
+                template.ModelMarkUserControlHandler = this.Host.OnModelMarkCallBack;
 
 
                 // The removal of the old control and the creation of the new one go into one list,
@@ -82,19 +82,19 @@ namespace pelneza.Views
                 if (this.Host.CurrentModelControl != null)
                 {
                     // The old control's position is recorded before it is removed from the canvas.
-                    recoverList.Add(new RecoverModelBase(this.Host.CurrentModelControl, RecoverType.Delete, new RecoverCreatOrDelete(compvisible, this.Host.CurrentModelControl.Bounds.TopLeft)));
-                    compvisible.Children.Remove(this.Host.CurrentModelControl);
+                    recoverList.Add(new RecoverModelBase(this.Host.CurrentModelControl, RecoverType.Delete, new RecoverCreatOrDelete(templateCanvas, this.Host.CurrentModelControl.Bounds.TopLeft)));
+                    templateCanvas.Children.Remove(this.Host.CurrentModelControl);
                     this.Host.CurrentModelControl = null;
                 }
                 this.Host.CurrentModelControl = template;
                 this.Host.pickedModelIndex = this.Index;
-                compvisible.Children.Add(this.Host.CurrentModelControl);
-                recoverList.Add(new RecoverModelBase(this.Host.CurrentModelControl, RecoverType.Creat, new RecoverCreatOrDelete(compvisible, new Point(0, 0))));
+                templateCanvas.Children.Add(this.Host.CurrentModelControl);
+                recoverList.Add(new RecoverModelBase(this.Host.CurrentModelControl, RecoverType.Creat, new RecoverCreatOrDelete(templateCanvas, new Point(0, 0))));
                 this.Host.undoStack.Push(recoverList);
             }
         }
 
-        private sealed class ShowTipContext
+        private sealed class ApplySmartMarkContext
         {
             public HomeView View;
             public int Index;
@@ -134,7 +134,7 @@ namespace pelneza.Views
 
             internal async Task<List<SmartMarkParmainfo>> CollectSmartMarkParams()
             {
-                var compvisible = this.View.Get<Canvas>(StringResources.StringTable.Lookup(9148));
+                var smartCanvas = this.View.Get<Canvas>(StringResources.StringTable.Lookup(9148));
                 // The output uses the current image's pixel size, not the on-screen size, so the
                 // render is at full resolution.
                 var _Bitmap = new System.Drawing.Bitmap(this.View.editState.OrgImage.PixelSize.Width, this.View.editState.OrgImage.PixelSize.Height);
@@ -149,7 +149,7 @@ namespace pelneza.Views
                 }
                 Graphics g = ImageUtil.GetHQGraphicsFromImage(_Bitmap);
                 List<SmartMarkParmainfo> parmainfos = new List<SmartMarkParmainfo>();
-                foreach (var control in compvisible.Children)
+                foreach (var control in smartCanvas.Children)
                 {
                     if (control is SmartModelControl)
                     {

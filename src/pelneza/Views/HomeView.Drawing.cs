@@ -30,24 +30,24 @@ namespace pelneza.Views
             }
             // Switching into mode 1 records how to return to the previous mode and its radio
             // button; if mode 1 is already active, nothing is recorded.
-            if (editState.EditType != 1)
+            if (editState.EditType != Position.Face)
             {
                 List<RecoverModelBase> list = new List<RecoverModelBase>();
-                if (editState.EditType == 0)
+                if (editState.EditType == Position.None)
                 {
                     list.Add(new RecoverModelBase(this.Get<RadioButton>(UiId.RemoveWaterMarkSec), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
-                    list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.EditType), 0)));
+                    list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.EditType), Position.None)));
                 }
-                else if (editState.EditType == 2)
+                else if (editState.EditType == Position.Body)
                 {
                     list.Add(new RecoverModelBase(this.Get<RadioButton>("pathMarkSec"), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
-                    list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.EditType), 2)));
+                    list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.EditType), Position.Body)));
                 }
                 undoStack.Push(list);
             }
-            editState.EditType = 1;
-            // ImageMaskCanvas is compared with 1, not 0, so it is treated as having one child that
-            // is not a result.
+            editState.EditType = Position.Face;
+            // SmartModeCanvas is compared with 1, not 0, because its first child is the result
+            // thumbnail rather than a smart mark.
             if (!string.IsNullOrEmpty(editState.OutTradeNo) || (this.Get<Canvas>(UiId.MaskCanvas)).Children.Count > 0 || (this.Get<Canvas>(UiId.SmartModeCanvas)).Children.Count > 1)
             {
                 editState.ContrastBTEnabled = true;
@@ -346,20 +346,20 @@ namespace pelneza.Views
             drawStartPoint = endPoint;
         }
 
-        private void OnMaskRectMoved(object? e, MaskRecangleControl.SignMaskRecMoveREsultArgs m)
+        private void OnMaskRectMoved(object? sender, MaskRecangleControl.SignMaskRecMoveREsultArgs e)
         {
             if (this.Get<CheckBox>(UiId.SmartModelBT).IsChecked == false)
             {
                 return;
             }
-            MaskRecangleControl tempRec = e as MaskRecangleControl;
+            MaskRecangleControl tempRec = sender as MaskRecangleControl;
             if (tempRec == default(MaskRecangleControl))
             {
                 return;
             }
 
             activeMaskControl = tempRec;
-            if (m.ActionType == 0)
+            if (e.ActionType == 0)
             {
                 List<RecoverModelBase> list = new List<RecoverModelBase>();
                 list.Add(new RecoverModelBase(activeMaskControl, RecoverType.Delete, new RecoverCreatOrDelete(this.Get<Canvas>(UiId.RecCanvas), activeMaskControl.Bounds.TopLeft)));
@@ -370,14 +370,14 @@ namespace pelneza.Views
                 activeMaskControl = default;
                 return;
             }
-            else if (m.ActionType == 10)
+            else if (e.ActionType == 10)
             {
                 isDrawing = false;
                 return;
             }
             // Action types 1 to 5 select move or one edge to resize in the pointer-move handler; 0
             // deletes and 10 ends the drag, and both return before this point.
-            drawState = m.ActionType;
+            drawState = e.ActionType;
             List<RecoverModelBase> list1 = new List<RecoverModelBase>();
             // A deep copy is stored because the live mark keeps changing while dragging; the
             // release handler compares against this copy to discard unchanged drags.
@@ -410,7 +410,6 @@ namespace pelneza.Views
             list.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(nameof(editState.PathMarkCollection), new ObservableCollection<PathMark>(editState.PathMarkCollection))));
             undoStack.Push(list);
             editState.PathMarkCollection.Add(activePathControl.PathMarkInfo);
-            // The release point becomes the start point of the next stroke.
             pathStartPoint = e.GetPosition(this.Get<Canvas>(UiId.OtherMarkCanvas));
             isDrawingPath = false;
             activePathControl = null;

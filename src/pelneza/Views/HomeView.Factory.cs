@@ -20,21 +20,20 @@ namespace pelneza.Views
 {
     public partial class HomeView : UserControl
     {
-        private class HomeViewFactory
+        private class WrapPanelFactory
         {
             public static object Build(IServiceProvider serviceProvider)
             {
                 // Children wrap left to right within the fixed 370-unit width and then start a new
                 // row, pinned to the top. Brush.Parse throws if the looked-up string is not a
                 // valid brush.
-                var panel = new WrapPanel
+                return new WrapPanel
                 {
                     VerticalAlignment = VerticalAlignment.Top,
                     Width = 370D,
                     Background = Brush.Parse(StringResources.StringTable.Lookup(7822)),
                     Orientation = Orientation.Horizontal
                 };
-                return panel;
             }
         }
     }

@@ -20,31 +20,31 @@ namespace pelneza.Views
         async void ShowContrast()
         {
             App.mainWindow.AppLoadingWinIsVisiable = true;
-            string ModelCode = "";
+            string resultUrl = "";
             if (!string.IsNullOrEmpty(editState.OutTradeNo))
             {
                 // The main window saves the picture from this address, so the removal result's
                 // URL is passed rather than its order number.
-                ModelCode = editState.ResultRemoveMarkUrl;
+                resultUrl = editState.ResultRemoveMarkUrl;
             }
             activeSmartModel = null;
             if (!Directory.Exists(PermanentData.TempPath))
             {
                 Directory.CreateDirectory(PermanentData.TempPath);
             }
-            string firstText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15888));
+            string composedImagePath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15888));
             string markPath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15906));
             string savedImagePath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15944));
-            string fourthText = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15980));
+            string resizedRenderPath = Path.Combine(PermanentData.TempPath, StringTable.Lookup(15980));
             // The merge runs only when the 9076 canvas has any child or the 9148 canvas has more
-            // than one. Otherwise the contrast view opens directly, and ModelCode stays the removal
+            // than one. Otherwise the contrast view opens directly, and resultUrl stays the removal
             // result's URL or empty.
             if (this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count > 0 || this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)
             {
                 try
                 {
-                    Canvas canvasA = this.Get<Canvas>(StringTable.Lookup(9148));
-                    foreach (var item in canvasA.Children)
+                    Canvas smartCanvas = this.Get<Canvas>(StringTable.Lookup(9148));
+                    foreach (var item in smartCanvas.Children)
                     {
                         // Edit borders are hidden here, before the canvases are rendered.
                         if (item is SmartModelControl)
@@ -65,7 +65,7 @@ namespace pelneza.Views
                     CurrentModelControl?.ChangeClothes(false);
                     EditModelOpen = false;
 
-                    Canvas canvasB = this.Get<Canvas>(StringTable.Lookup(9076));
+                    Canvas templateCanvas = this.Get<Canvas>(StringTable.Lookup(9076));
                     // Text boxes are turned into text blocks before rendering so the bitmap
                     // captures the text, and they are switched back right after. Both calls are
                     // skipped when there is no current model control.
@@ -74,40 +74,40 @@ namespace pelneza.Views
                     // The size comes from Bounds in device-independent units with a DPI scale of
                     // one. For example, bounds of 800 x 600 give an 800 x 600 pixel bitmap, which
                     // is then resized to the source image's pixel size.
-                    using (RenderTargetBitmap bitmap = new RenderTargetBitmap(PixelSize.FromSize(new Size(canvasB.Bounds.Width, canvasB.Bounds.Height), Vector.One)))
+                    using (RenderTargetBitmap bitmap = new RenderTargetBitmap(PixelSize.FromSize(new Size(templateCanvas.Bounds.Width, templateCanvas.Bounds.Height), Vector.One)))
                     {
-                        bitmap.Render(canvasB);
+                        bitmap.Render(templateCanvas);
                         bitmap.Save(savedImagePath);
                     }
                     if (CurrentModelControl != null)
                         CurrentModelControl?.TextBlockToTextBox();
 
                     //将衣服和模特半身图合成一张
-                    ImageUtil.ChangeImgSize(savedImagePath, fourthText, (int)editState.OrgImage.PixelSize.Width, (int)editState.OrgImage.PixelSize.Height);
+                    ImageUtil.ChangeImgSize(savedImagePath, resizedRenderPath, editState.OrgImage.PixelSize.Width, editState.OrgImage.PixelSize.Height);
                     // The mark parameters and the resized render are combined into the first temp
                     // file, which is the input to the processing calls below.
-                    await ImageUtil.DrawMarkAsync(markPath, fourthText, firstText);
+                    await ImageUtil.DrawMarkAsync(markPath, resizedRenderPath, composedImagePath);
 
                     // This branch is taken when there are smart marks and nothing on the 9076
                     // canvas. Any content on the 9076 canvas sends the image through the
                     // model-and-cloth call and its matching code getter.
                     if (this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1 && this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count == 0)
                     {
-                        var t = editState.ProcessSmartMarkAsync(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
+                        var t = editState.ProcessSmartMarkAsync(composedImagePath, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
                         // The change call can return null, so it is awaited only when a task
-                        // exists. GetModelCode then runs after processing has finished.
+                        // exists. GetModelRemoveUrl then runs after processing has finished.
                         if (t != null)
                             await t;
 
-                        ModelCode = editState.GetModelRemoveUrl();
+                        resultUrl = editState.GetModelRemoveUrl();
                     }
                     else
                     {
-                        var t = editState.ProcessRemoveMarkAsync(firstText, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
+                        var t = editState.ProcessRemoveMarkAsync(composedImagePath, new ParmaInfos[] { new SmartMarkParmainfos(smartMarkInfos), new ModelMarkParmaInfos(modelMarkInfos) });
                         if (t != null)
                             await t;
 
-                        ModelCode = editState.GetImageRemoveUrl();
+                        resultUrl = editState.GetImageRemoveUrl();
                     }
 
                     // Temp files whose path contains the lookup text are deleted after both
@@ -155,7 +155,7 @@ namespace pelneza.Views
             {
                 gname += StringTable.Lookup(16090);
             }
-            HomeWinCallbackHandler?.Invoke(this, new HomeWinCallbackArgs(HomeWinCallbackType.ToContrastWin, new Tuple<string, string, string>(editState.OrgImagePath, ModelCode, gname), null));
+            HomeWinCallbackHandler?.Invoke(this, new HomeWinCallbackArgs(HomeWinCallbackType.ToContrastWin, new Tuple<string, string, string>(editState.OrgImagePath, resultUrl, gname), null));
         }
 
         async void InvokeOnUiThread(StatusChangedEventArgs args)
@@ -163,9 +163,9 @@ namespace pelneza.Views
             HandleParamsContext holder = new HandleParamsContext();
             holder.Args = args;
             holder.ParentView = this;
-            // LoadAsync is run on the UI thread through the dispatcher. Because the method is
+            // HandleAsync is run on the UI thread through the dispatcher. Because the method is
             // async void, callers cannot await it or catch its exceptions.
-            await Dispatcher.UIThread.InvokeAsync(new Func<Task>(holder.LoadAsync));
+            await Dispatcher.UIThread.InvokeAsync(new Func<Task>(holder.HandleAsync));
         }
 
         async void SwitchToSmartMark()
@@ -174,23 +174,23 @@ namespace pelneza.Views
             {
                 // An undo entry is recorded only when entering smart-mark mode from another mode.
                 // Re-entering while EditType is already 2 records nothing.
-                if (editState.EditType != 2)
+                if (editState.EditType != Position.Body)
                 {
                     List<RecoverModelBase> recoverList = new List<RecoverModelBase>();
-                    if (editState.EditType == 0)
+                    if (editState.EditType == Position.None)
                     {
                         // The undo entry restores the previous radio button and writes the
                         // previous EditType value, 0 or 1, back to editState.
                         recoverList.Add(new RecoverModelBase(this.Get<RadioButton>(StringTable.Lookup(9492)), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
-                        recoverList.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(StringTable.Lookup(9434), 0)));
+                        recoverList.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(StringTable.Lookup(9434), Position.None)));
                     }
-                    else if (editState.EditType == 1)
+                    else if (editState.EditType == Position.Face)
                     {
                         recoverList.Add(new RecoverModelBase(this.Get<RadioButton>(StringTable.Lookup(9400)), RecoverType.Property, new RecoverProperty(ToggleButton.IsCheckedProperty.Name, true)));
-                        recoverList.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(StringTable.Lookup(9434), 1)));
+                        recoverList.Add(new RecoverModelBase(editState, RecoverType.Property, new RecoverProperty(StringTable.Lookup(9434), Position.Face)));
                     }
-                    // The reset is awaited before the canvas is enumerated, so the creation
-                    // records describe the children that remain after the reset.
+                    // The smart-mark load is awaited before the canvas is enumerated, so the creation
+                    // records cover every smart mark it placed (or found already placed).
                     await LoadSmartMarksOnUiThreadAsync();
                     Canvas canvasMark = this.Get<Canvas>(StringTable.Lookup(9148));
                     foreach (var item in canvasMark.Children)
@@ -208,7 +208,7 @@ namespace pelneza.Views
                     recoverList = null;
                 }
 
-                editState.EditType = 2;
+                editState.EditType = Position.Body;
                 // The contrast button is enabled under the same condition as the merge in
                 // ShowContrast, plus a non-empty trade number.
                 if (!string.IsNullOrEmpty(editState.OutTradeNo) || this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count > 0 || this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)

@@ -56,7 +56,7 @@ namespace pelneza.Views
               RecoverType.Property, new RecoverProperty(RadioButton.IsCheckedProperty.Name, true)));
             return Res;
         }
-        private void ForwardLoadRequest()
+        private void ResetDropHint()
         {
             // Passes null for both sender and args, so the handler must not read either.
             HandleDragLeave(null, null);
@@ -88,17 +88,17 @@ namespace pelneza.Views
                     }
                     // Scale from original pixels to displayed size. For example, an image 1000 px
                     // wide shown at 500 gives 0.5, so a mark at (200,100) is placed at (100,50).
-                    var panw = this.Get<Image>(UiId.ImageView).Bounds.Width / editState.OrgImage.PixelSize.Width;
+                    var scale = this.Get<Image>(UiId.ImageView).Bounds.Width / editState.OrgImage.PixelSize.Width;
                     foreach (var item in editState.GetSmartMarkResInfos())
                     {
-                        var smartControl = new SmartModelControl(panw)
+                        var smartControl = new SmartModelControl(scale)
                         {
                             ResInfo = item,
                             EditBorderIsVisible = false
                         };
                         canvas.Children.Add(smartControl);
-                        Canvas.SetLeft(smartControl, item.LeftPoint.X * panw);
-                        Canvas.SetTop(smartControl, item.LeftPoint.Y * panw);
+                        Canvas.SetLeft(smartControl, item.LeftPoint.X * scale);
+                        Canvas.SetTop(smartControl, item.LeftPoint.Y * scale);
                         smartControl.SmartMarkControlEventHandler = OnSmartMarkCallBack;
                     }
                     App.mainWindow.AppLoadingWinIsVisiable = false;
@@ -226,8 +226,8 @@ namespace pelneza.Views
             // reference those controls and positions.
             undoStack.Push(undlist);
             editState.DrawToolVisiable = false;
-            var ImagePath1 = await GetSmearImgPath();
-            await editState.SmearMarkAsync(ImagePath1, new List<RecMark>(editState.RecMarkCollection));
+            var smearMaskPath = await GetSmearImgPath();
+            await editState.SmearMarkAsync(smearMaskPath, new List<RecMark>(editState.RecMarkCollection));
             // The mark controls are cleared only after the smear call returns, since it is given a
             // copy of the rectangle marks taken beforehand.
             this.Get<Canvas>(UiId.RecCanvas).Children.Clear();

@@ -34,10 +34,10 @@ namespace pelneza.Views
             if (args.Error != null)
             {
                 this.editState = new RemoveMarkViewModel();
-                ((StyledElement)this).DataContext = this.editState;
+                this.DataContext = this.editState;
                 // The new view model has no handler yet, so it is wired here, or later status
                 // messages would never reach this view.
-                this.editState.StatusChanged = new EventHandler<StatusChangedEventArgs>(this.OnStatusChanged);
+                this.editState.StatusChanged = this.OnStatusChanged;
                 return;
             }
             switch (args.Status)
@@ -52,16 +52,16 @@ namespace pelneza.Views
                         // The old stack is replaced rather than reused, so the change handler has
                         // to be attached to the new instance.
                         this.undoStack = new StackNotifyCollection<List<RecoverModelBase>>();
-                        this.undoStack.PropertyChanged += new PropertyChangedEventHandler(this.OnUndoStackChanged);
-                        ((Panel)this.Get<Canvas>(StringTable.Lookup(9330))).Children.Clear();
-                        ((Panel)this.Get<Canvas>(StringTable.Lookup(9354))).Children.Clear();
-                        ((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children.Clear();
+                        this.undoStack.PropertyChanged += this.OnUndoStackChanged;
+                        this.Get<Canvas>(StringTable.Lookup(9330)).Children.Clear();
+                        this.Get<Canvas>(StringTable.Lookup(9354)).Children.Clear();
+                        this.Get<Canvas>(StringTable.Lookup(9076)).Children.Clear();
                         // The first child of this canvas is kept and only the ones after it are
                         // removed. The checks further down treat a count above 1 as there being
                         // added marks.
-                        if (((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count > 1)
-                            ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.RemoveRange(1, ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count - 1);
-                        ((InputElement)this.Get<Button>(StringTable.Lookup(9048))).IsEnabled = false;
+                        if (this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)
+                            this.Get<Canvas>(StringTable.Lookup(9148)).Children.RemoveRange(1, this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count - 1);
+                        this.Get<Button>(StringTable.Lookup(9048)).IsEnabled = false;
                         // Count >= 0 is true whenever the collection is not null, so this only
                         // guards against null lists before the index is reset.
                         if (this.editState.ModelMarks?.Count >= 0 && this.editState.ModelMarkTitle?.Count >= 0)
@@ -76,21 +76,21 @@ namespace pelneza.Views
                     App.mainWindow.AppLoadingWinIsVisiable = false;
                     this.editState.RecMarkCollection.Clear();
                     this.editState.PathMarkCollection.Clear();
-                    ((ToggleButton)this.Get<CheckBox>(StringTable.Lookup(9126))).IsChecked = new bool?(false);
-                    ((ToggleButton)this.Get<CheckBox>(StringTable.Lookup(9106))).IsChecked = new bool?(false);
-                    ((Visual)this.Get<Canvas>(StringTable.Lookup(9330))).ZIndex = 0;
-                    ((Visual)this.Get<Canvas>(StringTable.Lookup(9354))).ZIndex = 0;
+                    this.Get<CheckBox>(StringTable.Lookup(9126)).IsChecked = false;
+                    this.Get<CheckBox>(StringTable.Lookup(9106)).IsChecked = false;
+                    this.Get<Canvas>(StringTable.Lookup(9330)).ZIndex = 0;
+                    this.Get<Canvas>(StringTable.Lookup(9354)).ZIndex = 0;
                     // HalfTop keeps the fractional half of the height gap, while HalfBottom and
                     // HalfRight hold the whole gap. For example, 600 - 400 gives HalfTop 100 and
                     // HalfBottom 200.
                     if (this.editState?.ResultImage != null)
                     {
-                        this.editState.AnimationChange.HalfTop = (((Visual)this.Get<Image>(StringTable.Lookup(9224))).Bounds.Height - ((Layoutable)this.Get<Image>(StringTable.Lookup(11064))).Height) / 2.0;
-                        this.editState.AnimationChange.HalfBottom = (int) (((Visual)this.Get<Image>(StringTable.Lookup(9224))).Bounds.Height - ((Layoutable)this.Get<Image>(StringTable.Lookup(11064))).Height);
+                        this.editState.AnimationChange.HalfTop = (this.Get<Image>(StringTable.Lookup(9224)).Bounds.Height - this.Get<Image>(StringTable.Lookup(11064)).Height) / 2.0;
+                        this.editState.AnimationChange.HalfBottom = (int) (this.Get<Image>(StringTable.Lookup(9224)).Bounds.Height - this.Get<Image>(StringTable.Lookup(11064)).Height);
                         // The int cast applies before the division by 2, so an odd gap is
                         // truncated. For example, 301 gives 150.
-                        this.editState.AnimationChange.HalfLeft = (int) (((Visual)this.Get<Image>(StringTable.Lookup(9224))).Bounds.Width - ((Layoutable)this.Get<Image>(StringTable.Lookup(11064))).Width) / 2;
-                        this.editState.AnimationChange.HalfRight = (int) (((Visual)this.Get<Image>(StringTable.Lookup(9224))).Bounds.Width - ((Layoutable)this.Get<Image>(StringTable.Lookup(11064))).Width);
+                        this.editState.AnimationChange.HalfLeft = (int) (this.Get<Image>(StringTable.Lookup(9224)).Bounds.Width - this.Get<Image>(StringTable.Lookup(11064)).Width) / 2;
+                        this.editState.AnimationChange.HalfRight = (int) (this.Get<Image>(StringTable.Lookup(9224)).Bounds.Width - this.Get<Image>(StringTable.Lookup(11064)).Width);
                         break;
                     }
                     break;
@@ -123,10 +123,10 @@ namespace pelneza.Views
                 case 5:
                     await this.LoadSmartMarksOnUiThreadAsync();
                     List<RecoverModelBase> recoverModelBaseList = new List<RecoverModelBase>();
-                    foreach (Control id in ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children)
+                    foreach (Control child in this.Get<Canvas>(StringTable.Lookup(9148)).Children)
                     {
-                        if (id is SmartModelControl)
-                            recoverModelBaseList.Add(new RecoverModelBase(id, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>(StringTable.Lookup(9148)), new Point(0.0, 0.0))));
+                        if (child is SmartModelControl)
+                            recoverModelBaseList.Add(new RecoverModelBase(child, RecoverType.Creat, new RecoverCreatOrDelete(this.Get<Canvas>(StringTable.Lookup(9148)), new Point(0.0, 0.0))));
                     }
                     // This pushes one undo entry that records every smart mark now on the canvas
                     // as created. The list is pushed even when it is empty.
@@ -135,31 +135,31 @@ namespace pelneza.Views
             }
             // The compare button is enabled when there is a trade number, any child on the first
             // canvas, or any child past the first one on the mark canvas.
-            if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || ((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children.Count > 0 || ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count > 1)
+            if (!string.IsNullOrEmpty(this.editState.OutTradeNo) || this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count > 0 || this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)
                 this.editState.ContrastBTEnabled = true;
             else
                 this.editState.ContrastBTEnabled = false;
             // The preview thumbnail applies only when smart marks exist, the other canvas is empty
             // and there is no trade number. It is then sized to one fifth of the main image width,
             // for example 1000 gives 200.
-            if (((Panel)this.Get<Canvas>(StringTable.Lookup(9076))).Children.Count <= 0 && string.IsNullOrEmpty(this.editState.OutTradeNo) && ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count > 1)
+            if (this.Get<Canvas>(StringTable.Lookup(9076)).Children.Count <= 0 && string.IsNullOrEmpty(this.editState.OutTradeNo) && this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count > 1)
             {
-                ((Layoutable)this.Get<Image>(StringTable.Lookup(9182))).Width = ((Visual)this.Get<Image>(StringTable.Lookup(9224))).Bounds.Width / 5.0;
-                bool flag = false;
-                for (int index = 0; index < ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children.Count; ++index)
+                this.Get<Image>(StringTable.Lookup(9182)).Width = this.Get<Image>(StringTable.Lookup(9224)).Bounds.Width / 5.0;
+                bool anyMarkVisible = false;
+                for (int index = 0; index < this.Get<Canvas>(StringTable.Lookup(9148)).Children.Count; ++index)
                 {
                     // The thumbnail is shown only if at least one smart mark currently has its
                     // image visible.
-                    if (((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children[index] is SmartModelControl && ((SmartModelControl) ((Panel)this.Get<Canvas>(StringTable.Lookup(9148))).Children[index]).ImageIsVisible)
+                    if (this.Get<Canvas>(StringTable.Lookup(9148)).Children[index] is SmartModelControl && ((SmartModelControl) this.Get<Canvas>(StringTable.Lookup(9148)).Children[index]).ImageIsVisible)
                     {
-                        flag = true;
+                        anyMarkVisible = true;
                         break;
                     }
                 }
-                ((Visual)this.Get<Image>(StringTable.Lookup(9182))).IsVisible = flag;
+                this.Get<Image>(StringTable.Lookup(9182)).IsVisible = anyMarkVisible;
             }
             else
-                ((Visual)this.Get<Image>(StringTable.Lookup(9182))).IsVisible = false;
+                this.Get<Image>(StringTable.Lookup(9182)).IsVisible = false;
         }
     }
 }

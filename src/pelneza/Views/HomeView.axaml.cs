@@ -110,18 +110,18 @@ namespace pelneza.Views
                 // 1000 px gives 200 px.
                 this.Get<Image>(UiId.ResultImageView).Width =
                     this.Get<Image>(UiId.ImageView).Bounds.Width / 5;
-                bool IsVisible = false;
+                bool anyMarkVisible = false;
                 for (int i = 0; i < this.Get<Canvas>(UiId.SmartModeCanvas).Children.Count; i++)
                 {
                     if (this.Get<Canvas>(UiId.SmartModeCanvas).Children[i] is SmartModelControl item &&
                         item.ImageIsVisible)
                     {
-                        IsVisible = true;
+                        anyMarkVisible = true;
                         break;
                     }
                 }
 
-                this.Get<Image>(UiId.ResultImageView).IsVisible = IsVisible;
+                this.Get<Image>(UiId.ResultImageView).IsVisible = anyMarkVisible;
             }
             else
             {
@@ -368,18 +368,18 @@ namespace pelneza.Views
             {
                 this.Get<Image>(UiId.ResultImageView).Width =
                     this.Get<Image>(UiId.ImageView).Bounds.Width / 5;
-                bool IsVisible = false;
+                bool anyMarkVisible = false;
                 for (int i = 0; i < this.Get<Canvas>(UiId.SmartModeCanvas).Children.Count; i++)
                 {
                     if (this.Get<Canvas>(UiId.SmartModeCanvas).Children[i] is SmartModelControl item &&
                         item.ImageIsVisible)
                     {
-                        IsVisible = true;
+                        anyMarkVisible = true;
                         break;
                     }
                 }
 
-                this.Get<Image>(UiId.ResultImageView).IsVisible = IsVisible;
+                this.Get<Image>(UiId.ResultImageView).IsVisible = anyMarkVisible;
             }
             else
             {
