@@ -424,13 +424,13 @@ namespace RemoveMark
                 // LoadMarksAsync put "全部" at position 0 and kept the dictionary keys after it.
                 if (titleIndex == 0)
                 {
-                    List<List<ModelMark>> texts = new List<List<ModelMark>>(modelMarkGroups.Values);
-                    List<ModelMark> modelMarks = new List<ModelMark>();
-                    foreach (var item in texts)
+                    List<List<ModelMark>> groups = new List<List<ModelMark>>(modelMarkGroups.Values);
+                    List<ModelMark> allMarks = new List<ModelMark>();
+                    foreach (var item in groups)
                     {
-                        modelMarks.AddRange(item);
+                        allMarks.AddRange(item);
                     }
-                    ModelMarks = new ObservableCollection<ModelMark>(modelMarks);
+                    ModelMarks = new ObservableCollection<ModelMark>(allMarks);
                     ModelMarks.Insert(0, new ModelMark("默认", "默认", MarkType.selfimage, new Size(180, 170), new Point(-1, -1), false, new ParentMarkPart(PermanentData.selfModelUrl, "default"), new List<ModelMark> {
                         new ModelMark("默认","默认",MarkType.selfimage,new Size(92,92),new Point(46, 59), true, new SelfImageMarkPart(PermanentData.selfModelUrl,1, 1),new List<ModelMark>())}));
                 }
@@ -514,7 +514,7 @@ namespace RemoveMark
                 recMarkCollection = value;
                 // Subscribing means that later adds and removes on the new collection keep the
                 // start button and the watermark flag in step.
-                recMarkCollection.CollectionChanged += RecMarkTabChanged;
+                recMarkCollection.CollectionChanged += OnRecMarksChanged;
                 // Removal can start once either kind of mark exists. With none at all, start is
                 // disabled and the security watermark is shown.
                 if (this.PathMarkCollection.Count<=0&&recMarkCollection.Count<=0)
@@ -529,7 +529,7 @@ namespace RemoveMark
                 }
             }
         }
-        private void RecMarkTabChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void OnRecMarksChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (this.PathMarkCollection.Count <= 0 && this.RecMarkCollection.Count <= 0)
             {

@@ -103,20 +103,20 @@ namespace pelneza.Models
         }
 
 
-        private void OnDownloadDataCompleted(object e, DownloadDataCompletedEventArgs m)
+        private void OnDownloadDataCompleted(object sender, DownloadDataCompletedEventArgs e)
         {
-            ((WebClient)e).Dispose();
+            ((WebClient)sender).Dispose();
 
             // On any download error, or data that can't be decoded or saved, nothing more is
             // written; only the error dialog is shown.
-            var error = m.Error;
+            var error = e.Error;
             if (error == null)
             {
                 try
                 {
                     // A System.Drawing Bitmap needs its source stream open, so the save must
                     // happen inside this using block.
-                    using (MemoryStream ms = new MemoryStream(m.Result))
+                    using (MemoryStream ms = new MemoryStream(e.Result))
                     using (Bitmap img = new Bitmap(ms))
                     {
                         // Save with no format argument writes the decoded image's own format,
@@ -137,7 +137,7 @@ namespace pelneza.Models
                 Dispatcher.UIThread.InvokeAsync(async () =>
                 {
                     App.mainWindow.AppMaskVisiable = true;
-                    await new MessageBox("错误", "保存出错", 1).ShowDialog(App.mainWindow);
+                    await new MessageBox("错误", "保存出错", MessageBox.MessageBoxButtons.OK).ShowDialog(App.mainWindow);
                     App.mainWindow.AppMaskVisiable = false;
 
                 });
@@ -147,7 +147,7 @@ namespace pelneza.Models
             Dispatcher.UIThread.InvokeAsync(async () =>
             {
                 App.mainWindow.AppMaskVisiable = true;
-                await new MessageBox("成功", "保存成功", 1).ShowDialog(App.mainWindow);
+                await new MessageBox("成功", "保存成功", MessageBox.MessageBoxButtons.OK).ShowDialog(App.mainWindow);
                 App.mainWindow.AppMaskVisiable = false;
 
             });

@@ -105,16 +105,16 @@ namespace pelneza.Models
                     break;
                 //撤销新建
                 case RecoverType.Creat:
-                    var dtcc = RecoverDataBase as RecoverCreatOrDelete;
-                    var prcc = dtcc.Parent as Canvas;
+                    var dtCreat = RecoverDataBase as RecoverCreatOrDelete;
+                    var prCreat = dtCreat.Parent as Canvas;
                     // Creation and deletion are undone only when the stored parent is a Canvas.
                     // Otherwise the step does nothing.
-                    if (prcc == null)
+                    if (prCreat == null)
                     {
                         break;
                     }
-                    var ch2 = Operand as Control;
-                    prcc.Children.Remove(ch2);
+                    var chCreat = Operand as Control;
+                    prCreat.Children.Remove(chCreat);
                     break;
                 //撤销删除
                 case RecoverType.Delete:

@@ -33,7 +33,7 @@ namespace pelneza.Models
         }
         public RemoveMarkFontFamily(string searchKey) {
             this.ReachFontFamilyKey = searchKey;
-            // Null or empty key yields a FontFamily built from an empty name.
+            // A null or empty key throws here: Avalonia's FontFamily rejects an empty name.
             if (string.IsNullOrEmpty(searchKey))
             {
                 this.FontFamily = new Avalonia.Media.FontFamily("");

@@ -152,11 +152,11 @@ namespace pelneza.Models
 
                 // The handler is attached after the download starts; it is raised asynchronously,
                 // so it still runs for this request.
-                webClient.DownloadDataCompleted += (e, m) =>
+                webClient.DownloadDataCompleted += (sender, e) =>
                 {
                     // On a failed download the title stays hidden, because Visiable is only set
                     // after an icon arrives.
-                    if (m.Error != null)
+                    if (e.Error != null)
                     {
                         return;
                     }
@@ -166,9 +166,7 @@ namespace pelneza.Models
                     Dispatcher.UIThread.InvokeAsync(
                          () =>
                          {
-                             byte[] imgData = m.Result;
-
-                             Stream dstream = new MemoryStream(imgData);
+                             Stream dstream = new MemoryStream(e.Result);
 
                              // The bitmap is decoded from the downloaded bytes; data that is not
                              // an image throws here, before the title is shown.

@@ -92,8 +92,8 @@ namespace pelneza.UserController
             try
             {
                 using var client = new WebClient();
-                var ss = await client.DownloadDataTaskAsync(ResInfo.Default_url);
-                image.Source = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(ss)));
+                var data = await client.DownloadDataTaskAsync(ResInfo.Default_url);
+                image.Source = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(data)));
             }
             catch (Exception ex)
             {
@@ -115,12 +115,12 @@ namespace pelneza.UserController
             }
         }
 
-        private async Task<Bitmap> ScaleBitmapAsync(Bitmap bitmap2)
+        private async Task<Bitmap> ScaleBitmapAsync(Bitmap source)
         {
             return await Task.Run(async () =>
             {
                 using MemoryStream ms = new MemoryStream();
-                bitmap2.Save(ms);
+                source.Save(ms);
                 using System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(ms);
                 var radio = 1.0;
                 // Thresholds are checked from smallest to largest, so the last matching one wins:
@@ -153,8 +153,8 @@ namespace pelneza.UserController
                 // Both sides use the same ratio, so the aspect ratio is kept. For example,
                 // 1600x900 at 0.1 gives 160x90. The int cast truncates, so a very small result can
                 // reach a width or height of zero.
-                using System.Drawing.Bitmap bitmap1 = new System.Drawing.Bitmap((int)(bitmap.Width * radio), (int)(bitmap.Height * radio));
-                Graphics g = Graphics.FromImage(bitmap1);
+                using System.Drawing.Bitmap scaled = new System.Drawing.Bitmap((int)(bitmap.Width * radio), (int)(bitmap.Height * radio));
+                Graphics g = Graphics.FromImage(scaled);
                 g.CompositingQuality = CompositingQuality.HighQuality;
 
                 g.InterpolationMode = InterpolationMode.Default;
@@ -165,11 +165,11 @@ namespace pelneza.UserController
                 // Fills with fully transparent black before drawing, so any area the drawn image
                 // does not cover stays transparent on the new bitmap.
                 using (var brush = new SolidBrush(Color.FromArgb(0, 0, 0, 0)))
-                    g.FillRectangle(brush, new Rectangle(0, 0, bitmap1.Width, bitmap1.Height));
-                g.DrawImage(bitmap, 0, 0, bitmap1.Width, bitmap1.Height);
+                    g.FillRectangle(brush, new Rectangle(0, 0, scaled.Width, scaled.Height));
+                g.DrawImage(bitmap, 0, 0, scaled.Width, scaled.Height);
                 g.Dispose();
                 var bitmapPath = Path.Combine(PermanentData.TempPath, Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ".jpg");
-                bitmap1.Save(bitmapPath);
+                scaled.Save(bitmapPath);
                 // Reads the saved file back through WebClient with the local path as the address,
                 // and the file is deleted right after. The temp name makes each call's file
                 // unique.

@@ -76,9 +76,7 @@ namespace pelneza.ViewModels
             // runs.
             LogIn = true;
             //获取用户信息
-            UserInfo user = await NetCommunication.netCommunication.GETUserInfo();
-
-            UserInfo = user;
+            UserInfo = await NetCommunication.netCommunication.GETUserInfo();
             // The overlay stays up until the user details arrive.
             MaskVisi = false;
         }
@@ -142,16 +140,14 @@ namespace pelneza.ViewModels
         {
             //显示遮罩
             AppMaskVisi = true;
-            MessageBox msg = new MessageBox("提示", "请不要关闭软件，查询结果中！", 1);
+            MessageBox msg = new MessageBox("提示", "请不要关闭软件，查询结果中！", MessageBox.MessageBoxButtons.OK);
             await msg.ShowDialog(App.mainWindow);
             AppMaskVisi = false;
         }
         public async Task RefreshUserInfo()
         {
             //获取用户信息
-            UserInfo user = await NetCommunication.netCommunication.GETUserInfo();
-
-            UserInfo = user;
+            UserInfo = await NetCommunication.netCommunication.GETUserInfo();
         }
     }
 

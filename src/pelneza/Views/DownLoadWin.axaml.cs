@@ -103,22 +103,22 @@ namespace pelneza.Views
             TransferOneFile(fileInfos[0]);
         }
 
-        private void TransferOneFile(TransferFileInfo e)
+        private void TransferOneFile(TransferFileInfo fileInfo)
         {
-            var vTip = this.FindControl<TextBlock>("TransferBlock");
-            if (e.Type == Net_Modle.QueryType.DownLoad)
+            var tipBlock = this.FindControl<TextBlock>("TransferBlock");
+            if (fileInfo.Type == Net_Modle.QueryType.DownLoad)
             {
-                vTip.Text = "正在下载:" + Path.GetFileName(e.Filename);
+                tipBlock.Text = "正在下载:" + Path.GetFileName(fileInfo.Filename);
                 // The TransferFileInfo is passed as user state so the completion handler receives
                 // it back.
-                Downloader.DownloadFileAsync(new Uri(e.Url), e.Filename, e);
+                Downloader.DownloadFileAsync(new Uri(fileInfo.Url), fileInfo.Filename, fileInfo);
             }
             else
             {
-                vTip.Text = "正在上传:" + Path.GetFileName(e.Filename);
+                tipBlock.Text = "正在上传:" + Path.GetFileName(fileInfo.Filename);
                 // The whole file is read into memory before upload; a missing or locked file
                 // throws here, before any network call.
-                Downloader.UploadDataAsync(new Uri(e.Url), "POST", File.ReadAllBytes(e.Filename), e);
+                Downloader.UploadDataAsync(new Uri(fileInfo.Url), "POST", File.ReadAllBytes(fileInfo.Filename), fileInfo);
             }
         }
 
@@ -147,7 +147,6 @@ namespace pelneza.Views
                     // index must still point at the current file.
                     m_failedList.Add(this.FileInfos[m_FileIndex]);
                     SetTip("错误信息:" + e.Error.Message);
-                    var uiState = (TransferFileInfo)e.UserState;
                 }
                 m_FileIndex++;
                 // All files succeeded, e.g. 5 queued and 5 succeeded. Checked before the
@@ -164,11 +163,11 @@ namespace pelneza.Views
                 {
                     // Failures equal processed minus succeeded, e.g. 5 processed and 3 succeeded
                     // gives 2.
-                    var vRst = new MessageBox("状态", "失败" + (m_FileIndex - m_SucceededCount).ToString() + "个,尝试下载失败文件", MessageBox.MessageBoxButtons.YesNo);
-                    var v = await vRst.ShowDialog<int>(App.mainWindow);
+                    var dialog = new MessageBox("状态", "失败" + (m_FileIndex - m_SucceededCount).ToString() + "个,尝试下载失败文件", MessageBox.MessageBoxButtons.YesNo);
+                    var answer = await dialog.ShowDialog<int>(App.mainWindow);
                     //如果出错了是否重新下载
 
-                    if (v == 1)
+                    if (answer == 1)
                     {
                         // The retry runs in a fresh window with its own counters, over only the
                         // failed files; its full success counts as this transfer's.
@@ -189,10 +188,10 @@ namespace pelneza.Views
                     TransferOneFile(this.FileInfos[m_FileIndex]);
                 }
             }
-            catch (Exception v1)
+            catch (Exception ex)
             {
                 // A Win32Exception closes the window without showing any message.
-                if (v1.GetType() == typeof(Win32Exception))
+                if (ex.GetType() == typeof(Win32Exception))
                 {
                     this.Close();//退出整个下载过程
                     return;
@@ -201,8 +200,8 @@ namespace pelneza.Views
                 Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(async () =>
                 {
                     App.mainWindow.AppMaskVisiable = true;
-                    var vRst = new MessageBox("状态", "Error:" + v1.Message + "\n Trace:" + v1.StackTrace, MessageBox.MessageBoxButtons.OK);
-                    await vRst.ShowDialog(App.mainWindow);
+                    var dialog = new MessageBox("状态", "Error:" + ex.Message + "\n Trace:" + ex.StackTrace, MessageBox.MessageBoxButtons.OK);
+                    await dialog.ShowDialog(App.mainWindow);
                     App.mainWindow.AppMaskVisiable = false;
                 });
                 // The queue can't go on: the transfer ends here, as a cancelled one does.

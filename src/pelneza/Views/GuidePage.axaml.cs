@@ -17,8 +17,7 @@ namespace pelneza.Views
         }
 
         /// <summary>
-        /// The empty handlers keep their signatures so the event wiring still compiles and raising
-        /// the events does nothing.
+        /// Nothing wires these empty handlers; GuidePage.axaml declares no events.
         /// </summary>
         private void BgViewsLoaded(object sender, VisualTreeAttachmentEventArgs e)
         {

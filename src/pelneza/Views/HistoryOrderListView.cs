@@ -82,11 +82,11 @@ namespace pelneza.Views
             AvaloniaXamlLoader.Load(this);
         }
 
-        private void OnPageCountChanged(object e, PageCountChangedEventArgs m)
+        private void OnPageCountChanged(object sender, PageCountChangedEventArgs e)
         {
             // A new page count (boxed in Data) turns back to the initial page; Data must hold a
             // boxed int or the cast throws.
-            if (m.PageIndex == 0 && (int)m.Data > InitialRightScrollPage)
+            if (e.PageIndex == 0 && (int)e.Data > InitialRightScrollPage)
             {
                 RightScrollPage = InitialRightScrollPage;
             }
