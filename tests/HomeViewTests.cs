@@ -29,7 +29,7 @@ using Path = System.IO.Path;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 6 to 15: the HomeView inside the program's main window, driven with the pointer as a
+    /// The HomeView inside the program's main window, driven with the pointer as a
     /// user drives it, against the stand-in server.
     /// </summary>
     public class HomeViewTests
@@ -38,7 +38,7 @@ namespace Tests
         public async Task GuidesPlayOnHoverAndPicturesLoadFromTheDialogsOrByDrop()
         {
             var (home, vm) = await Open("");
-            // Job 15: hovering a guide pane plays its GIF; moving on pauses it.
+            // Hovering a guide pane plays its GIF; moving on pauses it.
             GifImage gif = null;
             foreach (Panel pane in home.Get<Grid>("EmptyArea").GetVisualDescendants().OfType<WrapPanel>().Single().Children)
             {
@@ -51,7 +51,7 @@ namespace Tests
             Move(home.Get<Button>("UpLoadBT"), 5, 5);
             Assert.Equal(BgWorkerCommand.Pause, gif.BgWorkerState);
 
-            // Job 6: a click on the empty area asks for a picture, and so does the upload button.
+            // A click on the empty area asks for a picture, and so does the upload button.
             Picker.Answer = Picture("first", 640, 480, Color.SteelBlue);
             Click(home.Get<Grid>("EmptyArea"));
             await Wait.Until(() => vm.DisplayImage?.PixelSize.Width == 640);
@@ -82,7 +82,7 @@ namespace Tests
             var rects = home.Get<Canvas>("#009330");
             Rect Mark() { var m = Assert.Single(vm.RecMarkCollection); return new Rect(m.LeftTop, m.Size); }
 
-            // Job 7: drawn (5 or less is a stray click), moved, resized by its right edge, deleted.
+            // A rectangle is drawn (5 or less is a stray click), moved, resized by its right edge, deleted.
             Click(home.Get<CheckBox>("#009126"));
             Drag(rects, 10, 10, 14, 14);
             Assert.Empty(vm.RecMarkCollection);
@@ -99,7 +99,7 @@ namespace Tests
             Assert.Empty(vm.RecMarkCollection);
             Assert.Empty(rects.Children);
 
-            // Job 8: a stroke of the slider's brush size (8 a step) is drawn and recorded.
+            // A stroke of the slider's brush size (8 a step) is drawn and recorded.
             Click(home.Get<CheckBox>("#009106"));
             home.Get<Slider>("templateSizeBar").Value = 5;
             var strokes = home.Get<Canvas>("#009354");
@@ -109,7 +109,7 @@ namespace Tests
             Assert.Equal(40 * 800 / home.Get<Image>("#009224").Bounds.Width, stroke.StrokeWidth, 6);
             Assert.Equal(new Rect(300, 300, 100, 20), Geometry.Parse(stroke.Data).Bounds);
 
-            // Job 9: each step is undone in turn; then there is nothing left to undo.
+            // Each step is undone in turn; then there is nothing left to undo.
             Click(undo);
             Assert.Empty(vm.PathMarkCollection);
             Assert.Empty(strokes.Children);
@@ -141,7 +141,7 @@ namespace Tests
             var progress = new List<double>();
             vm.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(vm.ProgressValue)) progress.Add(vm.ProgressValue); };
 
-            // Job 10: the rectangle goes to the server as a mark, the stroke as the rendered mask.
+            // The rectangle goes to the server as a mark, the stroke as the rendered mask.
             Click(home.Get<Button>("StartRemoveBT"));
             await Wait.Until(() => vm.ResultImage != null, 30000);
             Assert.Contains(progress, p => p > 0 && p < 100);
@@ -155,7 +155,7 @@ namespace Tests
                 Assert.True(IsGreen(result.GetPixel(80, 70)) && IsGreen(result.GetPixel(265, 210)));
             }
 
-            // Job 11: pressing the picture shows the original, releasing it the result.
+            // Pressing the picture shows the original, releasing it the result.
             var point = At(home.Get<Image>("#009224"), 400, 300);
             Win.MouseDown(point, MouseButton.Left);
             Pump();
@@ -223,18 +223,18 @@ namespace Tests
             var list = home.Get<ListBox>("templateListBox");
             ModelMarkControl Template() => canvas.Children.OfType<ModelMarkControl>().SingleOrDefault();
 
-            // Job 12: the default template asks for a picture of one's own; a server template
+            // The default template asks for a picture of one's own; a server template
             // replaces it, and "next" moves on to the template after it.
             Click(home.Get<RadioButton>("#009400"));
-            Assert.Equal(1, vm.EditType);
+            Assert.Equal(Position.Face, vm.EditType);
             Picker.Answer = Picture("own", 60, 60, Color.Red);
-            Click((Control)list.ContainerFromIndex(0));
+            Click(list.ContainerFromIndex(0));
             await Wait.Until(() => Template()?.ModelMarK.MarkType == MarkType.selfimage);
             Assert.Null(Picker.Answer);
-            Click((Control)list.ContainerFromIndex(1));
+            Click(list.ContainerFromIndex(1));
             await Wait.Until(() => Template()?.ModelMarK.ID == vm.ModelMarks[1].ID);
             var frame = Template();
-            Click((Control)home.Get<Grid>("EditModelGrid").Children[0]);
+            Click(home.Get<Grid>("EditModelGrid").Children[0]);
             await Wait.Until(() => Template()?.ModelMarK.ID == vm.ModelMarks[2].ID);
             Click(undo);
             Assert.Same(frame, Template());
@@ -244,7 +244,7 @@ namespace Tests
             Click(box);
             var colour = ((ISolidColorBrush)box.Foreground).Color;
             var colours = home.Get<ListBox>("textcolorselect");
-            Click((Control)colours.ContainerFromIndex(5));
+            Click(colours.ContainerFromIndex(5));
             Assert.Equal(((ISolidColorBrush)colours.SelectedItem).Color, ((ISolidColorBrush)box.Foreground).Color);
             Assert.NotEqual(colour, ((ISolidColorBrush)box.Foreground).Color);
             Click(home.Get<RadioButton>("HomeTextAlignRight"));
@@ -263,7 +263,7 @@ namespace Tests
             Click(undo);
             Assert.Equal(colour, ((ISolidColorBrush)frame.GetVisualDescendants().OfType<TextBox>().First().Foreground).Color);
 
-            // Job 14: the template is composed over the picture, processed by MarkUploadTask, and
+            // The template is composed over the picture, processed by MarkUploadTask, and
             // the main window saves the finished picture through DownLoadWin.
             var saved = Path.Combine(Path.GetTempPath(), "homeview_saved.png");
             File.Delete(saved);
@@ -286,7 +286,7 @@ namespace Tests
             }
             Assert.False(undo.IsEnabled);
             Assert.Empty(canvas.Children);
-            Assert.Equal(0, vm.EditType);
+            Assert.Equal(Position.None, vm.EditType);
             Assert.True(home.Get<RadioButton>("#009492").IsChecked);
         }
 
@@ -297,7 +297,7 @@ namespace Tests
             await Wait.Until(() => vm.SmartMarkCollection?.Count > 0);
             var canvas = home.Get<Canvas>("#009148");
 
-            // Job 13: one SmartModelControl on each region the server found, placed to scale.
+            // One SmartModelControl on each region the server found, placed to scale.
             Click(home.Get<RadioButton>("pathMarkSec"));
             await Wait.Until(() => canvas.Children.Count > 1);
             var marks = canvas.Children.OfType<SmartModelControl>().ToList();
@@ -308,7 +308,7 @@ namespace Tests
                 Assert.Equal(new Point(mark.ResInfo.LeftPoint.X, mark.ResInfo.LeftPoint.Y) * scale, new Point(Canvas.GetLeft(mark), Canvas.GetTop(mark)));
             }
 
-            // A click toggles a mark (job 9: undone), a double click makes one the active mark,
+            // A click toggles a mark (and is undone), a double click makes one the active mark,
             // and the smart mark picked from the list goes to the active one.
             Pump();
             Click(marks[0]);
@@ -320,7 +320,7 @@ namespace Tests
             Pump();
             Assert.True(marks[1].EditBorderIsVisible && marks[1].ImageIsVisible);
             var list = home.GetVisualDescendants().OfType<ListBox>().Single(l => l.ItemsSource == vm.SmartMarkCollection);
-            Click((Control)list.ContainerFromIndex(0));
+            Click(list.ContainerFromIndex(0));
             await Wait.Until(() => marks[1].SmartMark != null);
             Assert.Same(vm.SmartMarkCollection[0], marks[1].SmartMark);
             Assert.Null(marks[0].SmartMark);
@@ -329,7 +329,7 @@ namespace Tests
             Click(marks[0], 2);
             await Task.Delay(300);
             var pos3d = vm.SmartMarkCollection.First(m => m.MarkType == "pos3d");
-            Click((Control)list.ContainerFromIndex(vm.SmartMarkCollection.IndexOf(pos3d)));
+            Click(list.ContainerFromIndex(vm.SmartMarkCollection.IndexOf(pos3d)));
             await Wait.Until(() => marks[0].SmartMark == pos3d);
             var image = marks[0].Get<Image>("Image");
             var cheek = ((HeadSmartMarkResInfoData)marks[0].ResInfo.Data).CheekCenter;
@@ -342,7 +342,7 @@ namespace Tests
             await Server.StopAsync();
             try
             {
-                Click((Control)list.ContainerFromIndex(0));
+                Click(list.ContainerFromIndex(0));
                 await Wait.Until(() => marks[0].SmartMark == vm.SmartMarkCollection[0]);
                 await Task.Delay(500);
                 Pump();
@@ -352,10 +352,10 @@ namespace Tests
             {
                 Server.Start();
             }
-            Click((Control)list.ContainerFromIndex(0));
+            Click(list.ContainerFromIndex(0));
             await Wait.Until(() => image.Source != null);
 
-            // Job 14: with smart marks only, the finished picture comes through MarkRecognitionTask.
+            // With smart marks only, the finished picture comes through MarkRecognitionTask.
             var payload = await Finish(home, null, () => true);
             Assert.Equal(vm.GetModelRemoveUrl(), payload.Item2);
             using (var picture = new System.Drawing.Bitmap(new MemoryStream(await new HttpClient().GetByteArrayAsync(payload.Item2))))

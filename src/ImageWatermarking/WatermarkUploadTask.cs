@@ -126,12 +126,11 @@ namespace ImageWatermarking
                 // The composite must be written to disk before the store reads tempPath for
                 // upload.
                 DrawOnDownloadedImage(tempPath);
-                OssStore store = new OssStore(uploadInfo.Item3
-                    , tempPath, uploadInfo.Item2);
-                var des = await store.PutObjectAsync();
+                var uploaded = await new OssStore(uploadInfo.Item3
+                    , tempPath, uploadInfo.Item2).PutObjectAsync();
                 // Failure is reported with status 0 and no error object, unlike the other failure
                 // paths.
-                if (des == true)
+                if (uploaded == true)
                 {
                     ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(3, 100, remoteUrl: RemotePath, isSuccess: true));
                 }
@@ -160,12 +159,11 @@ namespace ImageWatermarking
         {
             // The logo is loaded from a local file, while the original picture is fetched over
             // HTTP, so OrgImagePath must be an absolute URI here.
-            using (var _image = Image.FromFile(LogoImagePath))
+            using (var logo = Image.FromFile(LogoImagePath))
             {
                 using (WebClient wc = new WebClient())
                 {
-                    var bytes = wc.DownloadData(new Uri(OrgImagePath));
-                    using (MemoryStream ms = new MemoryStream(bytes))
+                    using (MemoryStream ms = new MemoryStream(wc.DownloadData(new Uri(OrgImagePath))))
                     {
                         using (Bitmap orgmap = new Bitmap(ms))
                         {
@@ -175,7 +173,7 @@ namespace ImageWatermarking
                             using var bitmap = new Bitmap(orgmap.Width, orgmap.Height, ImageUtil.GetDrawablePixelFormat(orgmap.PixelFormat));
                             var graphics = ImageUtil.GetHQGraphicsFromImage(bitmap);
                             graphics.DrawImage(orgmap, 0, 0);
-                            graphics.DrawImage(_image, Position.X,
+                            graphics.DrawImage(logo, Position.X,
                                 Position.Y);
                             // Graphics must be disposed before Save so that all drawing is flushed
                             // into the bitmap.
@@ -195,13 +193,13 @@ namespace ImageWatermarking
         {
             // Same compositing as DrawOnDownloadedImage, but both images are read from local
             // files.
-            using (Image imgTop = Image.FromFile(OrgImagePath))
+            using (Image imgOrg = Image.FromFile(OrgImagePath))
             {
                 using (Image imgLogo = Image.FromFile(LogoImagePath))
                 {
-                    using var bitmap = new Bitmap(imgTop.Width, imgTop.Height, ImageUtil.GetDrawablePixelFormat(imgTop.PixelFormat));
+                    using var bitmap = new Bitmap(imgOrg.Width, imgOrg.Height, ImageUtil.GetDrawablePixelFormat(imgOrg.PixelFormat));
                     var graphics = ImageUtil.GetHQGraphicsFromImage(bitmap);
-                    graphics.DrawImage(imgTop, 0, 0);
+                    graphics.DrawImage(imgOrg, 0, 0);
                     graphics.DrawImage(imgLogo, Position.X,
                         Position.Y);
                     graphics.Dispose();

@@ -16,14 +16,14 @@ namespace MarkProgress
         public int Percent;
         public Exception Error;
 
-        public ProgressEventArgs(int kind, int percentage = 0, string url = "", string message = "", object oj = null, 
+        public ProgressEventArgs(int kind, int percentage = 0, string url = "", string message = "", object data = null, 
             Exception ex = null)
         {
             this.Kind = kind;
             this.Percent = percentage;
             this.Message = message;
             this.Url = url;
-            Data = oj;
+            Data = data;
             Error = ex;
         }
     }

@@ -14,25 +14,25 @@ namespace MarkRecognition
     internal class MarkRecognitionTask : RemoveMarkTaskBase
     {
         private string ResImgName;
-        private string ImgPath;
+        private string MarkImgPath;
         private List<ParmaInfos> ParmeterList;
-        public MarkRecognitionTask(string thName, string prcPath) : base(thName)
+        public MarkRecognitionTask(string targetPath, string markPath) : base(targetPath)
         {
-            ImgPath = prcPath;
+            MarkImgPath = markPath;
         }
 
-        public void SetImageKey(string resNm)
+        public void SetImageKey(string key)
         {
-            ResImgName = resNm;
+            ResImgName = key;
         }
 
         /// <summary>
         /// 加水印参数配置
         /// </summary>
-        /// <param name="resName"></param>
-        public void SetParameters(List<ParmaInfos> resName)
+        /// <param name="parameters"></param>
+        public void SetParameters(List<ParmaInfos> parameters)
         {
-            ParmeterList = resName;
+            ParmeterList = parameters;
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace MarkRecognition
                     // Keeps the server-returned key so a later RecognizeAsync call skips its own
                     // upload.
                     ResImgName = ossInfo.Item1;
-                    await ImageUtil.DrawMarkAsync(GetTargetPath(), ImgPath, tempPath);
+                    await ImageUtil.DrawMarkAsync(GetTargetPath(), MarkImgPath, tempPath);
                     if( await new OssStore(ossInfo.Item3, tempPath, ossInfo.Item2).PutObjectAsync())
                     {
                         ProgressChanged?.Invoke(this, new ProgressEventArgs(3, 100, ResImgName));
@@ -63,9 +63,9 @@ namespace MarkRecognition
                     {
                         ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100));
                     }
-                    if (File.Exists(ImgPath))
+                    if (File.Exists(MarkImgPath))
                     {
-                        File.Delete(ImgPath);
+                        File.Delete(MarkImgPath);
                     }
                 }
                 else
@@ -86,22 +86,22 @@ namespace MarkRecognition
                 if (string.IsNullOrEmpty(ResImgName))
                 {
                     NetClient.GetTokenFunc();
-                    var ossInfo = await NetClient.TPostImageUpLoad(0);
+                    var ossInfo = await NetClient.TPostImageUpLoad(StartFunType.home);
                     if (ossInfo == null || string.IsNullOrEmpty(ossInfo.Item1) || ossInfo.Item2 == null)
                     {
                         ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception("返回数据为空！！！")));
                         return null;
                     }
                     resMarkPath = ossInfo.Item1;
-                    Task<bool> oss = new OssStore(ossInfo.Item3, GetTargetPath(), ossInfo.Item2).PutObjectAsync();
+                    Task<bool> upload = new OssStore(ossInfo.Item3, GetTargetPath(), ossInfo.Item2).PutObjectAsync();
                     DiaryLog.WriteRecord(":uoloading..", RecordType.Diary);
                     // A null task or a false result both end with null and no progress event.
-                    if (oss == null || !(await oss)) { return null; }
+                    if (upload == null || !(await upload)) { return null; }
                     DiaryLog.WriteRecord("uploading oss success-------------", RecordType.Diary);
                 }
                 // With a key from an earlier result, that result is recognised without an upload.
-                var id = await NetClient.TGetSmartMarkResInfo(string.IsNullOrEmpty(ResImgName) ? resMarkPath : ResImgName);
-                if (id != null) return id.Item2;
+                var result = await NetClient.TGetSmartMarkResInfo(string.IsNullOrEmpty(ResImgName) ? resMarkPath : ResImgName);
+                if (result != null) return result.Item2;
                 return null;
             });
         }

@@ -11,27 +11,27 @@ using pelneza.Models;
 namespace MarkUpload
 {
     /// <summary>
-    /// Draws a mark on the image at ImgPath and uploads the result, reporting the stored key on
-    /// success.
+    /// Draws the mark picture at MarkImgPath over the target picture and uploads the result,
+    /// reporting the stored key on success.
     /// </summary>
     class MarkUploadTask : RemoveMarkTaskBase
     {
-        private string ImgPath;
+        private string MarkImgPath;
         private string ResImgName;
 
         private System.Collections.Generic.List<ParmaInfos> ParmeterList;
-        public MarkUploadTask(string thName, string prcPath) : base(thName)
+        public MarkUploadTask(string targetPath, string markPath) : base(targetPath)
         {
-            ImgPath = prcPath;
+            MarkImgPath = markPath;
         }
 
         /// <summary>
         /// 加水印参数配置
         /// </summary>
-        /// <param name="resName"></param>
-        public void SetParameters(System.Collections.Generic.List<ParmaInfos> resName)
+        /// <param name="parameters"></param>
+        public void SetParameters(System.Collections.Generic.List<ParmaInfos> parameters)
         {
-            ParmeterList = resName;
+            ParmeterList = parameters;
         }
 
         private void ResImgPath(string resNm)
@@ -61,7 +61,7 @@ namespace MarkUpload
                     {
                         // The marked image is written to one fixed temp file, so two of these
                         // tasks running at once would overwrite each other's output.
-                        await ImageUtil.DrawMarkAsync(GetTargetPath(), ImgPath, tempPath);
+                        await ImageUtil.DrawMarkAsync(GetTargetPath(), MarkImgPath, tempPath);
                         if(await new OssStore(ossInfo.Item3, tempPath, ossInfo.Item2).PutObjectAsync())
                         {
                             ProgressChanged?.Invoke(this, new ProgressEventArgs(3, 100, ossInfo.Item1));
@@ -70,10 +70,10 @@ namespace MarkUpload
                         {
                             ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100));
                         }
-                        // The source image is deleted whether or not the upload succeeded.
-                        if (File.Exists(ImgPath))
+                        // The mark picture is deleted whether or not the upload succeeded.
+                        if (File.Exists(MarkImgPath))
                         {
-                            File.Delete(ImgPath);
+                            File.Delete(MarkImgPath);
                         }
                         ossInfo = null;
                     }
@@ -87,9 +87,9 @@ namespace MarkUpload
                     // Every exception gets this token message, even when it came from drawing,
                     // uploading or deleting.
                     DiaryLog.WriteRecord("获得Token异常：" + ex.Message, RecordType.Diary);
-                    if (File.Exists(ImgPath))
+                    if (File.Exists(MarkImgPath))
                     {
-                        File.Delete(ImgPath);
+                        File.Delete(MarkImgPath);
                     }
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, ex));
                 }

@@ -10,9 +10,9 @@ namespace PageEvents
         /// <summary>
         /// The first argument is stored as PageIndex; nothing checks its range.
         /// </summary>
-        public PageCountChangedEventArgs(int message,object data=null,Exception ex=null)
+        public PageCountChangedEventArgs(int pageIndex,object data=null,Exception ex=null)
         {
-            this.PageIndex = message;
+            this.PageIndex = pageIndex;
             this.Data = data;
             this.Error = ex;
         }

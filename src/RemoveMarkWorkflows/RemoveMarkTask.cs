@@ -68,8 +68,8 @@ namespace RemoveMarkWorkflows
         {
             try
             {
-                Task<bool> dimg = null;
-                Task<bool> logo = null;
+                Task<bool> sourceUpload = null;
+                Task<bool> logoUpload = null;
                 string mergeRemove = "";
                 string logoRemove = "";
                 // With no sourceUrl, the local target is uploaded first and its remote path
@@ -79,48 +79,46 @@ namespace RemoveMarkWorkflows
                 {
                     NetClient.GetTokenFunc();
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 20, "", "", null, null));
-                    Tuple<string, string, ossClientInfo> tokenTask = await NetClient
+                    Tuple<string, string, ossClientInfo> uploadInfo = await NetClient
                        .TPostImageUpLoad(StartFunType.home, sourceUrl, "");
-                    if (tokenTask == null || string.IsNullOrEmpty(tokenTask.Item1) || tokenTask.Item2 == null)
+                    if (uploadInfo == null || string.IsNullOrEmpty(uploadInfo.Item1) || uploadInfo.Item2 == null)
                     {
                         ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception(StringTable.Lookup(1146))));
                         return;
                     }
 
-                    mergeRemove = tokenTask.Item1;
+                    mergeRemove = uploadInfo.Item1;
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 30, "", "", null, null));
-                    OssStore store2 = new OssStore(tokenTask.Item3, GetTargetPath(), tokenTask.Item2);
                     // The upload is started but not awaited yet, so it overlaps with the logo
                     // upload and is checked later.
-                    dimg = store2.PutObjectAsync();
+                    sourceUpload = new OssStore(uploadInfo.Item3, GetTargetPath(), uploadInfo.Item2).PutObjectAsync();
                     DiaryLog.WriteRecord(StringTable.Lookup(1180), RecordType.Diary);
                 }
                 // Without a logo, logoRemove stays "" and is still passed to the removal call.
                 if (!string.IsNullOrEmpty(logoPath))//有水印图时上传水印图
                 {
-                    Tuple<string, string, ossClientInfo> tokenTask = await NetClient
+                    Tuple<string, string, ossClientInfo> uploadInfo = await NetClient
                     .TPostImageUpLoad(StartFunType.home, sourceUrl, "");
-                    if (tokenTask == null || string.IsNullOrEmpty(tokenTask.Item1) || tokenTask.Item2 == null)
+                    if (uploadInfo == null || string.IsNullOrEmpty(uploadInfo.Item1) || uploadInfo.Item2 == null)
                     {
                         ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception(StringTable.Lookup(1196))));
                         return;
                     }
 
-                    logoRemove = tokenTask.Item1;
-                    OssStore store2 = new OssStore(tokenTask.Item3, logoPath, tokenTask.Item2);
-                    logo = store2.PutObjectAsync();
+                    logoRemove = uploadInfo.Item1;
+                    logoUpload = new OssStore(uploadInfo.Item3, logoPath, uploadInfo.Item2).PutObjectAsync();
                     DiaryLog.WriteRecord(StringTable.Lookup(1234), RecordType.Diary);
                 }
                 //开始去水印
                 ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 53, "", "", null, null));
                 // Both uploads must succeed before removal is requested; a null task means that
                 // upload was skipped.
-                if (dimg != null && (!await dimg))
+                if (sourceUpload != null && (!await sourceUpload))
                 {
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception(StringTable.Lookup(1250))));
                     return;
                 }
-                if (logo != null && (!await logo))
+                if (logoUpload != null && (!await logoUpload))
                 {
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception(StringTable.Lookup(1250))));
                     return;
@@ -131,18 +129,18 @@ namespace RemoveMarkWorkflows
 
                 // e.g. the first run sends mergeRemove; a later run sends the sourceUrl that this
                 // run stored.
-                var markTask = await NetClient
+                var result = await NetClient
                     .TPostRatermarkRemove(string.IsNullOrEmpty(sourceUrl) ? mergeRemove : sourceUrl, logoRemove, marks);
                 ProgressChanged?.Invoke(this, new ProgressEventArgs(2, 95, "", "", null, null));
-                if (markTask == null)
+                if (result == null)
                 {
                     ProgressChanged?.Invoke(this, new ProgressEventArgs(0, 100, "", "", null, new Exception(StringTable.Lookup(1284))));
                     return;
                 }
                 // The result replaces sourceUrl, so a repeated run works on the processed image
                 // instead of uploading the local file again.
-                sourceUrl = markTask.Item1;
-                ProgressChanged?.Invoke(this, new ProgressEventArgs(3, 100, sourceUrl, markTask.Item2, null, null));
+                sourceUrl = result.Item1;
+                ProgressChanged?.Invoke(this, new ProgressEventArgs(3, 100, sourceUrl, result.Item2, null, null));
             }
             catch (Exception ex)
             {

@@ -153,7 +153,7 @@ namespace WatermarkImages
         public override void StartInBackground()
         {
             // Background thread so a running upload does not keep the process alive on exit.
-            new Thread(new ThreadStart(RunUpload)) { IsBackground = true }.Start();
+            new Thread(RunUpload) { IsBackground = true }.Start();
         }
 
         private void RunUpload()

@@ -416,8 +416,8 @@ namespace WatermarkRemoval
                 DiaryLog.WriteRecord(StringTable.Lookup(1268), RecordType.Diary);
                 ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(2, 90, GetSourceImageId(), null, null, null, false, null));
 
-                // The first run works on the uploaded source id. Once a result path is stored at
-                // 383, later runs send that result instead, so removals accumulate.
+                // The first run works on the uploaded source id. Once a result path is stored by
+                // SetTargetPath below, later runs send that result instead, so removals accumulate.
                 var rem = await netCommunication.TPostRatermarkRemove(string.IsNullOrEmpty(GetTargetPath()) ? GetSourceImageId() : GetTargetPath(), GetMaskImageId(), new List<RecMark>(), new PathMark[] { });
                 ImageGenerated?.Invoke(this, new WatermarkProgressEventArgs(2, 95, GetSourceImageId(), null, null, null, false, null));
                 if (rem == null)

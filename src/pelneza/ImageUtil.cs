@@ -255,8 +255,7 @@ namespace pelneza
             long[] qy = new long[1];
             // Quality 100 is the highest JPEG setting, but JPEG is still lossy.
             qy[0] = 100;
-            EncoderParameter eParam = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, qy);
-            ep.Param[0] = eParam;
+            ep.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, qy);
 
             try
             {

@@ -233,12 +233,12 @@ public static class Program
                 }
             };
             int by = y + s, bw = Math.Max(1, w / 2), bh = Math.Max(1, Math.Min(s, h - by));
-            var body2 = new
+            var bodyRegion = new
             {
                 ID = 2, Default_url = $"{Base(c)}img/blank/{bw}/{bh}.png", Is_quadrilateral = 1, Pose = "front", LeftPoint = $"{w / 4}, {Math.Min(by, h - 1)}", Roll = 0.0,
                 MarkWidth = bw, MarkHeight = bh, MarkType = "body", keep_proportion = false, Data = (object)null
             };
-            return Results.Json(new { url, regions = new object[] { face, body2 } });
+            return Results.Json(new { url, regions = new object[] { face, bodyRegion } });
         });
 
         app.Start();
