@@ -89,17 +89,8 @@ namespace pelneza.UserController
             image.Height = ResInfo.MarkHeight * scale;
             grid.Height = image.Height + 5;
             grid.Width = image.Width + 5;
-            try
-            {
-                using var client = new WebClient();
-                var data = await client.DownloadDataTaskAsync(ResInfo.Default_url);
-                image.Source = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(data)));
-            }
-            catch (Exception ex)
-            {
-                // A picture that can't be had leaves the region without one.
-                Diary.DiaryLog.WriteRecord(ex.Message, RecordType.Error);
-            }
+            // A picture that can't be had leaves the region without one.
+            image.Source = await DownloadScaledBitmapAsync(ResInfo.Default_url);
             if (ResInfo.MarkType == "2d")
             {
                 // Rotates the whole grid by the negative roll, turning against the face's roll.
@@ -112,6 +103,25 @@ namespace pelneza.UserController
             else
             {
                 image.Stretch = Avalonia.Media.Stretch.Fill;
+            }
+        }
+
+        /// <summary>
+        /// The picture at url, scaled by ScaleBitmapAsync; null, with the error logged, when it
+        /// can't be downloaded or read.
+        /// </summary>
+        private async Task<Bitmap> DownloadScaledBitmapAsync(string url)
+        {
+            try
+            {
+                using var client = new WebClient();
+                var data = await client.DownloadDataTaskAsync(url);
+                return await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(data)));
+            }
+            catch (Exception ex)
+            {
+                Diary.DiaryLog.WriteRecord(ex.Message, RecordType.Error);
+                return null;
             }
         }
 
@@ -278,19 +288,8 @@ namespace pelneza.UserController
                     url = CurrentSmartMark.RealUrl;
                 }
             }
-            Bitmap bitmap;
-            try
-            {
-                using var client = new WebClient();
-                var bytedata = await client.DownloadDataTaskAsync(url);
-                bitmap = await ScaleBitmapAsync(new Avalonia.Media.Imaging.Bitmap(new MemoryStream(bytedata)));
-            }
-            catch (Exception ex)
-            {
-                // A mark whose picture can't be had shows none.
-                Diary.DiaryLog.WriteRecord(ex.Message, RecordType.Error);
-                return;
-            }
+            // A mark whose picture can't be had shows none.
+            var bitmap = await DownloadScaledBitmapAsync(url);
             // The download and scaling are awaited, and the SmartMark can be replaced meanwhile,
             // which starts another init. Only the result for the current mark is shown, so an
             // older, slower load cannot overwrite a newer image.
